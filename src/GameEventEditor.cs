@@ -566,7 +566,7 @@ public class GameEventEditor : ScriptableObject
         GUILayout.EndHorizontal();
     }
     
-    public static void DoGUIMaterial(string title, ref MaterialRef materialRef, Component optionalCallbackObj = null)
+    public static void DoGUIMaterial(string title, ref MaterialRef materialRef, UnityEngine.Component optionalCallbackObj = null)
     {
         GUILayout.BeginHorizontal();
 

@@ -622,11 +622,11 @@ public class GameState : MonoBehaviour {
 			Debug.LogError("GameState.mStats was null after initialization!");
 		}
 		
+		// Before entering the main menu, request a server date.
+		yield return StartCoroutine(Platform.GetServerInfo(OnServerInfoReceived, OnServerInfoFailed));
+
 		// see if the leaderboard has higher scores than currently in the save file. if it does, update the save file
 		yield return StartCoroutine(SyncLocalHighscoresWithLeaderboard(false));
-
-		// Before entering the main menu, request a server date.
-		StartCoroutine(Platform.GetServerInfo(OnServerInfoReceived, OnServerInfoFailed));
 		
 		Debug.Log ("Loading options...");
 		SerializeOptions(false);
@@ -685,10 +685,10 @@ public class GameState : MonoBehaviour {
 	{
 		long dailyScore = 0;
 		long alltimeScore = 0;
-		// Nothing is fetched unless local scores exist for the level. Without force, the
+		// Nothing is fetched unless local scores exist for the level and the server info is known. Without force, the
 		// leaderboard is queried only when the local all-time score is 0.
 		bool check = SaveGame.GetLocalScoresForLevel(worldName, out dailyScore, out alltimeScore);
-		if(check)
+		if(check && serverInfo != null)
 		{
 			if (alltimeScore == 0 || force) {
 			Debug.Log("Update local keys/scores for " + worldName + " fro leaderboard.");

@@ -1,4 +1,3 @@
-using ThinksquirrelSoftware.ZipLib;
 
 using UnityEngine;
 

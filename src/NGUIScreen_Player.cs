@@ -1,5 +1,4 @@
 using UnityEngine;
-using Constants;
 using System.Collections.Generic;
 using System.Collections;
 

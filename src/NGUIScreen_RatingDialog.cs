@@ -1,5 +1,4 @@
 using UnityEngine;
-using Constants;
 
 public class NGUIScreen_RatingDialog : NGUIScreen_Base
 {

@@ -779,9 +779,8 @@ public class Player : MonoBehaviour
         if(deltaTime == 0f)
             return;
 
-        // Max of a value and that value minus a positive delta is the value itself, so this line
-        // leaves stuckFactor unchanged.
-        stuckFactor = Mathf.Max(stuckFactor, stuckFactor - Time.deltaTime);
+        // Scrapes add to stuckFactor (OnControllerColliderHit); it decays by one per second, never below 0.
+        stuckFactor = Mathf.Max(0f, stuckFactor - Time.deltaTime);
 
         // Outside a boost the speed target follows the current solar power level: full power gives
         // the level with the highest index's speed scale.

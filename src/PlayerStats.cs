@@ -601,7 +601,7 @@ public class PlayerStats : MonoBehaviour
         SaveGame.forceLoadDefaults = false;
         SerializeStats(stats, true);
         SaveGame.Save(true);
-        NGUIManager.Instance().screen_Worlds.SetDirty(false);
+        NGUIManager.Instance().screen_Worlds.SetDirty(false, true);
     }
     
     //Hacky reset!
@@ -1023,7 +1023,7 @@ public class PlayerStats : MonoBehaviour
         //see if we should update our ability sets to the new versions...
         CheckUpgradeAbilities(stats);
 		Platform.SetStat(LEVEL, stats.Level, true);
-        NGUIManager.Instance().screen_Worlds.SetDirty(false);
+        NGUIManager.Instance().screen_Worlds.SetDirty(false, true);
 
     }
     
@@ -1121,7 +1121,7 @@ public class PlayerStats : MonoBehaviour
         {
             stats.Level = stats.Level + 1;
             AutoUnlockItemsFromLevel(stats);
-            NGUIManager.Instance().screen_Worlds.SetDirty(false);
+            NGUIManager.Instance().screen_Worlds.SetDirty(false, true);
         }
     }
     

@@ -12,7 +12,11 @@ public class StringManager : MonoBehaviour
     static Dictionary<string, string> processedStringDict = new Dictionary<string, string>();
     static Dictionary<string, string> stringReplacementMap = new Dictionary<string, string>(20);
 
-    static SystemLanguage currentLanguage;
+    static SystemLanguage loadedLanguage;
+
+    // CANCEL until LoadStrings has loaded a strings file.
+    public enum AvailableLanguage { English, CANCEL }
+    public static AvailableLanguage currentLanguage = AvailableLanguage.CANCEL;
 
     public static System.Action OnLoadStrings = delegate { };
     static System.Action lg;
@@ -21,7 +25,7 @@ public class StringManager : MonoBehaviour
     {
         get
         {
-            return currentLanguage;
+            return loadedLanguage;
         }
     }
 
@@ -35,7 +39,8 @@ public class StringManager : MonoBehaviour
         TextAsset stringsFile = (TextAsset)Resources.Load(path, typeof(TextAsset));
         if (stringsFile)
         {
-            currentLanguage = language;
+            loadedLanguage = language;
+            currentLanguage = AvailableLanguage.English;
 
             XMLParser parser = new XMLParser();
             XMLNode rootNode = parser.Parse(stringsFile.text);

@@ -420,7 +420,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 				if (isLocked)
 				{
 					String lockedLabel = StringManager.GetString("menuLocked_details", true);
-					if (worldInfo.requiredItemID != ItemId.INVALID)
+					if (worldInfo.requiredItemID != ItemID.Undefined)
 					{
 						lockedLabel = string.Format(StringManager.GetString("menuLocked_level", true),
 							GameState.Instance().mStatsLogic.GetLevelToUnlockItem(worldInfo.requiredItemID));

@@ -164,7 +164,7 @@ public class WorldEditor : MonoBehaviour {
 				
 				// Save that we've shown the help screen so we don't keep prompting
 				SaveGame.SetInt("showed_editor_help", 1);
-				SaveGame.Save(forceSave:false, useDebugLocalStore:false, perProfileSettings:false);
+				SaveGame.Save(false, false, false);
 			}
 		}
 		
@@ -519,7 +519,7 @@ public class WorldEditor : MonoBehaviour {
 					case PatternEditMode.RemoveBuilding :
 						if (placeObject && objectUnderMouseSpawnInfoIdx != -1) {
 							
-							SpawnObjectInfo spawnInfo = currentPattern.spawnObjects[objectUnderMouseSpawnInfoIdx];
+							WorldObj spawnInfo = currentPattern.spawnObjects[objectUnderMouseSpawnInfoIdx];
 							
 							int gridIdx = spawnInfo.gridIdx;
 							// Class index -1, together with the removal flag, clears this grid
@@ -538,7 +538,7 @@ public class WorldEditor : MonoBehaviour {
 					case PatternEditMode.PickBuildingType :
 						if (placeObject && objectUnderMouseSpawnInfoIdx != -1) {
 						
-							SpawnObjectInfo pickedInfo = currentPattern.spawnObjects[objectUnderMouseSpawnInfoIdx];
+							WorldObj pickedInfo = currentPattern.spawnObjects[objectUnderMouseSpawnInfoIdx];
 							
 							int classIdx = pickedInfo.classIdx;
 							SetPlacementObject(classIdx);

@@ -1,0 +1,5 @@
+public enum HintType {
+	Steer,
+	Jump,
+	AvoidClouds,
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A carousel that follows a horizontal drag offset.
+public interface IHorizontalDraggable {
+	void UpdateOffset(Vector3 offset);
+}

@@ -1,0 +1,6 @@
+// Whether the player owns a purchasable item (DLC).
+public enum ItemOwnershipState {
+	Owned,
+	NotOwned,
+	Included,
+}

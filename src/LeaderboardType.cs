@@ -1,0 +1,12 @@
+public enum LeaderboardType
+{
+	None,
+	Daily,
+	AllTime
+}
+
+public enum LeaderboardFilter
+{
+	Global,
+	Friends
+}

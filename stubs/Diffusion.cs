@@ -1,0 +1,9 @@
+// Stand-in for the Diffusion social-sharing plugin for Unity: the component holds its event receiver; nothing is shared.
+using UnityEngine;
+
+public enum DiffusionPlatform { None, Twitter, Facebook }
+
+public class Diffusion : MonoBehaviour
+{
+    public GameObject eventReceiver;
+}

@@ -1,0 +1,54 @@
+// Stand-in for UnityEngine (Unity engine): Application (paths, platform, quit, URLs, screenshots).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        /// <summary>Receives every Debug message (Unity API; tests may listen).</summary>
+        public static event LogCallback logMessageReceived;
+        internal static void RaiseLog(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string p = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+                if (string.IsNullOrEmpty(p))
+                    p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolarRacer");
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
+        // The folder holding Resources (Assets), as in the editor.
+        public static string dataPath => Resources.Root != null ? Path.GetDirectoryName(Resources.Root) : AppContext.BaseDirectory.TrimEnd('/', '\\');
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static bool isWebPlayer => false;
+        public static string absoluteURL => "";
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string loadedLevelName { get; private set; } = "";
+        /// <summary>Host API: the last URL passed to OpenURL.</summary>
+        public static string LastOpenedURL { get; private set; }
+
+        public static void OpenURL(string url)
+        {
+            LastOpenedURL = url;
+            Debug.Log("OpenURL: " + url);
+        }
+        public static void Quit() => Engine.Quit();
+        public static void CaptureScreenshot(string path) => CaptureScreenshot(path, 1);
+        public static void CaptureScreenshot(string path, int superSize)
+        {
+            var t = new Texture2D(1, 1);
+            File.WriteAllBytes(path, t.EncodeToPNG());
+        }
+        public static void LoadLevelAdditive(string name) => Debug.Log("LoadLevelAdditive: " + name + " (no scenes in this build)");
+
+        internal static void Reset() { LastOpenedURL = null; runInBackground = false; }
+    }
+}

@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine (Unity engine): Input (keys and mouse fed by the host) and KeyCode.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        // A key pressed and released between two frames: held and down this frame, up the next.
+        static readonly HashSet<KeyCode> tapped = new HashSet<KeyCode>(), upNext = new HashSet<KeyCode>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static string inputString { get; set; } = "";
+
+        /// <summary>Host API: press or release a key before the next Engine.Frame().</summary>
+        public static void SetKey(KeyCode k, bool isDown)
+        {
+            if (isDown)
+            {
+                if (held.Add(k)) down.Add(k);
+            }
+            else if (held.Remove(k))
+            {
+                if (down.Contains(k)) { tapped.Add(k); upNext.Add(k); }
+                else up.Add(k);
+            }
+        }
+        /// <summary>Host API: press or release a mouse button (0 left, 1 right, 2 middle).</summary>
+        public static void SetMouseButton(int button, bool isDown) => SetKey(KeyCode.Mouse0 + button, isDown);
+
+        public static bool GetKey(KeyCode k) => held.Contains(k) || tapped.Contains(k);
+        public static bool GetKeyDown(KeyCode k) => down.Contains(k);
+        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
+        public static bool GetKey(string name) => GetKey(ParseKey(name));
+        public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
+        public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
+        public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
+        public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
+        public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
+        public static bool anyKey => held.Count > 0 || tapped.Count > 0;
+        public static bool anyKeyDown => down.Count > 0;
+        public static float GetAxis(string axisName) => 0f;
+        public static float GetAxisRaw(string axisName) => 0f;
+        public static bool GetButton(string buttonName) => false;
+        public static bool GetButtonDown(string buttonName) => false;
+        public static bool GetButtonUp(string buttonName) => false;
+
+        // Unity's key names: "a", "left shift", "up", "[1]", "escape", "mouse 0" ...
+        static KeyCode ParseKey(string name)
+        {
+            string n = name.Trim().ToLowerInvariant();
+            switch (n)
+            {
+                case "up": return KeyCode.UpArrow;
+                case "down": return KeyCode.DownArrow;
+                case "left": return KeyCode.LeftArrow;
+                case "right": return KeyCode.RightArrow;
+                case "enter": return KeyCode.KeypadEnter;
+            }
+            if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
+            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
+            if (Enum.TryParse(n.Replace(" ", ""), true, out KeyCode k)) return k;
+            throw new ArgumentException($"Input Key named: {name} is unknown");
+        }
+
+        internal static void EndFrame()
+        {
+            down.Clear(); up.Clear(); tapped.Clear();
+            up.UnionWith(upNext); upNext.Clear();
+            inputString = "";
+        }
+        internal static void Reset()
+        {
+            held.Clear(); EndFrame(); up.Clear();
+            mousePosition = Vector3.zero;
+        }
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+        Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41,
+        Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
+        LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127,
+        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271, KeypadEquals = 272,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
+        Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
+        RightAlt = 307, LeftAlt = 308, RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, RightWindows = 312,
+        AltGr = 313, Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319,
+        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+        JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5, JoystickButton6,
+        JoystickButton7, JoystickButton8, JoystickButton9, JoystickButton10, JoystickButton11, JoystickButton12, JoystickButton13,
+        JoystickButton14, JoystickButton15, JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19,
+    }
+}
