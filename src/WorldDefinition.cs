@@ -124,8 +124,7 @@ public class WorldDefinition {
 					Vector3 s = child.localScale.ToVector();
 					// The child definition is placed as it would be on its own, in the child's
 					// local frame: its offset, rotation and scale follow the local transform.
-					Vector3 pos = child.localPosition.ToVector() + q * Vector3.Scale(s, link.offset.ToVector());
-					ct.localPosition = pos;
+					ct.localPosition = child.localPosition.ToVector() + q * Vector3.Scale(s, link.offset.ToVector());
 					ct.localRotation = q * ct.localRotation;
 					ct.localScale = Vector3.Scale(s, ct.localScale);
 					go.SetActive(true);

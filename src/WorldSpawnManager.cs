@@ -275,7 +275,8 @@ public class WorldSpawnManager : MonoBehaviour {
 		if (obj) {
 			// Pickups on a pooled object come back with it.
 			foreach (Powerup pu in obj.GetComponentsInChildren<Powerup>(true))
-				pu.gameObject.SetActive(true);
+				if (pu.gameObject != obj.gameObject)
+					pu.gameObject.SetActive(true);
 		} else {
 			if (!info.prefab)
 				return null;

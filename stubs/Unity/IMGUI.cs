@@ -105,6 +105,7 @@ namespace UnityEngine
         public static GUISkin skin { get { return skin_ ?? (skin_ = ScriptableObject.CreateInstance<GUISkin>()); } set { skin_ = value; } }
 
         // Hooked in when the stand-in assembly loads; BeginFrame/EndFrame ignore a second wiring.
+#pragma warning disable CA2255
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Hook()
         {
@@ -115,6 +116,7 @@ namespace UnityEngine
                 RenderTexture.active = null; AudioListener.pause = false; AudioListener.volume = 1f;
             };
         }
+#pragma warning restore CA2255
 
         static void Reset()
         {
