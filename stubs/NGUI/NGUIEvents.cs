@@ -85,7 +85,9 @@ public class UICamera : MonoBehaviour
 
     public static ControlScheme currentScheme = ControlScheme.Mouse;
     public static GameObject hoveredObject;
-    // Not in stock NGUI: the game sets it to ignore UI input for a while.
+    // Not in stock NGUI: the game sets it while the splash shows. It would block the controller's
+    // navigation, which the stand-in doesn't have, so it is only held: the sign-in dialog opens
+    // during the splash and takes clicks.
     public static bool disableInput;
 
     static GameObject mSelected;
@@ -115,11 +117,11 @@ public class UICamera : MonoBehaviour
     }
 
     // Host helper, not NGUI's API: a mouse click on go (press, select, release, click), as NGUI would
-    // deliver it. Ignored while input is disabled, go is inactive, or its collider is disabled.
+    // deliver it. Ignored while go is inactive or its collider is disabled.
     // UIButton, UIToggle and UIEventListener react to the messages. Returns whether it was delivered.
     public static bool Click(GameObject go)
     {
-        if (disableInput || go == null || !go.activeInHierarchy) return false;
+        if (go == null || !go.activeInHierarchy) return false;
         Collider col = go.GetComponent<Collider>();
         if (col != null && !col.enabled) return false;
         hoveredObject = go;
@@ -133,7 +135,7 @@ public class UICamera : MonoBehaviour
     // Host helper, not NGUI's API: submits go's UIInput (Enter) and sends it OnSubmit.
     public static void Submit(GameObject go)
     {
-        if (disableInput || go == null || !go.activeInHierarchy) return;
+        if (go == null || !go.activeInHierarchy) return;
         UIInput input = go.GetComponent<UIInput>();
         if (input != null) input.Submit();
         Notify(go, "OnSubmit", null);

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// The host's part: builds the scene, then runs frames of 1/60 s from typed commands, one a line:
+/// frames N, key K [N], click NAME, gui TEXT, input NAME TEXT, show, quit.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Launcher launcher = new Launcher();
+		string line;
+		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			string reply = launcher.Run(line);
+			if (reply.Length > 0)
+				Console.WriteLine(reply);
+		}
+		return 0;
+	}
+}
+
+/// <summary>Runs the commands against one built scene. Tests drive the game through it too.</summary>
+public class Launcher
+{
+	public SceneBuilder Scene;
+
+	public Launcher()
+	{
+		Scene = SceneBuilder.Build();
+	}
+
+	public string Run(string line)
+	{
+		string[] parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 0)
+			return "";
+		string arg = parts.Length > 1 ? parts[1] : "";
+		switch (parts[0])
+		{
+			case "frames":
+				Frames(int.Parse(arg));
+				return "";
+			case "key":
+			{
+				string[] k = arg.Split(' ');
+				KeyCode code = (KeyCode)Enum.Parse(typeof(KeyCode), k[0], true);
+				Input.SetKey(code, true);
+				Frames(k.Length > 1 ? int.Parse(k[1]) : 1);
+				Input.SetKey(code, false);
+				Frames(1);
+				return "";
+			}
+			case "click":
+			{
+				GameObject go = FindActive(arg);
+				if (go == null)
+					return "no active object named " + arg;
+				UICamera.Click(go);
+				Frames(1);
+				return "";
+			}
+			case "gui":
+				GUI.Press(arg);
+				Frames(1);
+				return GUI.LastPressConsumed ? "" : "no IMGUI button labelled " + arg;
+			case "input":
+			{
+				string[] a = arg.Split(new[] { ' ' }, 2);
+				string text = a.Length > 1 ? a[1] : "";
+				GameObject go = FindActive(a[0]);
+				UIInput field = go != null ? go.GetComponent<UIInput>() : null;
+				UIProgressBar bar = go != null ? go.GetComponent<UIProgressBar>() : null;
+				if (field != null)
+					field.value = text;
+				else if (bar != null)
+					bar.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+				else
+					GUI.Type(a[0], text);
+				Frames(1);
+				return "";
+			}
+			case "show":
+				return Show();
+			case "quit":
+				Application.Quit();
+				return "";
+			default:
+				return "unknown command: " + parts[0];
+		}
+	}
+
+	public void Frames(int n)
+	{
+		for (int i = 0; i < n && !Engine.QuitRequested; i++)
+			Engine.Frame();
+	}
+
+	/// <summary>The active object named NAME, or at the end of the path "parent/.../NAME".</summary>
+	public static GameObject FindActive(string path)
+	{
+		string[] names = path.Split('/');
+		return Engine.AllObjects.FirstOrDefault(g => g != null && g.activeInHierarchy && EndsWithPath(g.transform, names));
+	}
+
+	static bool EndsWithPath(Transform t, string[] names)
+	{
+		for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+			if (t == null || t.name != names[i])
+				return false;
+		return true;
+	}
+
+	/// <summary>The game state, then screen by screen the text of every active UILabel.</summary>
+	public string Show()
+	{
+		StringBuilder sb = new StringBuilder();
+		GameState gs = GameState.Instance();
+		sb.Append("state: ").Append(gs != null ? gs.mCurrentState.ToString() : "none");
+		if (gs != null && gs.roundStats != null && gs.mCurrentState != CurrentGameState.GS_LaunchScreen)
+			sb.Append(" score: ").Append(gs.roundStats.score);
+		if (gs != null && gs.spawnManager != null)
+			sb.Append(" region: ").Append(gs.spawnManager.CurrentStage() + 1);
+		if (gs != null && gs.mPlayer != null)
+			sb.Append(" x: ").Append(gs.mPlayer.transform.position.x.ToString("0.0"));
+		sb.AppendLine();
+		GameObject ngui = GameObject.Find("NGUICamera");
+		if (ngui != null)
+		{
+			foreach (Transform screen in ngui.transform)
+			{
+				if (!screen.gameObject.activeInHierarchy)
+					continue;
+				List<string> texts = screen.GetComponentsInChildren<UILabel>()
+					.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.text).ToList();
+				if (texts.Count > 0)
+					sb.Append("[").Append(screen.name).Append("] ").AppendLine(string.Join(" | ", texts));
+			}
+		}
+		if (GUI.LastFrameLabels.Count > 0)
+			sb.Append("[IMGUI] ").AppendLine(string.Join(" | ", GUI.LastFrameLabels));
+		return sb.ToString().TrimEnd();
+	}
+}
