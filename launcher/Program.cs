@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// The host's part: builds the scene, then runs frames of 1/60 s from typed commands, one a line:
-/// frames N, key K [N], click NAME, gui TEXT, input NAME TEXT, show, quit.
+/// frames N, key K[+K2] [N], click NAME, gui TEXT, input NAME TEXT, mouse X Y, show, quit.
 /// </summary>
 public static class Program
 {
@@ -49,10 +49,12 @@ public class Launcher
 			case "key":
 			{
 				string[] k = arg.Split(' ');
-				KeyCode code = (KeyCode)Enum.Parse(typeof(KeyCode), k[0], true);
-				Input.SetKey(code, true);
+				KeyCode[] codes = k[0].Split('+').Select(c => (KeyCode)Enum.Parse(typeof(KeyCode), c, true)).ToArray();
+				foreach (KeyCode code in codes)
+					Input.SetKey(code, true);
 				Frames(k.Length > 1 ? int.Parse(k[1]) : 1);
-				Input.SetKey(code, false);
+				foreach (KeyCode code in codes)
+					Input.SetKey(code, false);
 				Frames(1);
 				return "";
 			}
@@ -82,6 +84,18 @@ public class Launcher
 					bar.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 				else
 					GUI.Type(a[0], text);
+				Frames(1);
+				return "";
+			}
+			case "mouse":
+			{
+				// Moves the pointer to screen pixel (X, Y), origin bottom-left, then clicks the left button.
+				string[] m = arg.Split(' ');
+				Input.mousePosition = new Vector3(float.Parse(m[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(m[1], System.Globalization.CultureInfo.InvariantCulture), 0);
+				Frames(1);
+				Input.SetMouseButton(0, true);
+				Frames(1);
+				Input.SetMouseButton(0, false);
 				Frames(1);
 				return "";
 			}
@@ -127,7 +141,13 @@ public class Launcher
 		if (gs != null && gs.spawnManager != null)
 			sb.Append(" region: ").Append(gs.spawnManager.CurrentStage() + 1);
 		if (gs != null && gs.mPlayer != null)
-			sb.Append(" x: ").Append(gs.mPlayer.transform.position.x.ToString("0.0"));
+		{
+			Vector3 p = gs.mPlayer.transform.position;
+			sb.Append(" x: ").Append(p.x.ToString("0.0")).Append(" y: ").Append(p.y.ToString("0.0")).Append(" z: ").Append(p.z.ToString("0.0"));
+			sb.Append(" jumps: ").Append(gs.mPlayer.NumJumpPowerups).Append(" shields: ").Append(gs.mPlayer.NumShieldPowerups);
+		}
+		if (gs != null && gs.mStats != null)
+			sb.Append(" level: ").Append(gs.mStats.Level);
 		sb.AppendLine();
 		GameObject ngui = GameObject.Find("NGUICamera");
 		if (ngui != null)
@@ -138,6 +158,9 @@ public class Launcher
 					continue;
 				List<string> texts = screen.GetComponentsInChildren<UILabel>()
 					.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.text).ToList();
+				// Sliders as "name value", check boxes as "name on|off".
+				texts.AddRange(screen.GetComponentsInChildren<UIProgressBar>().Select(b => b.name + " " + b.value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
+				texts.AddRange(screen.GetComponentsInChildren<UIToggle>().Select(t => t.name + (t.value ? " on" : " off")));
 				if (texts.Count > 0)
 					sb.Append("[").Append(screen.name).Append("] ").AppendLine(string.Join(" | ", texts));
 			}

@@ -118,6 +118,10 @@ public partial class SceneBuilder
 			OnClick(Btn(Child(label, arrows[i, 0] + "Next"), ">"), s, "onClick" + arrows[i, 1] + "_Next");
 		}
 		OnClick(Btn(Child(s.gameObject, "resetControllerBtn"), "Reset Controller"), s, "OnClick_ResetController");
+		// Check boxes, toggled by a click.
+		Btn(W(s, "fullscreenCheck"), "Fullscreen");
+		Btn(W(s, "disableVSyncCheck"), "Disable VSync");
+		Btn(W(s, "disableCloudSaves"), "Disable Cloud Saves");
 		// Binding rows {action, button_0, button_1}, named by index; btn_0 / btn_1 start a rebind of that column.
 		GameObject inputRow = Row("inputRow", "action");
 		for (int i = 0; i < 2; i++)

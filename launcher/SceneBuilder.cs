@@ -53,6 +53,7 @@ public partial class SceneBuilder
 		Game.cameraStartTransform = Child(Root, "CameraStart").transform;
 		Game.cameraStartTransform.position = new Vector3(0, 10, -30);
 		Game.mPlayerStartPoint = Child(Root, "PlayerStart").transform;
+		Game.mPlayerStartPoint.rotation = Quaternion.Euler(0, 90, 0);	// the ship flies along +x
 		Child(Root, "introbuilding");
 		Game.introTitleText = Child<TextMesh>(Root, "IntroTitle");
 
@@ -80,11 +81,40 @@ public partial class SceneBuilder
 		GameObject camPivot = Child(p, "PlayerCameraPivot");
 		player.mCameraPivot = camPivot.transform;
 		player.mCameraRoot = Child(camPivot, "PlayerCameraRoot").transform;
-		player.mPowerMeterLevels = new Player.PowerMeterLevel[] { new Player.PowerMeterLevel { mMeterScale = 1f, mSpeedScale = 1f } };
-		foreach (string f in new string[] { "wingTipFX_Default", "wingTipFX_Water" })
-			typeof(Player).GetField(f).SetValue(player, new GameObject[0]);
-		player.mBoosterTrailPlanes = new MeshRenderer[0];
-		player.mBoosterJets = new MeshRenderer[0];
+		// Solar power levels, empty to full: an empty meter stops the ship (the sunset end).
+		float[] speedScales = { 0f, 0.55f, 0.7f, 0.85f, 1f };
+		player.mPowerMeterLevels = new Player.PowerMeterLevel[speedScales.Length];
+		for (int i = 0; i < speedScales.Length; i++)
+			player.mPowerMeterLevels[i] = new Player.PowerMeterLevel { mMeterScale = i / 4f, mSpeedScale = speedScales[i] };
+		// Left/right pairs; the ground blur needs a renderer, the decal projectors a material.
+		player.wingTipFX_Default = new GameObject[] { Child(p, "wingTipFX_L"), Child(p, "wingTipFX_R") };
+		player.wingTipFX_Water = new GameObject[] { Child(p, "wingTipFX_Water_L"), Child(p, "wingTipFX_Water_R") };
+		player.mBoosterTrailPlanes = new MeshRenderer[] { Child<MeshRenderer>(p, "boosterTrail_L"), Child<MeshRenderer>(p, "boosterTrail_R") };
+		player.mBoosterJets = new MeshRenderer[] { Child<MeshRenderer>(p, "boosterJet_L"), Child<MeshRenderer>(p, "boosterJet_R") };
+		player.mGroundBlurPrefab = Child(Prefabs, "GroundBlur");
+		player.mGroundBlurPrefab.AddComponent<MeshRenderer>().material = Mat("GroundBlur");
+		player.leftProjector = Child<Projector>(p, "leftProjector");
+		player.leftProjector.material = Mat("leftDecal");
+		player.rightProjector = Child<Projector>(p, "rightProjector");
+		player.rightProjector.material = Mat("rightDecal");
+		// Tuning an artist would set: units a second, points a unit.
+		player.accel = 100f;
+		player.absoluteMaxSpeed = 600f;
+		player.mPointsPerDistance = 0.1f;
+		player.mPowerupBoostTime = 3f;
+		player.mPowerupBoostMaxSpeedScale = 1.5f;
+		player.mPowerupBoostAccelScale = 3f;
+		Physics.gravity = new Vector3(0, -50, 0);	// the project's setting: a jump pickup (impulse 100) lasts 4 s
+		player.mWarpPortalPrefab = Child(Prefabs, "WarpPortal");
+		player.mWarpPortalPrefab.AddComponent<BoxCollider>().isTrigger = true;
+		p.layer = 11;
+		foreach (string f in new string[] { "SkyMessageTemplate", "SkyMessageTemplate_Intro" })
+		{
+			GameObject sky = Child(Prefabs, f);
+			sky.AddComponent<TextMesh>();
+			sky.AddComponent<MeshRenderer>().sharedMaterial = Mat(f);
+			typeof(Player).GetField(f).SetValue(player, sky);
+		}
 		AutoWire(player);
 		player.StoryMsgs.BuiltInMessages = new string[] { "story_1", "story_2", "story_3" };
 		Game.mPlayerPrefab = player;
@@ -109,8 +139,19 @@ public partial class SceneBuilder
 
 		Game.GoogleAnalyticsObjPrefab = Child(Prefabs, "GoogleAnalytics");
 		Game.objectPreviewPrefab = Child(Prefabs, "ObjectPreview");
+		Child<Camera>(Child(Game.objectPreviewPrefab, "CameraRoot"), "EditorPreviewCamera");
+		// The editor's ground: its top face at y 0 covers the 960x960 pattern grid from the origin.
 		Game.groundPrefab = Child(Prefabs, "Ground");
-		Game.groundPrefab.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
+		Game.groundPrefab.layer = GameState.LAYER_GROUND;
+		Game.groundPrefab.AddComponent<MeshRenderer>();
+		Game.groundPrefab.AddComponent<MeshFilter>();
+		BoxCollider groundBox = Game.groundPrefab.AddComponent<BoxCollider>();
+		groundBox.center = new Vector3(480, -0.5f, 480);
+		groundBox.size = new Vector3(1000, 1, 1000);
+		Game.mGroundObject = Child(Root, "Ground");
+		Game.spawnErrorPrefab = Child(Prefabs, "SpawnError");
+		Child<MeshRenderer>(Game.spawnErrorPrefab, "box");
+		Game.spawnErrorPrefab.AddComponent<BoxCollider>().size = new Vector3(15, 15, 15);
 	}
 
 	GameEventAssetLibrary BuildAssetLibrary()
@@ -132,7 +173,11 @@ public partial class SceneBuilder
 		string[] mats = { "Default", "White", "Black", "Red", "Blue" };
 		lib.mMaterials = new MaterialRefSerialized[mats.Length];
 		for (int i = 0; i < mats.Length; i++)
-			lib.mMaterials[i] = new MaterialRefSerialized { id = mats[i], material = Mat(mats[i]) };
+		{
+			// Each with a blank main texture, the editor's picker icon.
+			lib.mMaterials[i] = new MaterialRefSerialized { id = mats[i], material = Mat(mats[i]), mainTextureID = "_MainTex" };
+			lib.mMaterials[i].material.mainTexture = new Texture2D(2, 2);
+		}
 		lib.mAudioClips = new AudioRef[] { new AudioRef { id = "Blank", audioClip = Clip("Blank") } };
 		lib.mMusicClips = new AudioRef[] { new AudioRef { id = "Music", audioClip = Clip("Music") } };
 		return lib;

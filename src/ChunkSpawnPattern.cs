@@ -12,6 +12,8 @@ public class ChunkSpawnPattern {
 	[XmlIgnore]
 	public int[] mClassCounts;
 
+	// Cell occupancy, runtime only (the editor clears it); not part of the world file.
+	[XmlIgnore]
 	public byte[] mSpawnFootprint = new byte[64 * 64];
 
 	// Region range the pattern may appear in; -1 = no limit.

@@ -137,6 +137,7 @@ using Ionic.Zlib;
 			
 			signedIn = true;
 			success();
+			NotifyLoginChange();
 
 		}
 		else
@@ -161,7 +162,15 @@ using Ionic.Zlib;
 		PlayerPrefs.DeleteKey("password");
 		ParseUser.LogOut();
 		signedIn = false;
+		NotifyLoginChange();
     }
+
+	// The main menu's status line and the Options button follow the login state.
+	void NotifyLoginChange()
+	{
+		NGUIManager.Instance().screen_Launch.NotifyLoginChange();
+		NGUIManager.Instance().screen_Options.NotifyLoginChange();
+	}
 
 	private void FailedLogin(string message, string failedUserMessage)
 	{

@@ -1034,7 +1034,8 @@ public class GameState : MonoBehaviour {
 		StopCoroutine("UpdateTimeThread");
 		StartCoroutine("UpdateTimeThread");
 
-		StartCoroutine(Platform.DownloadPortalLevel());
+		if (serverInfo.portalWorld != null)
+			StartCoroutine(Platform.DownloadPortalLevel());
 	}
 	
 	public long GetWorldTimeLeftMS()

@@ -255,6 +255,7 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
             }
 
             WorldDefinition worldDef = new WorldDefinition();
+            worldDef.worldName = targetFileName;
             WorldSaveData worldData = new WorldSaveData();
             worldData.worldDef = worldDef;
 

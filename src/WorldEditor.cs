@@ -342,9 +342,9 @@ public class WorldEditor : MonoBehaviour {
 
 		GameObject GetNewBuilding(int classIdx) {
 			GameObject prefab = null;
-			// An index past the end of the definitions, such as one left stale after a class was
+			// An index outside the definitions, such as one left stale (or -1) after a class was
 			// removed, spawns the error prefab instead of throwing an exception.
-			if (classIdx >= worldDef.ObjectDefinitions.Count) {
+			if (!IsValidObjectDefIndex(classIdx)) {
 				Debug.LogWarning("Pattern has building that references object index " + classIdx + " but there aren't that many object definitions for this world.");
 				prefab = spawnErrorPrefab;
 			}
@@ -675,7 +675,7 @@ public class WorldEditor : MonoBehaviour {
 				GameObject prefab = GetNewBuilding(classIdx);
 				if (prefab) {
 					Vector3 offset = Vector3.zero;
-					if (classIdx < worldDef.ObjectDefinitions.Count) {
+					if (IsValidObjectDefIndex(classIdx)) {
 						offset = worldDef.ObjectDefinitions[classIdx].offset.ToVector();
 					}
 					prefab.transform.position = GetWorldPosition(p.spawnObjects[i].gridIdx, groundReference.transform.position) + offset;
@@ -694,7 +694,7 @@ public class WorldEditor : MonoBehaviour {
 			float complexity = 0;
 			for(int i = 0; i < p.spawnObjects.Count; ++i) {
 				// Objects whose class index is out of range add nothing to the complexity.
-				if (p.spawnObjects[i].classIdx < worldDef.ObjectDefinitions.Count) {
+				if (IsValidObjectDefIndex(p.spawnObjects[i].classIdx)) {
 					complexity += worldDef.ObjectDefinitions[p.spawnObjects[i].classIdx].complexity;
 				}
 			}
@@ -1873,7 +1873,8 @@ public class WorldEditor : MonoBehaviour {
 					// read from the mapping built before the removal and then looked up again in
 					// the shortened list. For example, if index 2 is removed, an object that used
 					// class 3 gets the id stored under 3 and is found again at index 2.
-					string objectID = mSpawnObjectIdReference[p.spawnObjects[i].classIdx];
+					string objectID;
+					mSpawnObjectIdReference.TryGetValue(p.spawnObjects[i].classIdx, out objectID);
 					int newClassIdx = FindSpawnableIndex(objectID);
 					p.spawnObjects[i].classIdx = newClassIdx;
 					if (newClassIdx < 0) {
@@ -2001,7 +2002,7 @@ public class WorldEditor : MonoBehaviour {
 			GUI.color = Color.white;
 			
 			if (worldDef.ObjectDefinitions.Count > 0) {
-				if (currentClassIdx < 0 || currentClassIdx > worldDef.ObjectDefinitions.Count) {
+				if (currentClassIdx < 0 || currentClassIdx >= worldDef.ObjectDefinitions.Count) {
 					currentClassIdx = 0;
 				}
 				PickableObject currentPickableObject = iconList_Spawnables[currentClassIdx];
@@ -2146,7 +2147,7 @@ public class WorldEditor : MonoBehaviour {
 				int classIdx = mObstacleSpawnPattern.spawnObjects[i].classIdx;
 				GameObject prefab = GetNewBuilding(classIdx);
 				if (prefab) {
-					prefab.transform.position = GetWorldPosition(mObstacleSpawnPattern.spawnObjects[i].gridIdx, groundReference.transform.position) + worldDef.ObjectDefinitions[classIdx].offset.ToVector();
+					prefab.transform.position = GetWorldPosition(mObstacleSpawnPattern.spawnObjects[i].gridIdx, groundReference.transform.position) + (IsValidObjectDefIndex(classIdx) ? worldDef.ObjectDefinitions[classIdx].offset.ToVector() : Vector3.zero);
 					mSpawnedBuildingsByGridIdx[mObstacleSpawnPattern.spawnObjects[i].gridIdx] = prefab;
 				}
 			}

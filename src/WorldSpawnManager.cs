@@ -118,14 +118,18 @@ public class WorldSpawnManager : MonoBehaviour {
 		Vector3 p = player.transform.position;
 		int pRow = RowOf(p.x), pLane = LaneOf(p.z);
 
-		// Rows meet their region in order, even the ones a warp jumps over.
+		// Rows get their region in order up to the spawn horizon, even the ones a warp jumps over.
 		for (int row = Mathf.Max(mLastRow + 1, pRow - 1); row <= pRow + ROWS_AHEAD; row++) {
 			int stage = StageOfRow(row);
-			if (stage >= 0 && stage != mCurrentStage)
-				EnterStage(stage, RowX(row));
-			mRowStages[row] = row < INTRO_ROWS ? -1 : mCurrentStage;
+			mRowStages[row] = stage;
+			if (mCurrentStage < 0 && stage >= 0)
+				EnterStage(stage);		// the round's first region starts with the first spawn
 			mLastRow = row;
 		}
+		// A region is cleared when the ship reaches the first row of the next one.
+		int shipStage = StageOfRow(pRow);
+		if (shipStage > mCurrentStage && !mStopAdvancing)
+			EnterStage(shipStage);
 
 		for (int i = mChunks.Count - 1; i >= 0; i--) {
 			SpawnedChunk c = mChunks[i];
@@ -142,15 +146,14 @@ public class WorldSpawnManager : MonoBehaviour {
 					SpawnChunk(row, lane);
 	}
 
-	void EnterStage(int stage, float startX) {
-		// The first region is entered on the first spawn; later ones clear the region before them.
+	void EnterStage(int stage) {
 		if (mCurrentStage >= 0 && !GameState.Instance().RegionClearedShouldContinue()) {
 			mStopAdvancing = true;		// a portal return is starting
 			return;
 		}
 		mCurrentStage = stage;
 		player.AdvanceToStage(stage);
-		player.BeginStageMessage((startX - player.transform.position.x) / Mathf.Max(player.mDesiredVelocity.x, 1f));
+		player.BeginStageMessage(0f);
 	}
 
 	public void OverrideStage(int stage) {

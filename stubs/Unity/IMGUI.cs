@@ -88,13 +88,17 @@ namespace UnityEngine
         static readonly List<Pending> pending = new List<Pending>();
         const int MaxAge = 3;
         static string nextControlName, focusedControl = "";
+        // The last label drawn, and per label text how many text fields followed it in this pass.
+        static string lastLabel;
+        static int fieldNumber;
+        static readonly Dictionary<string, int> fieldsAfterLabel = new Dictionary<string, int>();
         static bool inFrame;
         static List<string> labels = new List<string>();
         static GUISkin skin_;
 
         /// <summary>True once the press queued by the last Press call was delivered to a control.</summary>
         public static bool LastPressConsumed;
-        /// <summary>Texts of the buttons, labels and boxes drawn in the last OnGUI pass.</summary>
+        /// <summary>Texts of the buttons, labels and boxes drawn in the last OnGUI pass, "[text]" of each text field and "[on]"/"[off]" of each toggle.</summary>
         public static List<string> LastFrameLabels = new List<string>();
 
         public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
@@ -112,7 +116,7 @@ namespace UnityEngine
             Engine.BeforeOnGUI += BeginFrame;
             Engine.AfterOnGUI += EndFrame;
             Engine.AfterReset += () => {
-                Reset(); Screen.Reset(); QualitySettings.Reset(); RenderSettings.Reset();
+                Reset(); QualitySettings.Reset(); RenderSettings.Reset();
                 RenderTexture.active = null; AudioListener.pause = false; AudioListener.volume = 1f;
             };
         }
@@ -146,6 +150,8 @@ namespace UnityEngine
             Event.current = MakeEvent(type);
             labels = new List<string>();
             nextControlName = null;
+            lastLabel = null;
+            fieldsAfterLabel.Clear();
         }
 
         /// <summary>Ends an OnGUI pass: publishes LastFrameLabels and drops inputs left unused for a few passes.</summary>
@@ -172,36 +178,81 @@ namespace UnityEngine
         }
 
         internal static void Note(string text) { if (!string.IsNullOrEmpty(text)) labels.Add(text); }
+        internal static void NoteLabel(string text) { Note(text); lastLabel = text?.Trim(); }
+
+        // A field without a control name is typed into by the label drawn before it: "LABEL" (the first
+        // field after that label text in the pass) or "LABEL#N" (the Nth, e.g. a vector's y or a second
+        // column's field). Labels may hold spaces, so the key and text that the host split at the first
+        // space are joined again and matched as "LABEL TEXT".
+        static Pending TakeByLabel()
+        {
+            if (!enabled || string.IsNullOrEmpty(lastLabel)) return null;
+            string numbered = lastLabel + "#" + fieldNumber;
+            for (int i = 0; i < pending.Count; i++) {
+                Pending p = pending[i];
+                if (p.kind != 'T') continue;
+                string joined = p.text.Length > 0 ? p.key + " " + p.text : p.key;
+                foreach (string id in fieldNumber == 1 ? new[] { lastLabel, numbered } : new[] { numbered }) {
+                    if (joined != id && !joined.StartsWith(id + " ")) continue;
+                    pending.RemoveAt(i); changed = true;
+                    return new Pending { kind = 'T', key = id, text = joined.Length > id.Length ? joined.Substring(id.Length + 1) : "" };
+                }
+            }
+            return null;
+        }
 
         internal static bool DoButton(string text)
         {
             Note(text);
-            if (Take('P', text, TakeName()) == null) return false;
+            // A button without text (an empty picker icon) is pressed by the label drawn before it.
+            if (Take('P', string.IsNullOrEmpty(text) ? lastLabel : text, TakeName()) == null) return false;
             LastPressConsumed = true;
             return true;
         }
 
-        internal static bool DoToggle(bool value, string text) { return DoButton(text) ? !value : value; }
+        internal static bool DoToggle(bool value, string text)
+        {
+            bool result = DoButton(text) ? !value : value;
+            labels.Add(result ? "[on]" : "[off]");
+            return result;
+        }
+
+        // Text typed for the field being drawn: by its control name, else by the label before it.
+        static Pending TakeTyped(string name)
+        {
+            if (lastLabel != null) {
+                fieldsAfterLabel.TryGetValue(lastLabel, out fieldNumber);
+                fieldsAfterLabel[lastLabel] = ++fieldNumber;
+            }
+            return Take('T', name, null) ?? TakeByLabel();
+        }
 
         internal static string DoTextField(string text)
         {
             string name = TakeName();
-            Pending p = Take('T', name, null) ?? Take('F', name, null);
-            return p != null ? p.text : text;
+            Pending p = TakeTyped(name) ?? Take('F', name, null);
+            string result = p != null ? p.text : text;
+            labels.Add("[" + result + "]");
+            return result;
         }
 
+        // A slider takes SetSlider's value, or a number typed for it as for a text field.
         internal static float DoSlider(float value)
         {
-            Pending p = Take('S', TakeName(), null);
-            return p != null ? p.value : value;
+            string name = TakeName();
+            Pending p = Take('S', name, null);
+            if (p != null) return p.value;
+            p = TakeTyped(name);
+            float typed;
+            return p != null && float.TryParse(p.text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out typed) ? typed : value;
         }
 
         public static bool Button(Rect position, string text) { return DoButton(text); }
         public static bool Button(Rect position, GUIContent content) { return DoButton(content.text); }
         public static bool Button(Rect position, string text, GUIStyle style) { return DoButton(text); }
         public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton(content.text); }
-        public static void Label(Rect position, string text) { Note(text); }
-        public static void Label(Rect position, string text, GUIStyle style) { Note(text); }
+        public static void Label(Rect position, string text) { NoteLabel(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { NoteLabel(text); }
         public static void Box(Rect position, string text) { Note(text); }
         public static void Box(Rect position, string text, GUIStyle style) { Note(text); }
         public static void DrawTexture(Rect position, Texture image) { }
@@ -244,7 +295,7 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.DoButton(text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.DoToggle(value, text); }
-        public static void Label(string text, params GUILayoutOption[] options) { GUI.Note(text); }
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.NoteLabel(text); }
         public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Note(text); }
         public static string TextField(string text, params GUILayoutOption[] options) { return GUI.DoTextField(text); }
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.DoSlider(value); }

@@ -11,6 +11,9 @@ public class Play : IDisposable
 {
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
+	// Extra environment settings for the launcher (e.g. WWW_URL_MAP, UNITY_DEVELOPMENT_BUILD).
+	public readonly System.Collections.Generic.Dictionary<string, string> Env = new System.Collections.Generic.Dictionary<string, string>();
+
 	public string Run(string commands, params string[] args)
 	{
 		string dll = Path.Combine(AppContext.BaseDirectory, "Launcher.dll");
@@ -20,6 +23,8 @@ public class Play : IDisposable
 			psi.ArgumentList.Add(a);
 		psi.Environment["UNITY_PERSISTENT_DATA_PATH"] = DataDir;
 		psi.Environment["HOME"] = DataDir;
+		foreach (var e in Env)
+			psi.Environment[e.Key] = e.Value;
 		using (Process p = Process.Start(psi))
 		{
 			p.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");

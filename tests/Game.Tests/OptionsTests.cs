@@ -1,0 +1,63 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class OptionsTests
+{
+	const string SignedOutToOptions = "frames 60; click loginCancelButton; frames 300; click modeList/4; frames 5; ";
+	const string SignInToOptions = "frames 60; input username alice; input password secret; click loginOkButton; frames 300; click modeList/4; frames 5; ";
+
+	// The "show" replies in order: each starts with the state line.
+	static string[] Shows(string output)
+	{
+		return Regex.Split(output, "(?m)^state: ");
+	}
+
+	[Fact]
+	public void VolumeRebindingAndDisplaySurviveARestart()
+	{
+		using (Play play = new Play())
+		{
+			// Rebinding Action: the next key pressed becomes the binding; Escape then frees the back button.
+			play.Run(SignedOutToOptions + "input musicVolume 0.3; click inputButtonList/0/btn_0; frames 2; key J; key Escape; frames 3; "
+				+ "click resolutionNext; click fullscreenCheck; click optionsBackBtn; frames 3");
+			string second = play.Run(SignedOutToOptions + "show");
+			Assert.Contains("musicVolume 0.30 | fxVolume 1.00", second);
+			Assert.Contains("| Jump | J | Select |", second);
+			Assert.Contains("[screen_Options] Sign In | Reset Progress | 1600x900 |", second);
+			Assert.Contains("fullscreenCheck on", second);
+		}
+	}
+
+	[Fact]
+	public void SignOutThenSignInChangesTheStatusLine()
+	{
+		using (Play play = new Play())
+		{
+			string[] shows = Shows(play.Run(SignInToOptions + "show; click LogInOutButton; frames 3; show; "
+				+ "click LogInOutButton; frames 2; input username alice; input password secret; click loginOkButton; frames 30; show"));
+			Assert.Contains("Signed in as alice.", shows[1]);
+			Assert.Contains("[screen_Options] Sign Out |", shows[1]);
+			Assert.Contains("Not Signed in.", shows[2]);
+			Assert.Contains("[screen_Options] Sign In |", shows[2]);
+			Assert.Contains("Signed in as alice.", shows[3]);
+			Assert.Contains("[screen_Options] Sign Out |", shows[3]);
+			Assert.DoesNotContain("[loginScreen]", shows[3]);
+		}
+	}
+
+	[Fact]
+	public void ResetProgressAsksFirstThenSetsTheLevelBackToOne()
+	{
+		using (Play play = new Play())
+		{
+			// L+U is the level cheat; Escape under the question must not leave the screen beneath it.
+			string[] shows = Shows(play.Run(SignedOutToOptions + "key L+U; input inputBox 7; click okButton; frames 2; click okButton; "
+				+ "click ResetButton; key Escape; frames 2; show; click okButton; frames 5; show"));
+			Assert.StartsWith("GS_LaunchScreen level: 7", shows[1]);
+			Assert.Contains("[genericDialog] Reset Progress |", shows[1]);
+			Assert.Contains("[screen_Options]", shows[1]);
+			Assert.StartsWith("GS_LaunchScreen level: 1", shows[2]);
+			Assert.StartsWith("GS_LaunchScreen level: 1", Shows(play.Run("frames 60; click loginCancelButton; frames 300; show"))[1]);
+		}
+	}
+}
