@@ -7,20 +7,23 @@ using UnityEngine;
 
 /// <summary>
 /// The host's part: builds the scene, then runs frames of 1/60 s from typed commands, one a line:
-/// frames N, key K[+K2] [N], click NAME, gui TEXT, input NAME TEXT, mouse X Y, show, quit.
+/// frames N, key K[+K2] [N], click NAME, gui TEXT, input NAME TEXT, mouse X Y, show, find NAME, quit.
 /// </summary>
 public static class Program
 {
 	public static int Main(string[] args)
 	{
-		Launcher launcher = new Launcher();
-		string line;
-		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+		Engine.RunMainThread(delegate
 		{
-			string reply = launcher.Run(line);
-			if (reply.Length > 0)
-				Console.WriteLine(reply);
-		}
+			Launcher launcher = new Launcher();
+			string line;
+			while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+			{
+				string reply = launcher.Run(line);
+				if (reply.Length > 0)
+					Console.WriteLine(reply);
+			}
+		});
 		return 0;
 	}
 }
@@ -101,6 +104,13 @@ public class Launcher
 			}
 			case "show":
 				return Show();
+			case "find":
+			{
+				// Every object whose name starts with NAME: its name, position and whether it is active.
+				string found = string.Join("\n", Engine.AllObjects.Where(g => g.name.StartsWith(arg)).Select(g => "found " + g.name + " "
+					+ g.transform.position.ToString("0.0") + (g.activeInHierarchy ? " active" : " inactive")));
+				return found.Length > 0 ? found : "no object named " + arg;
+			}
 			case "quit":
 				Application.Quit();
 				return "";

@@ -155,13 +155,14 @@ public partial class SceneBuilder
 		pages.AddComponent<UIGrid>();
 		GameObject abilityRow = Row("abilityRow", "name", "description");
 		Child<UISprite>(abilityRow, "icon");
-		Child<UISprite>(abilityRow, "overlay");
+		// The overlay marks an assigned ability (a chosen decal below); its label lets `show` see it.
+		Child<UILabel>(Child<UISprite>(abilityRow, "overlay").gameObject, "label").text = "EQUIPPED";
 		OnClick(abilityRow, s, "onClickAssignAbility");
 		ListOf(W(s, "abilitiesList", W(s, "abilitiesPage", pages)), abilityRow);
 
 		GameObject badgeRow = Row("badgeRow", "name");
 		Child<UITexture>(badgeRow, "icon");
-		Child<UISprite>(badgeRow, "overlay");
+		Child<UILabel>(Child<UISprite>(badgeRow, "overlay").gameObject, "label").text = "ON WING";
 		W(s, "badgesLeftScreen", pages);
 		W(s, "badgesRightScreen", pages);
 		s.badgesRightScreen.isRightWing = true;

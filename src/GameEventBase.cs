@@ -38,8 +38,8 @@ public class GameEventBase
 			case GameObjectType.MainCamera:
 				return Camera.main ? Camera.main.gameObject : null;
 			case GameObjectType.Player:
-				GameState gs = GameState.Instance();
-				return gs && gs.mPlayer ? gs.mPlayer.gameObject : null;
+				Player p = GameState.Instance().mPlayer;
+				return p ? p.gameObject : null;
 			case GameObjectType.NamedObject:
 				return GameObject.Find(link.optionalObjectName + contextID);
 		}

@@ -13,7 +13,6 @@ public class GameEventStateManager
 	GameEventsCollection mSharedEvents;
 	bool mSharedEventsLoaded;
 	int mLastContextID;
-	SpawnObjectScriptBase mHost;
 
 	public static void Init()
 	{
@@ -85,10 +84,6 @@ public class GameEventStateManager
 		{
 			contextID = ++mLastContextID;
 		}
-		if (!source)
-		{
-			source = Host();
-		}
 		source.StartCoroutine(ev.Execute(source, contextID));
 	}
 
@@ -106,14 +101,13 @@ public class GameEventStateManager
 				ExecuteEvent(info.GameEventName, obj);
 			}
 		}
+		// childSpawnables pairs with childrenSpawnInfos by index; a missing child's entry is null.
 		for (int i = 0; i < info.childrenSpawnInfos.Count; i++)
 		{
 			SpawnObjectChild child = info.childrenSpawnInfos[i];
-			SpawnObjectInfo link = child.childLink;
-			SpawnObjectScriptBase childObj = i < obj.childSpawnables.Count ? obj.childSpawnables[i] : null;
-			if (link != null && childObj)
+			if (obj.childSpawnables[i])
 			{
-				ExecuteEventsForSpawnObject(childObj, link, delay + child.eventDelay);
+				ExecuteEventsForSpawnObject(obj.childSpawnables[i], child.childLink, delay + child.eventDelay);
 			}
 		}
 	}
@@ -122,17 +116,5 @@ public class GameEventStateManager
 	{
 		yield return new WaitForSeconds(delay);
 		ExecuteEvent(path, obj);
-	}
-
-	// Runs events that have no source object.
-	SpawnObjectScriptBase Host()
-	{
-		if (!mHost)
-		{
-			GameObject go = new GameObject("GameEventHost");
-			go.hideFlags = HideFlags.HideAndDontSave;
-			mHost = go.AddComponent<SpawnObjectScriptBase>();
-		}
-		return mHost;
 	}
 }

@@ -740,12 +740,12 @@ public class GameState : MonoBehaviour {
 
 		for (int i = 0; i < argArray.Length; i++)
 		{
-			// A "reset" argument wipes PlayerPrefs and flags SaveGame to reset.
+			// A "reset" argument wipes PlayerPrefs and the save data already loaded from them.
 			if (argArray[i] == "reset")
 			{
 				Debug.LogWarning("Resetting playerprefs and settings!");
 				PlayerPrefs.DeleteAll();
-				SaveGame.needsReset = true;
+				SaveGame.ResetKeys();
 				PlayerPrefs.Save();
 			}
 

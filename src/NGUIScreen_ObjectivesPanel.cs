@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Linq;
 
 /// <summary>
 /// The three objective slots with their progress, the player level and XP, and the equipped
@@ -14,9 +15,11 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 	public UISprite[] abilityIcons = new UISprite[3];
 	public UILabel levelLabel;
 	public UILabel xpLabel;
+	public UILabel levelUpLabel;
 
 	void OnEnable()
 	{
+		levelUpLabel.text = string.Empty;
 		// Stats exist only once the game has finished loading.
 		if (GameState.Instance() && GameState.Instance().mStats != null) UpdateObjectives();
 	}
@@ -39,7 +42,10 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 			int xp = obj.mXPReward;
 			while (logic.CommitXPAndCheckLevelUp(stats, xp) || stats.mPendingLevelup) {
 				xp = 0;
+				// The definition of the level being left holds the items it unlocks.
+				PlayerLevelDefinition def = logic.GetObjectiveInfoForCurrentLevel(stats);
 				logic.DoLevelup(stats);
+				levelUpLabel.text = "LEVEL UP! Unlocked: " + string.Join(", ", def.mUnlocks.Where(u => u != ItemID.None).Select(u => logic.GetItemUnlock(u).mItemName));
 				UpdateLevel();
 				yield return new WaitForSeconds(0.5f);
 			}
@@ -47,16 +53,17 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 		}
 	}
 
-	// Gives the finished slots new objectives.
+	// Gives the finished slots new objectives. Their runs start with the next round.
 	public void DoSwapObjectives()
 	{
 		PlayerStats logic = GameState.Instance().mStatsLogic;
 		PlayerCurrentStats stats = GameState.Instance().mStats;
 		int[] current = logic.GetCurrentObjectives(stats);
+		bool[] fresh = new bool[current.Length];
 		for (int i = 0; i < current.Length; i++) {
-			if (logic.ObjectiveIsComplete(stats, current[i])) logic.AssignObjectiveForSlot(i, stats);
+			if (fresh[i] = logic.ObjectiveIsComplete(stats, current[i])) logic.AssignObjectiveForSlot(i, stats);
 		}
-		UpdateObjectives();
+		UpdateObjectives(fresh);
 	}
 
 	// The configure-ship button shows once an ability can be equipped.
@@ -80,7 +87,8 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 		}
 	}
 
-	void UpdateObjectives()
+	// A fresh slot's round objective shows no progress: the round just played is not its run.
+	void UpdateObjectives(bool[] fresh = null)
 	{
 		PlayerStats logic = GameState.Instance().mStatsLogic;
 		PlayerCurrentStats stats = GameState.Instance().mStats;
@@ -96,6 +104,7 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 			int progress;
 			bool completed;
 			logic.GetObjectiveProgress(stats, obj, current[i], i, out progress, out completed);
+			if (fresh != null && fresh[i] && !obj.mIsCounterValue) progress = 0;
 			objectiveLabels[i].text = PlayerStats.GetObjectiveDescription(obj);
 			progressLabels[i].text = completed ? "Complete" : progress.ToString("n0") + " / " + obj.mValue.ToString("n0");
 		}

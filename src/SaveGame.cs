@@ -68,6 +68,8 @@ public class SaveGame : MonoBehaviour
 		allSaveKeys.Add( new SaveKeySignature() { key="ApocalypseDailyHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );
 		allSaveKeys.Add( new SaveKeySignature() { key="LabyrinthHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );
 		allSaveKeys.Add( new SaveKeySignature() { key="LabyrinthDailyHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );
+		allSaveKeys.Add( new SaveKeySignature() { key="DailyScoreDataTime", type = SaveKeyType.String, defaultVal = string.Empty } );
+		allSaveKeys.Add( new SaveKeySignature() { key="DailyScoreDateCode", type = SaveKeyType.Long, defaultVal = (long)-1, updateType = SaveUpdateType.Greater } );
 
 		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Basic", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );
 		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Apocalypse", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );

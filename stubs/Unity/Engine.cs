@@ -5,6 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -47,12 +49,48 @@ namespace UnityEngine
         public static readonly List<Exception> Exceptions = new List<Exception>();
         public static IEnumerable<GameObject> AllObjects => gameObjects.Where(g => !g.destroyed).ToList();
 
+        /// <summary>
+        /// Runs the host's loop as the engine's main thread: a continuation that game code hands
+        /// to ContinueWith (which takes TaskScheduler.Current) runs on this thread at the start of
+        /// the next frame, so its results arrive in frame order rather than on a pool thread.
+        /// </summary>
+        public static void RunMainThread(Action body)
+        {
+            MainThread.thread = Thread.CurrentThread;
+            Task loop = new Task(body);
+            loop.RunSynchronously(MainThread);
+            loop.GetAwaiter().GetResult();
+        }
+
+        static readonly MainThreadScheduler MainThread = new MainThreadScheduler();
+
+        sealed class MainThreadScheduler : TaskScheduler
+        {
+            readonly Queue<Task> queue = new Queue<Task>();
+            public Thread thread;
+
+            protected override void QueueTask(Task task) { lock (queue) queue.Enqueue(task); }
+            protected override bool TryExecuteTaskInline(Task task, bool queued) => Thread.CurrentThread == thread && TryExecuteTask(task);
+            protected override IEnumerable<Task> GetScheduledTasks() { lock (queue) return queue.ToArray(); }
+
+            public void RunPending()
+            {
+                while (true)
+                {
+                    Task task;
+                    lock (queue) { if (queue.Count == 0) return; task = queue.Dequeue(); }
+                    TryExecuteTask(task);
+                }
+            }
+        }
+
         internal static void Register(GameObject g) => gameObjects.Add(g);
         internal static void Register(Component c) => components.Add(c);
 
         public static void Frame()
         {
             Time.Advance();
+            MainThread.RunPending();
             gameObjects.RemoveAll(g => g.destroyed);
             components.RemoveAll(c => c.destroyed);
             var mbs = components.OfType<MonoBehaviour>().ToArray();
