@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -31,11 +32,9 @@ public static class Program
 /// <summary>Runs the commands against one built scene. Tests drive the game through it too.</summary>
 public class Launcher
 {
-	public SceneBuilder Scene;
-
 	public Launcher()
 	{
-		Scene = SceneBuilder.Build();
+		SceneBuilder.Build();
 	}
 
 	public string Run(string line)
@@ -84,7 +83,7 @@ public class Launcher
 				if (field != null)
 					field.value = text;
 				else if (bar != null)
-					bar.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+					bar.value = Number(text);
 				else
 					GUI.Type(a[0], text);
 				Frames(1);
@@ -94,7 +93,7 @@ public class Launcher
 			{
 				// Moves the pointer to screen pixel (X, Y), origin bottom-left, then clicks the left button.
 				string[] m = arg.Split(' ');
-				Input.mousePosition = new Vector3(float.Parse(m[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(m[1], System.Globalization.CultureInfo.InvariantCulture), 0);
+				Input.mousePosition = new Vector3(Number(m[0]), Number(m[1]), 0);
 				Frames(1);
 				Input.SetMouseButton(0, true);
 				Frames(1);
@@ -117,6 +116,11 @@ public class Launcher
 			default:
 				return "unknown command: " + parts[0];
 		}
+	}
+
+	static float Number(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 
 	public void Frames(int n)
@@ -169,7 +173,7 @@ public class Launcher
 				List<string> texts = screen.GetComponentsInChildren<UILabel>()
 					.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.text).ToList();
 				// Sliders as "name value", check boxes as "name on|off".
-				texts.AddRange(screen.GetComponentsInChildren<UIProgressBar>().Select(b => b.name + " " + b.value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
+				texts.AddRange(screen.GetComponentsInChildren<UIProgressBar>().Select(b => b.name + " " + b.value.ToString("0.00", CultureInfo.InvariantCulture)));
 				texts.AddRange(screen.GetComponentsInChildren<UIToggle>().Select(t => t.name + (t.value ? " on" : " off")));
 				if (texts.Count > 0)
 					sb.Append("[").Append(screen.name).Append("] ").AppendLine(string.Join(" | ", texts));

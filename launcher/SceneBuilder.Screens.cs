@@ -27,7 +27,7 @@ public partial class SceneBuilder
 		NGUIScreen_GenericDialog dlg = NewScreen<NGUIScreen_GenericDialog>(nguiCamera, "genericDialog");
 		W(dlg, "title");
 		W(dlg, "msg");
-		dlg.inputBox = W(dlg, "inputBox").GetComponent<UIInput>();
+		W(dlg, "inputBox");
 		dlg.inputBox.label = Child<UILabel>(dlg.inputBox.gameObject, "label");
 		W(dlg, "inputPrompt");
 		GameObject grid = W(dlg, "buttonGrid");
@@ -48,7 +48,7 @@ public partial class SceneBuilder
 		mgr.ratingDialog = rate;
 
 		NGUIScreen_Login login = NewScreen<NGUIScreen_Login>(nguiCamera, "loginScreen");
-		login.usernameInput = W(login, "usernameInput", null, "username").GetComponent<UIInput>();
+		W(login, "usernameInput", null, "username");
 		login.usernameInput.label = Child<UILabel>(login.usernameInput.gameObject, "label");
 		W(login, "passwordInput", null, "password");
 		Btn(W(login, "okButton", null, "loginOkButton"), "OK");
@@ -298,8 +298,7 @@ public partial class SceneBuilder
 	{
 		GameObject go = Child(parent ?? c.gameObject, name ?? field);
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-		Type t = f.FieldType;
-		f.SetValue(c, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
+		f.SetValue(c, Part(go, f.FieldType));
 		return go;
 	}
 

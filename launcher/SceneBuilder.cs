@@ -15,11 +15,9 @@ public partial class SceneBuilder
 	public GameObject Prefabs;
 	public GameState Game;
 
-	public static SceneBuilder Build()
+	public static void Build()
 	{
-		SceneBuilder s = new SceneBuilder();
-		s.BuildScene();
-		return s;
+		new SceneBuilder().BuildScene();
 	}
 
 	void BuildScene()
@@ -219,6 +217,12 @@ public partial class SceneBuilder
 		return m;
 	}
 
+	// What a field of type t holds for the object go: go itself, its Transform, or a new component of type t.
+	static object Part(GameObject go, Type t)
+	{
+		return t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : go.AddComponent(t);
+	}
+
 	/// <summary>
 	/// Fills each empty inspector field of c (public, or [SerializeField], declared in the game's
 	/// classes) that a prefab would wire: a GameObject or Component field gets a child named after
@@ -238,12 +242,8 @@ public partial class SceneBuilder
 					continue;
 				Type ft = f.FieldType;
 				object value = null;
-				if (ft == typeof(GameObject))
-					value = Child(c.gameObject, f.Name);
-				else if (ft == typeof(Transform))
-					value = Child(c.gameObject, f.Name).transform;
-				else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
-					value = Child(c.gameObject, f.Name).AddComponent(ft);
+				if (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+					value = Part(Child(c.gameObject, f.Name), ft);
 				else if (ft == typeof(AudioClip))
 					value = Clip(f.Name);
 				else if (ft == typeof(Material))

@@ -13,16 +13,12 @@ public static class ControllerProfiles
 
 	public static string[] GetAllProfileHumanReadableNames()
 	{
-		string[] names = new string[allProfiles.Length];
-		for (int i = 0; i < allProfiles.Length; i++) names[i] = allProfiles[i].humanReadableName;
-		return names;
+		return System.Array.ConvertAll(allProfiles, p => p.humanReadableName);
 	}
 
 	public static string[] GetAllProfileIDs()
 	{
-		string[] ids = new string[allProfiles.Length];
-		for (int i = 0; i < allProfiles.Length; i++) ids[i] = allProfiles[i].id;
-		return ids;
+		return System.Array.ConvertAll(allProfiles, p => p.id);
 	}
 
 	// The profile with this id; the first one when the id is unknown.

@@ -14,10 +14,6 @@ public class GameEventBase
 	[XmlAttribute("eventID")]
 	public string eventID = "";
 
-	public GameEventBase()
-	{
-	}
-
 	public virtual IEnumerator Execute(SpawnObjectScriptBase source, int contextID)
 	{
 		yield break;

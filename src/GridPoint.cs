@@ -6,9 +6,6 @@ public class GridPoint {
 	public int row;
 	public int col;
 
-	public GridPoint() {
-	}
-
 	public GridPoint(int row, int col) {
 		this.row = row;
 		this.col = col;

@@ -166,22 +166,8 @@ public static class MovementManager
 		MoveObjectParameters p = inst.mMove;
 		Vector3 path = inst.mMoveEnd - inst.mMoveStart;
 		float length = path.magnitude;
-		float k;
-		if (p.moveType == MoveObjectType.Interpolate)
-		{
-			inst.mMoveTime += dt;
-			k = p.Interpolate_Time > 0f ? Mathf.Clamp01(inst.mMoveTime / p.Interpolate_Time) : 1f;
-		}
-		else
-		{
-			inst.mSpeed += p.Acceleration * dt;
-			if (p.Accelerate_MaxSpeed > 0f)
-			{
-				inst.mSpeed = Mathf.Min(inst.mSpeed, p.Accelerate_MaxSpeed);
-			}
-			inst.mTravelled += inst.mSpeed * dt;
-			k = length > 0f ? Mathf.Clamp01(inst.mTravelled / length) : 1f;
-		}
+		float k = Progress(p.moveType, p.Interpolate_Time, p.Acceleration, p.Accelerate_MaxSpeed, length, dt,
+			ref inst.mMoveTime, ref inst.mSpeed, ref inst.mTravelled);
 		Transform t = inst.mTransform;
 		Vector3 pos = Vector3.Lerp(inst.mMoveStart, inst.mMoveEnd, k);
 		if (p.faceMovementDirection && length > 0f)
@@ -198,28 +184,32 @@ public static class MovementManager
 	static void StepRotation(MovementInstance inst, float dt)
 	{
 		RotateObjectParameters p = inst.mRotate;
-		float k;
-		if (p.moveType == MoveObjectType.Interpolate)
-		{
-			inst.mRotTime += dt;
-			k = p.Interpolate_Time > 0f ? Mathf.Clamp01(inst.mRotTime / p.Interpolate_Time) : 1f;
-		}
-		else
-		{
-			// Acceleration and max speed are in degrees per second.
-			inst.mRotSpeed += p.Acceleration * dt;
-			if (p.Accelerate_MaxSpeed > 0f)
-			{
-				inst.mRotSpeed = Mathf.Min(inst.mRotSpeed, p.Accelerate_MaxSpeed);
-			}
-			inst.mRotTravelled += inst.mRotSpeed * dt;
-			float angle = Quaternion.Angle(inst.mRotStart, inst.mRotEnd);
-			k = angle > 0f ? Mathf.Clamp01(inst.mRotTravelled / angle) : 1f;
-		}
+		// Acceleration and max speed are in degrees per second.
+		float k = Progress(p.moveType, p.Interpolate_Time, p.Acceleration, p.Accelerate_MaxSpeed,
+			Quaternion.Angle(inst.mRotStart, inst.mRotEnd), dt, ref inst.mRotTime, ref inst.mRotSpeed, ref inst.mRotTravelled);
 		inst.mTransform.rotation = Quaternion.Slerp(inst.mRotStart, inst.mRotEnd, k);
 		if (k >= 1f)
 		{
 			inst.rotating = false;
 		}
+	}
+
+	// How far along (0..1) a move or rotation of the given distance is after dt more seconds:
+	// over a fixed time when interpolated, else at a speed that accelerates up to the max.
+	static float Progress(MoveObjectType type, float interpolateTime, float acceleration, float maxSpeed, float distance, float dt,
+		ref float time, ref float speed, ref float travelled)
+	{
+		if (type == MoveObjectType.Interpolate)
+		{
+			time += dt;
+			return interpolateTime > 0f ? Mathf.Clamp01(time / interpolateTime) : 1f;
+		}
+		speed += acceleration * dt;
+		if (maxSpeed > 0f)
+		{
+			speed = Mathf.Min(speed, maxSpeed);
+		}
+		travelled += speed * dt;
+		return distance > 0f ? Mathf.Clamp01(travelled / distance) : 1f;
 	}
 }

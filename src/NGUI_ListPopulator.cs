@@ -106,12 +106,7 @@ public class NGUI_ListPopulator : MonoBehaviour
 		if (lookup != null) {
 			foreach (ListItemLookup item in lookup) {
 				if (item.key != key || string.IsNullOrEmpty(item.childName)) continue;
-				Transform t = root;
-				foreach (string part in item.childName.Split('/')) {
-					t = t.Find(part);
-					if (!t) break;
-				}
-				return t;
+				return root.Find(item.childName);
 			}
 		}
 		return FindDeep(root, key);

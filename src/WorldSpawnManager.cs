@@ -40,7 +40,6 @@ public class WorldSpawnManager : MonoBehaviour {
 	int mNextChunkID;
 
 	public static void StaticInit() {
-		mChunkSubgridSubdivisions = (int)SpawnPatternUtils.mGridSubdivisions;
 		CalculatePowerupScale();
 	}
 
@@ -210,8 +209,6 @@ public class WorldSpawnManager : MonoBehaviour {
 				c.activeBuildings.mPool.Push(obj);
 			}
 		}
-		c.nextSpawnRow = mChunkSubgridSubdivisions;
-		c.spawned = true;
 	}
 
 	// Sequence-next first, then a frequency-weighted pick among the patterns allowed in the stage.
@@ -256,7 +253,6 @@ public class WorldSpawnManager : MonoBehaviour {
 			if (o)
 				RecycleBuildingIntoBucket(o, o.classIdx, true, false);
 		c.activeBuildings.mPool.Clear();
-		c.spawned = false;
 	}
 
 	BuildingPool GetPool(int classIdx) {

@@ -6,16 +6,8 @@ using System.Xml;
 
 public class XMLNode : Hashtable
 {
-    // path: names and list indices separated by '>', e.g. "resources>0>string".
-    public XMLNodeList GetNodeList(string path) => Walk(path) as XMLNodeList;
-
-    object Walk(string path)
-    {
-        object cur = this;
-        foreach (string part in path.Split('>'))
-            cur = cur is XMLNodeList list ? list[int.Parse(part)] : (cur as XMLNode)?[part];
-        return cur;
-    }
+    // The child elements named name.
+    public XMLNodeList GetNodeList(string name) => this[name] as XMLNodeList;
 }
 
 public class XMLNodeList : ArrayList
@@ -30,7 +22,6 @@ public class XMLParser
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(content);
         XMLNode root = new XMLNode();
-        root["_text"] = "";
         Add(root, doc.DocumentElement);
         return root;
     }

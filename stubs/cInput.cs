@@ -86,7 +86,7 @@ public static class cInput
         return (k[0] != KeyCode.None && test(k[0])) || (k[1] != KeyCode.None && test(k[1]));
     }
 
-    static KeyCode Parse(string name) => string.IsNullOrEmpty(name) ? KeyCode.None : (KeyCode)Enum.Parse(typeof(KeyCode), name);
+    static KeyCode Parse(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name);
 
     static void Scan()
     {

@@ -1,59 +1,29 @@
 // Stand-in for NGUI (Tasharen Entertainment's UI toolkit for Unity): events, input and the interactive widgets.
 // Values are held and events fire as NGUI fires them; the host drives clicks through UICamera.Click.
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
-[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
-    public MonoBehaviour target;
-    public string methodName;
-    public bool oneShot;
-    [NonSerialized] Callback mCallback;
+    readonly Callback mCallback;
 
     public EventDelegate(Callback call) { mCallback = call; }
-    public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
-
-    public void Execute()
-    {
-        if (mCallback != null) mCallback();
-        else if (target != null && !string.IsNullOrEmpty(methodName))
-            target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(target, null);
-    }
-
-    bool Matches(Callback call) => mCallback != null && mCallback.Equals(call);
 
     public static void Execute(List<EventDelegate> list)
     {
-        if (list == null) return;
-        foreach (EventDelegate d in list.ToArray())
-        {
-            d.Execute();
-            if (d.oneShot) list.Remove(d);
-        }
+        foreach (EventDelegate d in list.ToArray()) d.mCallback();
     }
 
     // Adds the callback unless it is already in the list (as NGUI does).
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback) => Add(list, callback, false);
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
     {
-        foreach (EventDelegate d in list) if (d.Matches(callback)) return d;
-        EventDelegate ed = new EventDelegate(callback) { oneShot = oneShot };
+        foreach (EventDelegate d in list) if (d.mCallback.Equals(callback)) return d;
+        EventDelegate ed = new EventDelegate(callback);
         list.Add(ed);
         return ed;
     }
-
-    public static void Set(List<EventDelegate> list, Callback callback)
-    {
-        list.Clear();
-        list.Add(new EventDelegate(callback));
-    }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback) => list.RemoveAll(d => d.Matches(callback)) > 0;
 }
 
 public class UIEventListener : MonoBehaviour
@@ -61,14 +31,11 @@ public class UIEventListener : MonoBehaviour
     public delegate void VoidDelegate(GameObject go);
     public delegate void BoolDelegate(GameObject go, bool state);
 
-    public VoidDelegate onClick, onSubmit;
-    public BoolDelegate onPress, onSelect, onHover;
+    public VoidDelegate onClick;
+    public BoolDelegate onPress;
 
     void OnClick() { onClick?.Invoke(gameObject); }
-    void OnSubmit() { onSubmit?.Invoke(gameObject); }
     void OnPress(bool pressed) { onPress?.Invoke(gameObject, pressed); }
-    void OnSelect(bool selected) { onSelect?.Invoke(gameObject, selected); }
-    void OnHover(bool isOver) { onHover?.Invoke(gameObject, isOver); }
 
     // Returns the listener on go, adding one if there is none.
     public static UIEventListener Get(GameObject go)
@@ -84,7 +51,6 @@ public class UICamera : MonoBehaviour
     public enum ControlScheme { Mouse, Touch, Controller }
 
     public static ControlScheme currentScheme = ControlScheme.Mouse;
-    public static GameObject hoveredObject;
     // Not in stock NGUI: the game sets it while the splash shows. It would block the controller's
     // navigation, which the stand-in doesn't have, so it is only held: the sign-in dialog opens
     // during the splash and takes clicks.
@@ -118,27 +84,16 @@ public class UICamera : MonoBehaviour
 
     // Host helper, not NGUI's API: a mouse click on go (press, select, release, click), as NGUI would
     // deliver it. Ignored while go is inactive or its collider is disabled.
-    // UIButton, UIToggle and UIEventListener react to the messages. Returns whether it was delivered.
-    public static bool Click(GameObject go)
+    // UIButton, UIToggle and UIEventListener react to the messages.
+    public static void Click(GameObject go)
     {
-        if (go == null || !go.activeInHierarchy) return false;
+        if (!go.activeInHierarchy) return;
         Collider col = go.GetComponent<Collider>();
-        if (col != null && !col.enabled) return false;
-        hoveredObject = go;
+        if (col != null && !col.enabled) return;
         Notify(go, "OnPress", true);
         selectedObject = go;
         Notify(go, "OnPress", false);
         Notify(go, "OnClick", null);
-        return true;
-    }
-
-    // Host helper, not NGUI's API: submits go's UIInput (Enter) and sends it OnSubmit.
-    public static void Submit(GameObject go)
-    {
-        if (go == null || !go.activeInHierarchy) return;
-        UIInput input = go.GetComponent<UIInput>();
-        if (input != null) input.Submit();
-        Notify(go, "OnSubmit", null);
     }
 }
 
@@ -146,28 +101,12 @@ public class UIButton : MonoBehaviour
 {
     public static UIButton current;
     public List<EventDelegate> onClick = new List<EventDelegate>();
-    public Color defaultColor = Color.white;
 
-    // Enabled and, when it has a collider, with the collider on.
-    public bool isEnabled
-    {
-        get
-        {
-            if (!enabled) return false;
-            Collider col = GetComponent<Collider>();
-            return col == null || col.enabled;
-        }
-        set
-        {
-            Collider col = GetComponent<Collider>();
-            if (col != null) col.enabled = value;
-            else enabled = value;
-        }
-    }
-
+    // Only while enabled and, when it has a collider, with the collider on.
     void OnClick()
     {
-        if (current != null || !isEnabled) return;
+        Collider col = GetComponent<Collider>();
+        if (current != null || !enabled || (col != null && !col.enabled)) return;
         current = this;
         try { EventDelegate.Execute(onClick); } finally { current = null; }
     }
@@ -175,23 +114,7 @@ public class UIButton : MonoBehaviour
 
 public class UIToggle : MonoBehaviour
 {
-    public static UIToggle current;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
-    bool mValue;
-
-    // Setting a new value fires onChange with current set to this toggle.
-    public bool value
-    {
-        get => mValue;
-        set
-        {
-            if (mValue == value) return;
-            mValue = value;
-            UIToggle prev = current;
-            current = this;
-            try { EventDelegate.Execute(onChange); } finally { current = prev; }
-        }
-    }
+    public bool value;
 
     void OnClick() { if (enabled) value = !value; }
 }
@@ -224,13 +147,10 @@ public class UISlider : UIProgressBar
 
 public class UIInput : MonoBehaviour
 {
-    public static UIInput current;
     public UILabel label;
-    public List<EventDelegate> onSubmit = new List<EventDelegate>();
-    public List<EventDelegate> onChange = new List<EventDelegate>();
     string mValue = "";
 
-    // Setting a new value updates the label and fires onChange with current set.
+    // Setting a new value shows it in the label.
     public string value
     {
         get => mValue;
@@ -240,23 +160,6 @@ public class UIInput : MonoBehaviour
             if (mValue == value) return;
             mValue = value;
             if (label != null) label.text = value;
-            UIInput prev = current;
-            current = this;
-            try { EventDelegate.Execute(onChange); } finally { current = prev; }
         }
-    }
-
-    public bool isSelected
-    {
-        get => UICamera.selectedObject == gameObject;
-        set { if (value) UICamera.selectedObject = gameObject; else if (isSelected) UICamera.selectedObject = null; }
-    }
-
-    // Fires onSubmit with current set (what Enter does in NGUI).
-    public void Submit()
-    {
-        UIInput prev = current;
-        current = this;
-        try { EventDelegate.Execute(onSubmit); } finally { current = prev; }
     }
 }

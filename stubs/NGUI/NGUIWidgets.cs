@@ -1,13 +1,10 @@
 // Stand-in for NGUI (Tasharen Entertainment's UI toolkit for Unity): widgets, panels, grids and helpers.
 // Widgets only hold their values; nothing is drawn.
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
     public Color color = Color.white;
-    public int width = 100, height = 100, depth;
-    public float alpha { get => color.a; set { Color c = color; c.a = value; color = c; } }
 }
 
 public class UILabel : UIWidget
@@ -33,18 +30,14 @@ public class UIKeyNavigation : MonoBehaviour
 
 public class UIPanel : MonoBehaviour
 {
-    public float alpha = 1f;
-    public int depth;
-    public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f); // centre x, y, size x, y
-    public Vector2 clipOffset;
-    public Vector2 clipSoftness;
+    static readonly Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f); // centre x, y, size x, y
+    public Vector2 clipOffset; // moved by SpringPanel
 
     // Offset that moves the rectangle [min, max] (panel space) inside the clip region.
-    // The third argument is not in stock NGUI; here it shrinks the region by the soft border.
+    // The third argument is not in stock NGUI; without a soft border here it changes nothing.
     public Vector3 CalculateConstrainOffset(Vector2 min, Vector2 max, bool softBorderPadding)
     {
         Vector2 half = new Vector2(baseClipRegion.z, baseClipRegion.w) * 0.5f;
-        if (softBorderPadding) half -= clipSoftness;
         Vector2 c = new Vector2(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y);
         return new Vector3(Fit(min.x, max.x, c.x - half.x, c.x + half.x), Fit(min.y, max.y, c.y - half.y, c.y + half.y), 0f);
     }
@@ -60,41 +53,19 @@ public class UIPanel : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour
 {
-    public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+    public enum Movement { Horizontal, Vertical }
     public Movement movement = Movement.Horizontal;
-    Vector3 mStartPos;
-
-    public UIPanel panel => GetComponent<UIPanel>();
-
-    void Awake() { mStartPos = transform.localPosition; }
-
-    // Scrolls back to where the view started.
-    public void ResetPosition()
-    {
-        Vector3 d = transform.localPosition - mStartPos;
-        transform.localPosition = mStartPos;
-        UIPanel p = panel;
-        if (p != null) p.clipOffset += new Vector2(d.x, d.y);
-    }
 }
 
 // NGUI springs the panel over several frames; the stand-in moves it at once.
-public class SpringPanel : MonoBehaviour
+public static class SpringPanel
 {
-    public Vector3 target;
-    public float strength = 10f;
-
-    public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
+    public static void Begin(GameObject go, Vector3 pos, float strength)
     {
-        SpringPanel sp = go.GetComponent<SpringPanel>();
-        if (sp == null) sp = go.AddComponent<SpringPanel>();
-        sp.target = pos;
-        sp.strength = strength;
         Vector3 d = pos - go.transform.localPosition;
         go.transform.localPosition = pos;
         UIPanel p = go.GetComponent<UIPanel>();
         if (p != null) p.clipOffset -= new Vector2(d.x, d.y);
-        return sp;
     }
 }
 
@@ -102,51 +73,24 @@ public class UIGrid : MonoBehaviour
 {
     public enum Arrangement { Horizontal, Vertical }
     public Arrangement arrangement = Arrangement.Horizontal;
-    public float cellWidth = 200f, cellHeight = 200f;
-    public int maxPerLine;
-    public bool hideInactive;
+    const float CellWidth = 200f, CellHeight = 200f;
 
-    // Lays the children out in cells, in child order.
+    // Lays the children out in one line of cells, in child order.
     public void Reposition()
     {
         int i = 0;
         foreach (Transform t in transform)
         {
-            if (hideInactive && !t.gameObject.activeSelf) continue;
-            int line = maxPerLine > 0 ? i / maxPerLine : 0;
-            int cell = maxPerLine > 0 ? i % maxPerLine : i;
             bool h = arrangement == Arrangement.Horizontal;
-            t.localPosition = new Vector3((h ? cell : line) * cellWidth, -(h ? line : cell) * cellHeight, t.localPosition.z);
+            t.localPosition = new Vector3((h ? i : 0) * CellWidth, -(h ? 0 : i) * CellHeight, t.localPosition.z);
             i++;
         }
     }
 }
 
-// Base of NGUI's tweens. The stand-in has no time-based animation: Play applies the end value at once.
+// Base of NGUI's tweens; the stand-in has none that run.
 public class UITweener : MonoBehaviour
 {
-    public float duration = 1f, delay;
-    public float tweenFactor;
-    public List<EventDelegate> onFinished = new List<EventDelegate>();
-
-    public void PlayForward() => Play(true);
-    public void PlayReverse() => Play(false);
-
-    public void Play(bool forward)
-    {
-        enabled = true;
-        tweenFactor = forward ? 1f : 0f;
-        OnUpdate(tweenFactor, true);
-        EventDelegate.Execute(onFinished);
-    }
-
-    public void ResetToBeginning()
-    {
-        tweenFactor = 0f;
-        OnUpdate(0f, false);
-    }
-
-    protected virtual void OnUpdate(float factor, bool isFinished) { }
 }
 
 public static class NGUITools
@@ -163,14 +107,13 @@ public static class NGUITools
         go.layer = parent.layer;
         return go;
     }
-
-    public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
-    public static bool GetActive(GameObject go) => go != null && go.activeInHierarchy;
 }
 
 public static class NGUIMath
 {
-    // Bounds of the widgets under content (width x height, centred on each widget), in relativeTo's space.
+    const float WidgetSize = 100f;
+
+    // Bounds of the widgets under content (each WidgetSize square, centred on the widget), in relativeTo's space.
     public static Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content)
     {
         UIWidget[] ws = content.gameObject.GetComponentsInChildren<UIWidget>();
@@ -179,7 +122,7 @@ public static class NGUIMath
         foreach (UIWidget w in ws)
             for (int i = 0; i < 4; i++)
             {
-                Vector3 corner = new Vector3(((i & 1) == 0 ? -0.5f : 0.5f) * w.width, ((i & 2) == 0 ? -0.5f : 0.5f) * w.height, 0f);
+                Vector3 corner = new Vector3(((i & 1) == 0 ? -0.5f : 0.5f) * WidgetSize, ((i & 2) == 0 ? -0.5f : 0.5f) * WidgetSize, 0f);
                 Vector3 p = relativeTo.InverseTransformPoint(w.transform.TransformPoint(corner));
                 if (first) { b = new Bounds(p, Vector3.zero); first = false; }
                 else b.Encapsulate(p);

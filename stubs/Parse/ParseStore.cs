@@ -53,7 +53,6 @@ namespace Parse
 					cachePath = path;
 					cacheStamp = stamp;
 				}
-				bool done = false;
 				try
 				{
 					T result = f(cache);
@@ -62,12 +61,12 @@ namespace Parse
 						Save(cache, path);
 						cacheStamp = File.GetLastWriteTimeUtc(path);
 					}
-					done = true;
 					return result;
 				}
-				finally
+				catch
 				{
-					if (!done) cache = null; // drop half-made changes
+					cache = null; // drop half-made changes
+					throw;
 				}
 			}
 		}

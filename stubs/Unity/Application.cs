@@ -6,11 +6,6 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        /// <summary>Receives every Debug message (Unity API; tests may listen).</summary>
-        public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
-
         public static string persistentDataPath
         {
             get
@@ -30,25 +25,14 @@ namespace UnityEngine
         public static bool isWebPlayer => false;
         public static string absoluteURL => "";
         public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
-        public static string loadedLevelName { get; private set; } = "";
-        /// <summary>Host API: the last URL passed to OpenURL.</summary>
-        public static string LastOpenedURL { get; private set; }
 
-        public static void OpenURL(string url)
-        {
-            LastOpenedURL = url;
-            Debug.Log("OpenURL: " + url);
-        }
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
         public static void Quit() => Engine.Quit();
-        public static void CaptureScreenshot(string path) => CaptureScreenshot(path, 1);
         public static void CaptureScreenshot(string path, int superSize)
         {
             var t = new Texture2D(1, 1);
             File.WriteAllBytes(path, t.EncodeToPNG());
         }
         public static void LoadLevelAdditive(string name) => Debug.Log("LoadLevelAdditive: " + name + " (no scenes in this build)");
-
-        internal static void Reset() { LastOpenedURL = null; runInBackground = false; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity engine): the player loop, coroutines and yield instructions.
-// `Engine` itself is not a Unity API: it is the host's handle on the stand-in (run a frame, reset, quit).
+// `Engine` itself is not a Unity API: it is the host's handle on the stand-in (run a frame, quit).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal string method;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
@@ -30,7 +29,7 @@ namespace UnityEngine
         internal bool stepInEndOfFrame, done, stopped;
     }
 
-    /// <summary>Host API (not part of Unity): drives frames and resets the stand-in.</summary>
+    /// <summary>Host API (not part of Unity): drives frames.</summary>
     public static class Engine
     {
         public const float FrameTime = 1f / 60f;
@@ -42,11 +41,7 @@ namespace UnityEngine
 
         /// <summary>Called around each frame's OnGUI pass (the IMGUI stand-in hooks in here).</summary>
         public static Action BeforeOnGUI, AfterOnGUI;
-        /// <summary>Called at the end of Reset, for other stand-ins to clear their static state.</summary>
-        public static event Action AfterReset;
         public static bool QuitRequested { get; private set; }
-        /// <summary>Exceptions thrown by game code inside messages and coroutines (also logged, as Unity does).</summary>
-        public static readonly List<Exception> Exceptions = new List<Exception>();
         public static IEnumerable<GameObject> AllObjects => gameObjects.Where(g => !g.destroyed).ToList();
 
         /// <summary>
@@ -113,18 +108,6 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Destroys everything at once and clears all engine state.</summary>
-        public static void Reset()
-        {
-            foreach (var g in gameObjects.ToArray()) if (!g.destroyed && g.transform.parent == null) g.DestroyNow();
-            foreach (var c in components) c.destroyed = true;
-            gameObjects.Clear(); components.Clear(); coroutines.Clear(); pendingDestroys.Clear();
-            Exceptions.Clear();
-            Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Application.Reset(); Random.Reset(); Physics.Reset();
-            QuitRequested = false;
-            AfterReset?.Invoke();
-        }
-
         public static void Quit()
         {
             if (QuitRequested) return;
@@ -132,13 +115,6 @@ namespace UnityEngine
             foreach (var mb in components.OfType<MonoBehaviour>().ToArray())
                 if (!mb.destroyed && mb.gameObject.activeInHierarchy) Message(mb, "OnApplicationQuit");
             PlayerPrefs.Save();
-        }
-
-        /// <summary>Sends OnApplicationFocus(focused) to the active behaviours.</summary>
-        public static void SetFocus(bool focused)
-        {
-            foreach (var mb in components.OfType<MonoBehaviour>().ToArray())
-                if (mb.live && !mb.destroyed) Message(mb, "OnApplicationFocus", focused);
         }
 
         // ---- messages ----
@@ -158,29 +134,22 @@ namespace UnityEngine
             return methodCache[(type, name, withArg)] = m;
         }
 
-        internal static object Message(object target, string name, object arg = null)
+        internal static object Message(object target, string name)
         {
-            MethodInfo m = FindMessage(target.GetType(), name, arg != null);
-            if (m == null) return null;
-            return Call(target, m, m.GetParameters().Length == 1 ? new[] { arg } : null);
+            MethodInfo m = FindMessage(target.GetType(), name, false);
+            return m == null ? null : Call(target, m, null);
         }
 
         internal static object Call(object target, MethodInfo m, object[] args)
         {
             try { return m.Invoke(target, args); }
-            catch (TargetInvocationException e) { Report(e.InnerException ?? e); return null; }
-        }
-
-        static void Report(Exception e)
-        {
-            Exceptions.Add(e);
-            Debug.LogException(e);
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
         }
 
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
         {
-            var c = new Coroutine { owner = owner, method = method, root = routine };
+            var c = new Coroutine { owner = owner, method = method };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
@@ -200,7 +169,7 @@ namespace UnityEngine
                 IEnumerator top = c.stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }
-                catch (Exception e) { Report(e); c.done = true; return; }
+                catch (Exception e) { Debug.LogException(e); c.done = true; return; }
                 if (c.stopped) return;
                 if (!moved)
                 {
@@ -266,11 +235,9 @@ namespace UnityEngine
         static long frames;
         static double scaledTime;
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = 0.02f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)scaledTime;
-        public static float unscaledTime => frames * Engine.FrameTime;
         public static float realtimeSinceStartup => frames * Engine.FrameTime;
         public static float timeSinceLevelLoad => (float)scaledTime;
         public static int frameCount => (int)frames;
@@ -282,6 +249,5 @@ namespace UnityEngine
             deltaTime = Engine.FrameTime * timeScale;
             scaledTime += deltaTime;
         }
-        internal static void Reset() { frames = 0; scaledTime = 0; timeScale = 1f; deltaTime = unscaledDeltaTime = 0f; }
     }
 }

@@ -6,52 +6,26 @@ namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12 }
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public class Event
     {
         static Event current_;
-        public static Event current { get { return current_ ?? (current_ = GUI.MakeEvent(EventType.Repaint)); } set { current_ = value; } }
+        public static Event current { get { return current_ ?? (current_ = GUI.MakeEvent()); } set { current_ = value; } }
         public EventType type = EventType.Repaint;
         public Vector2 mousePosition;
-        public int button;
-        public KeyCode keyCode;
-        public char character;
-        public bool shift, control, alt;
-        public void Use() { type = EventType.Used; }
     }
 
     public class GUIContent
     {
         public string text = "";
-        public Texture image;
-        public string tooltip = "";
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-    }
-
-    public class GUIStyleState
-    {
-        public Color textColor = Color.black;
-        public Texture2D background;
+        public GUIContent(Texture image) { }
     }
 
     public class GUIStyle
     {
         public static GUIStyle none { get { return new GUIStyle(); } }
         public string name = "";
-        public GUIStyleState normal = new GUIStyleState();
-        public int fontSize;
-        public TextAnchor alignment;
-        public bool wordWrap, richText;
-        public GUIStyle() { }
-        public GUIStyle(GUIStyle other)
-        {
-            name = other.name; fontSize = other.fontSize; alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText;
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-        }
         // Unity looks a string style up in the current skin.
         public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
     }
@@ -83,11 +57,11 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         // Inputs queued by the host: 'P' press (by label or control name), 'T' typed text (by
-        // control name), 'F' typed text for the focused control, 'S' slider value (by control name).
-        class Pending { public char kind; public string key, text; public float value; public int age; }
+        // control name or by the label before the field).
+        class Pending { public char kind; public string key, text; public int age; }
         static readonly List<Pending> pending = new List<Pending>();
         const int MaxAge = 3;
-        static string nextControlName, focusedControl = "";
+        static string nextControlName;
         // The last label drawn, and per label text how many text fields followed it in this pass.
         static string lastLabel;
         static int fieldNumber;
@@ -101,10 +75,9 @@ namespace UnityEngine
         /// <summary>Texts of the buttons, labels and boxes drawn in the last OnGUI pass, "[text]" of each text field and "[on]"/"[off]" of each toggle.</summary>
         public static List<string> LastFrameLabels = new List<string>();
 
-        public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
-        public static bool enabled = true, changed;
+        public static Color color = Color.white, contentColor = Color.white;
+        public static bool enabled = true;
         public static int depth;
-        public static string tooltip = "";
         public static Matrix4x4 matrix = Matrix4x4.identity;
         public static GUISkin skin { get { return skin_ ?? (skin_ = ScriptableObject.CreateInstance<GUISkin>()); } set { skin_ = value; } }
 
@@ -115,39 +88,24 @@ namespace UnityEngine
         {
             Engine.BeforeOnGUI += BeginFrame;
             Engine.AfterOnGUI += EndFrame;
-            Engine.AfterReset += () => {
-                Reset(); QualitySettings.Reset(); RenderSettings.Reset();
-                RenderTexture.active = null; AudioListener.pause = false; AudioListener.volume = 1f;
-            };
         }
 #pragma warning restore CA2255
 
-        static void Reset()
-        {
-            pending.Clear(); labels = new List<string>(); LastFrameLabels = new List<string>();
-            nextControlName = null; focusedControl = ""; inFrame = false; LastPressConsumed = false;
-            color = backgroundColor = contentColor = Color.white; enabled = true; changed = false;
-            depth = 0; tooltip = ""; matrix = Matrix4x4.identity; skin_ = null; Event.current = null;
-        }
-
         public static void Press(string label) { LastPressConsumed = false; pending.Add(new Pending { kind = 'P', key = label }); }
         public static void Type(string controlName, string text) { pending.Add(new Pending { kind = 'T', key = controlName, text = text }); }
-        public static void TypeFocused(string text) { pending.Add(new Pending { kind = 'F', text = text }); }
-        public static void SetSlider(string controlName, float value) { pending.Add(new Pending { kind = 'S', key = controlName, value = value }); }
 
-        internal static Event MakeEvent(EventType type)
+        internal static Event MakeEvent()
         {
             Vector3 m = Input.mousePosition;
-            return new Event { type = type, mousePosition = new Vector2(m.x, Screen.height - m.y) };
+            return new Event { mousePosition = new Vector2(m.x, Screen.height - m.y) };
         }
 
         /// <summary>Starts an OnGUI pass: sets Event.current. Repeated calls before EndFrame are ignored.</summary>
-        public static void BeginFrame() { BeginFrame(EventType.Repaint); }
-        public static void BeginFrame(EventType type)
+        public static void BeginFrame()
         {
             if (inFrame) return;
             inFrame = true;
-            Event.current = MakeEvent(type);
+            Event.current = MakeEvent();
             labels = new List<string>();
             nextControlName = null;
             lastLabel = null;
@@ -171,8 +129,8 @@ namespace UnityEngine
             if (!enabled) return null;
             for (int i = 0; i < pending.Count; i++) {
                 Pending p = pending[i];
-                bool hit = p.kind == kind && (kind == 'F' ? a != null && a == focusedControl : (a != null && p.key == a) || (b != null && p.key == b));
-                if (hit) { pending.RemoveAt(i); changed = true; return p; }
+                bool hit = p.kind == kind && ((a != null && p.key == a) || (b != null && p.key == b));
+                if (hit) { pending.RemoveAt(i); return p; }
             }
             return null;
         }
@@ -194,7 +152,7 @@ namespace UnityEngine
                 string joined = p.text.Length > 0 ? p.key + " " + p.text : p.key;
                 foreach (string id in fieldNumber == 1 ? new[] { lastLabel, numbered } : new[] { numbered }) {
                     if (joined != id && !joined.StartsWith(id + " ")) continue;
-                    pending.RemoveAt(i); changed = true;
+                    pending.RemoveAt(i);
                     return new Pending { kind = 'T', key = id, text = joined.Length > id.Length ? joined.Substring(id.Length + 1) : "" };
                 }
             }
@@ -229,26 +187,21 @@ namespace UnityEngine
 
         internal static string DoTextField(string text)
         {
-            string name = TakeName();
-            Pending p = TakeTyped(name) ?? Take('F', name, null);
+            Pending p = TakeTyped(TakeName());
             string result = p != null ? p.text : text;
             labels.Add("[" + result + "]");
             return result;
         }
 
-        // A slider takes SetSlider's value, or a number typed for it as for a text field.
+        // A slider takes a number typed for it as for a text field.
         internal static float DoSlider(float value)
         {
-            string name = TakeName();
-            Pending p = Take('S', name, null);
-            if (p != null) return p.value;
-            p = TakeTyped(name);
+            Pending p = TakeTyped(TakeName());
             float typed;
             return p != null && float.TryParse(p.text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out typed) ? typed : value;
         }
 
         public static bool Button(Rect position, string text) { return DoButton(text); }
-        public static bool Button(Rect position, GUIContent content) { return DoButton(content.text); }
         public static bool Button(Rect position, string text, GUIStyle style) { return DoButton(text); }
         public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton(content.text); }
         public static void Label(Rect position, string text) { NoteLabel(text); }
@@ -261,15 +214,13 @@ namespace UnityEngine
         // Windows are drawn in place so that their controls are reachable in the same pass.
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func(id); return clientRect; }
-        public static void DragWindow() { }
         public static void BringWindowToFront(int windowID) { }
         public static void FocusWindow(int windowID) { }
         public static void BeginGroup(Rect position) { }
         public static void EndGroup() { }
 
         public static void SetNextControlName(string name) { nextControlName = name; }
-        public static void FocusControl(string name) { focusedControl = name ?? ""; }
-        public static string GetNameOfFocusedControl() { return focusedControl; }
+        public static void FocusControl(string name) { }
     }
 
     public class GUILayout

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine (Unity engine): Input (keys and mouse fed by the host) and KeyCode.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,7 +10,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> tapped = new HashSet<KeyCode>(), upNext = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
-        public static string inputString { get; set; } = "";
 
         /// <summary>Host API: press or release a key before the next Engine.Frame().</summary>
         public static void SetKey(KeyCode k, bool isDown)
@@ -32,48 +30,14 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => held.Contains(k) || tapped.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool GetKeyUp(KeyCode k) => up.Contains(k);
-        public static bool GetKey(string name) => GetKey(ParseKey(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
-        public static bool anyKey => held.Count > 0 || tapped.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
-
-        // Unity's key names: "a", "left shift", "up", "[1]", "escape", "mouse 0" ...
-        static KeyCode ParseKey(string name)
-        {
-            string n = name.Trim().ToLowerInvariant();
-            switch (n)
-            {
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "enter": return KeyCode.KeypadEnter;
-            }
-            if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-            if (Enum.TryParse(n.Replace(" ", ""), true, out KeyCode k)) return k;
-            throw new ArgumentException($"Input Key named: {name} is unknown");
-        }
 
         internal static void EndFrame()
         {
             down.Clear(); up.Clear(); tapped.Clear();
             up.UnionWith(upNext); upNext.Clear();
-            inputString = "";
-        }
-        internal static void Reset()
-        {
-            held.Clear(); EndFrame(); up.Clear();
-            mousePosition = Vector3.zero;
         }
     }
 

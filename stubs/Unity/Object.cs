@@ -16,7 +16,6 @@ namespace UnityEngine
         public virtual string name { get => objName; set => objName = value; }
         public HideFlags hideFlags;
 
-        public int GetInstanceID() => instanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
 
         static bool IsNull(Object o) => (object)o == null || o.destroyed;
@@ -31,9 +30,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) => Clone(original, null, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, position, rotation, parent);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, null, null, parent);
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, position, rotation, null);
@@ -149,7 +145,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-        public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void DestroyNow() { destroyed = true; }
 

@@ -11,11 +11,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody
-        {
-            get { for (Transform t = transform; t != null; t = t.parent) if (t.GetComponent<Rigidbody>() is Rigidbody r) return r; return null; }
-        }
-        public Bounds bounds => WorldBox();
 
         // The box of a local-space box (center, size) through the transform (rotation makes it grow to the enclosing AABB).
         internal Bounds BoxThrough(Vector3 center, Vector3 size)
@@ -38,36 +33,22 @@ namespace UnityEngine
         internal override Bounds WorldBox() => BoxThrough(center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-        internal override Bounds WorldBox() => BoxThrough(center, Vector3.one * radius * 2f);
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
     }
 
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
-        public Vector3 velocity;
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller { get; internal set; }
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
-        public float moveLength { get; internal set; }
     }
 
     public class CharacterController : Collider
@@ -75,11 +56,8 @@ namespace UnityEngine
         public Vector3 center = Vector3.zero;
         public float height = 2f;
         public float radius = 0.5f;
-        public float slopeLimit = 45f, stepOffset = 0.3f, skinWidth = 0.08f;
         public bool detectCollisions { get; set; } = true;
         public Vector3 velocity { get; private set; }
-        public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
-        public CollisionFlags collisionFlags { get; private set; }
         HashSet<Collider> triggersInside = new HashSet<Collider>();
 
         internal override Bounds WorldBox()
@@ -114,12 +92,11 @@ namespace UnityEngine
                     flags |= axis != 1 ? CollisionFlags.Sides : motion.y > 0 ? CollisionFlags.Above : CollisionFlags.Below;
                     Vector3 n = Vector3.zero; n[axis] = -Math.Sign(motion[axis]);
                     Vector3 p = hitBox.ClosestPoint(me.center); p[axis] = motion[axis] > 0 ? hitBox.min[axis] : hitBox.max[axis];
-                    hits.Add(new ControllerColliderHit { controller = this, collider = hitCol, normal = n, point = p, moveDirection = motion.normalized, moveLength = motion.magnitude });
+                    hits.Add(new ControllerColliderHit { collider = hitCol, normal = n, point = p });
                 }
                 off = Vector3.zero; off[axis] = d; me.center += off;
             }
             transform.position = start + (me.center - WorldBox().center);
-            collisionFlags = flags;
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             foreach (var h in hits) if (!destroyed) gameObject.SendMessage("OnControllerColliderHit", h, SendMessageOptions.DontRequireReceiver);
             if (!destroyed) UpdateTriggers();
@@ -150,11 +127,9 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         static readonly HashSet<(int, int)> ignoredPairs = new HashSet<(int, int)>();
 
-        public static void IgnoreLayerCollision(int layer1, int layer2) => IgnoreLayerCollision(layer1, layer2, true);
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
             var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
@@ -176,7 +151,6 @@ namespace UnityEngine
         }
 
         // Slab test: entry distance (negative when the origin is inside).
-        internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float tEnter) => RayBox(o, d, min, max, out tEnter, out _);
         static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float tEnter, out int enterAxis)
         {
             tEnter = float.NegativeInfinity; enterAxis = -1;
@@ -210,7 +184,7 @@ namespace UnityEngine
                 if (found && t >= hit.distance) continue;
                 found = true;
                 Vector3 n = Vector3.zero; if (axis >= 0) n[axis] = -Math.Sign(dir[axis]);
-                hit = new RaycastHit { collider = c, distance = t, normal = n, point = origin + dir * t - n * radius };
+                hit = new RaycastHit { collider = c, distance = t, point = origin + dir * t - n * radius };
             }
             return found;
         }
@@ -219,21 +193,11 @@ namespace UnityEngine
             Cast(origin, direction, 0f, out _, maxDistance, layerMask);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Cast(origin, direction, 0f, out hitInfo, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(ray.origin, ray.direction, 0f, out _, maxDistance, layerMask);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Cast(ray.origin, ray.direction, 0f, out hitInfo, maxDistance, layerMask);
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) =>
             Cast(start, end - start, 0f, out _, (end - start).magnitude, layerMask);
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) =>
-            Cast(start, end - start, 0f, out hitInfo, (end - start).magnitude, layerMask);
         public static bool SphereCast(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Cast(ray.origin, ray.direction, radius, out _, maxDistance, layerMask);
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(ray.origin, ray.direction, radius, out hitInfo, maxDistance, layerMask);
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(origin, direction, radius, out hitInfo, maxDistance, layerMask);
-
-        internal static void Reset() { ignoredPairs.Clear(); gravity = new Vector3(0f, -9.81f, 0f); }
     }
 }

@@ -37,16 +37,12 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Set(key, value);
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) =>
             Prefs.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
             Prefs.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) =>
             Prefs.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
         public static void DeleteAll() { Prefs.Clear(); Save(); }
         public static void Save()
@@ -54,7 +50,5 @@ namespace UnityEngine
             if (prefs == null) return;
             File.WriteAllText(loadedFrom, JsonSerializer.Serialize(prefs, new JsonSerializerOptions { WriteIndented = true }));
         }
-
-        internal static void Reset() { prefs = null; loadedFrom = null; }
     }
 }

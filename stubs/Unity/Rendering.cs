@@ -12,10 +12,9 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, depth, nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float fieldOfView = 60f, nearClipPlane = 0.3f;
         public Rect rect = new Rect(0, 0, 1, 1);
         public RenderTexture targetTexture;
-        public int cullingMask = -1;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         float? aspect_;
 
@@ -40,7 +39,6 @@ namespace UnityEngine
             get { return aspect_ ?? (TargetW * rect.width) / (TargetH * rect.height); }
             set { aspect_ = value; }
         }
-        public void ResetAspect() { aspect_ = null; }
         public void Render() { }
 
         /// <summary>Perspective ray from the near plane through a screen pixel (origin bottom-left).</summary>
@@ -89,14 +87,11 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Color GetColor(string propertyName) { return Get(propertyName, propertyName == "_Color" ? Color.white : default(Color)); }
         public void SetColor(string propertyName, Color value) { P[propertyName] = value; }
-        public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
         public void SetFloat(string propertyName, float value) { P[propertyName] = value; }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
         public void SetTexture(string propertyName, Texture value) { P[propertyName] = value; }
         public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "@offset", Vector2.zero); }
         public void SetTextureOffset(string propertyName, Vector2 offset) { P[propertyName + "@offset"] = offset; }
-        public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "@scale", new Vector2(1, 1)); }
-        public void SetTextureScale(string propertyName, Vector2 scale) { P[propertyName + "@scale"] = scale; }
     }
 
     public class Renderer : Component
@@ -137,11 +132,7 @@ namespace UnityEngine
     public class TrailRenderer : Renderer { }
     public class ParticleSystemRenderer : Renderer { }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices = new Vector3[0];
-        public Bounds bounds;
-    }
+    public class Mesh : Object { }
 
     public class MeshFilter : Component
     {
@@ -174,7 +165,6 @@ namespace UnityEngine
         public static bool fog;
         public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
-        internal static void Reset() { fog = false; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); }
     }
 
     public class Texture : Object
@@ -186,16 +176,12 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active;
-        public int depth;
-        public RenderTextureFormat format;
-        bool created;
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
         {
-            this.width = width; this.height = height; this.depth = depth; this.format = format;
+            this.width = width; this.height = height;
         }
-        public bool Create() { return created = true; }
-        public void Release() { created = false; }
-        public bool IsCreated() { return created; }
+        public bool Create() { return true; }
+        public void Release() { }
         public void DiscardContents() { }
     }
 
@@ -212,24 +198,6 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
 
-        static Color32 To32(Color c)
-        {
-            return new Color32((byte)(Mathf.Clamp01(c.r) * 255f + 0.5f), (byte)(Mathf.Clamp01(c.g) * 255f + 0.5f),
-                (byte)(Mathf.Clamp01(c.b) * 255f + 0.5f), (byte)(Mathf.Clamp01(c.a) * 255f + 0.5f));
-        }
-        static Color ToColor(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Clamp(x, 0, width - 1); y = Math.Clamp(y, 0, height - 1);
-            return ToColor(pixels[y * width + x]);
-        }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = To32(color);
-        }
-        public Color[] GetPixels() { return Array.ConvertAll(pixels, ToColor); }
-        public void SetPixels(Color[] colors) { pixels = Array.ConvertAll(colors, To32); }
         public void Apply() { }
 
         /// <summary>Copies from the (never drawn) screen or RenderTexture.active: the area becomes opaque black.</summary>

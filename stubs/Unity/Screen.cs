@@ -33,9 +33,7 @@ namespace UnityEngine
         public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
         public static float shadowDistance = 150f;
         public static int vSyncCount = 1;
-        internal static void Reset() { shadowDistance = 150f; vSyncCount = 1; }
         public static int GetQualityLevel() { return PlayerPrefs.GetInt(LevelKey, 5); }
         public static void SetQualityLevel(int index) { PlayerPrefs.SetInt(LevelKey, index); }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { PlayerPrefs.SetInt(LevelKey, index); }
     }
 }

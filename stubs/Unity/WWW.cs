@@ -10,21 +10,18 @@ namespace UnityEngine
     {
         readonly List<string> fields = new List<string>();
         public void AddField(string fieldName, string value) => fields.Add(Uri.EscapeDataString(fieldName) + "=" + Uri.EscapeDataString(value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields));
     }
 
-    public class WWW : IDisposable
+    public class WWW
     {
-        public string url { get; }
         public bool isDone => true;
-        public float progress => 1f;
         public string error { get; }
         public byte[] bytes { get; } = new byte[0];
-        public string text => bytes == null ? "" : new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
+        public string text => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
         public Texture2D texture
         {
-            get { var t = new Texture2D(2, 2); if (bytes != null) t.LoadImage(bytes); return t; }
+            get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; }
         }
 
         public WWW(string url) : this(url, (byte[])null) { }
@@ -32,7 +29,6 @@ namespace UnityEngine
         // Posted data is not sent anywhere: only the local file answers.
         public WWW(string url, byte[] postData)
         {
-            this.url = url;
             string path = LocalPath(url);
             if (path == null) error = "Could not resolve host: " + HostOf(url);
             else if (!File.Exists(path)) error = "404 Not Found";
@@ -57,7 +53,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public void Dispose() { }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,17 +6,12 @@ using Xunit;
 // the save. Steering right for 20 frames crashes early (region 1); for 30 frames the ship flies on for regions.
 public class AfterRunTests
 {
-	const string SignedOut = "frames 60; click loginCancelButton; frames 300; ";
-	const string PlayBasic = "click modeList/0; frames 60; click buttonGrid/0; ";
 	const string ShortRun = "frames 200; key RightArrow 20; frames 400; ";
 	const string LongRun = "frames 200; key RightArrow 30; frames 1500; ";
 	const string ToShip = "click modeList/1; frames 5; show";
 
 	// The level cheat on the Options screen, then back to the main menu.
 	static string ToLevel(int level) => "click modeList/4; frames 5; key L+U; input inputBox " + level + "; click okButton; frames 2; click okButton; click optionsBackBtn; frames 3; ";
-
-	// The "show" replies in order: each starts with the state line.
-	static string[] Shows(string output) => Regex.Split(output, "(?m)^state: ").Skip(1).ToArray();
 
 	static long Score(string show) => long.Parse(Regex.Match(show, @"score: (\d+)").Groups[1].Value);
 
@@ -26,7 +20,7 @@ public class AfterRunTests
 	{
 		using (Play play = new Play())
 		{
-			string[] s = Shows(play.Run(SignedOut + PlayBasic + "frames 200; key RightArrow 20; frames 200; show; frames 200; show; "
+			string[] s = Play.Shows(play.Run(Play.SignedOut + Play.PlayBasic + "frames 200; key RightArrow 20; frames 200; show; frames 200; show; "
 				// The second game over explains the objectives once, and waits for OK.
 				+ "click PlayAgainBtn; " + LongRun + "click highlightButton; frames 200; show; "
 				+ "click PlayAgainBtn; " + LongRun + "frames 300; show; "
@@ -68,7 +62,7 @@ public class AfterRunTests
 		using (Play play = new Play())
 		{
 			// The second world; Play does nothing while it is locked.
-			string[] s = Shows(play.Run(SignedOut + "click modeList/0; frames 30; click nextWorldBtn; frames 30; click buttonGrid/0; frames 60; show; "
+			string[] s = Play.Shows(play.Run(Play.SignedOut + "click modeList/0; frames 30; click nextWorldBtn; frames 30; click buttonGrid/0; frames 60; show; "
 				+ "click worldsBackBtn; frames 3; " + ToLevel(9) + "click modeList/0; frames 30; show; click buttonGrid/0; frames 100; show"));
 			Assert.Contains("LOCKED | Unlocks at level 9. | LOCKED | Unlocks at level 18.", s[0]);
 			Assert.StartsWith("GS_LaunchScreen", s[0]);
@@ -82,7 +76,7 @@ public class AfterRunTests
 	{
 		using (Play play = new Play())
 		{
-			string[] s = Shows(play.Run(SignedOut + ToLevel(5) + PlayBasic + ShortRun + "show; click configureShipBtn; frames 5; "
+			string[] s = Play.Shows(play.Run(Play.SignedOut + ToLevel(5) + Play.PlayBasic + ShortRun + "show; click configureShipBtn; frames 5; "
 				+ "click abilitiesList/0; click badgesLeftScreen/availableBadgeList/0; frames 2; show; click playerBackBtn; frames 3; show"));
 			Assert.Contains("| Configure Ship |", s[0]);
 			Assert.Contains("[screen_Player] Magnet | Pulls nearby pickups towards you. | EQUIPPED | LOCKED |", s[1]);
@@ -91,7 +85,7 @@ public class AfterRunTests
 			Assert.StartsWith("GS_GameOver", s[2]);
 
 			// Leaving the screen saved; a click on the row again unassigns.
-			s = Shows(play.Run(SignedOut + ToShip + "; click abilitiesList/0; frames 2; show"));
+			s = Play.Shows(play.Run(Play.SignedOut + ToShip + "; click abilitiesList/0; frames 2; show"));
 			Assert.Contains("Magnet | Pulls nearby pickups towards you. | EQUIPPED |", s[0]);
 			Assert.Contains("| Badge 1 | ON WING |", s[0]);
 			Assert.Contains("Magnet | Pulls nearby pickups towards you. | LOCKED |", s[1]);
@@ -103,17 +97,17 @@ public class AfterRunTests
 	{
 		using (Play play = new Play())
 		{
-			string first = play.Run(SignedOut + ToLevel(3) + PlayBasic + ShortRun + "show");
-			long score = Score(Shows(first)[0]);
-			string[] s = Shows(play.Run(SignedOut + ToShip));
+			string first = play.Run(Play.SignedOut + ToLevel(3) + Play.PlayBasic + ShortRun + "show");
+			long score = Score(Play.Shows(first)[0]);
+			string[] s = Play.Shows(play.Run(Play.SignedOut + ToShip));
 			Assert.Contains("level: 3", s[0]);
 			Assert.Contains("High Score | " + score + " |", s[0]);
 
 			// `reset` clears the data already loaded, so the save that leaving the screen makes keeps it cleared.
-			s = Shows(play.Run(SignedOut + ToShip + "; click playerBackBtn; frames 3", "reset"));
+			s = Play.Shows(play.Run(Play.SignedOut + ToShip + "; click playerBackBtn; frames 3", "reset"));
 			Assert.Contains("level: 1", s[0]);
 			Assert.Contains("High Score | 0 | Rounds Played | 0 |", s[0]);
-			s = Shows(play.Run(SignedOut + ToShip));
+			s = Play.Shows(play.Run(Play.SignedOut + ToShip));
 			Assert.Contains("level: 1", s[0]);
 			Assert.Contains("High Score | 0 | Rounds Played | 0 |", s[0]);
 		}
@@ -125,8 +119,8 @@ public class AfterRunTests
 		using (Play play = new Play())
 		{
 			// Signed in, the day is the server's; a lower run the next start must not replace today's best.
-			play.Run("frames 60; input username alice; input password secret; click loginOkButton; frames 300; " + PlayBasic + LongRun + "frames 300");
-			play.Run("frames 360; " + PlayBasic + ShortRun + "click highlightButton; frames 300");
+			play.Run(Play.SignIn + Play.PlayBasic + LongRun + "frames 300");
+			play.Run("frames 360; " + Play.PlayBasic + ShortRun + "click highlightButton; frames 300");
 			string prefs = File.ReadAllText(Path.Combine(play.DataDir, "playerprefs.json"));
 			Assert.Equal(Regex.Match(prefs, "\"BasicHighscore\": *\"(\\d+)\"").Groups[1].Value, Regex.Match(prefs, "\"BasicDailyHighscore\": *\"(\\d+)\"").Groups[1].Value);
 			Assert.NotEqual("0", Regex.Match(prefs, "\"BasicDailyHighscore\": *\"(\\d+)\"").Groups[1].Value);

@@ -4,7 +4,7 @@ using Xunit;
 public class EditorTests
 {
 	// Main menu → Level Editor → NEW "myworld" → the editor (its help dialog cancelled).
-	const string NewWorld = "frames 60; click loginCancelButton; frames 60; click modeList/2; frames 30; click buttonGrid/0; frames 10; "
+	const string NewWorld = Play.SignedOut + "click modeList/2; frames 30; click buttonGrid/0; frames 10; "
 		+ "input inputBox myworld; click okButton; frames 30; click cancelButton; frames 3; ";
 	// Object type "Block" (a red cube, 20 units, epitaph "a block"), and a pattern with three of them
 	// in a line across the ship's path, placed with the mouse on the ground grid.
@@ -12,9 +12,9 @@ public class EditorTests
 		+ "input Scale: 20; input Scale:#2 20; input Scale:#3 20; input Epitaph name: a block; gui Material:; gui Red; frames 3; gui <- BACK; frames 2; "
 		+ "gui Patterns; frames 2; mouse 640 360; mouse 640 420; mouse 640 480; ";
 	// Reopens myworld from the Worlds screen of a new start.
-	const string Reopen = "frames 60; click loginCancelButton; frames 60; click modeList/2; frames 30; click nextWorldBtn; frames 5; click buttonGrid/0; frames 10; ";
+	const string Reopen = Play.SignedOut + Play.EditUserWorld;
 
-	static string WorldFile(Play play) { return File.ReadAllText(Path.Combine(play.DataDir, "RaceTheSunWorlds", "myworld.xml")); }
+	static string WorldFile(Play play) { return File.ReadAllText(Path.Combine(play.WorldsDir, "myworld.xml")); }
 
 	[Fact]
 	public void AWorldBuiltInTheEditorSavesAndLoadsBackEqual()
@@ -30,7 +30,7 @@ public class EditorTests
 			Assert.Contains("<x>20</x>", saved);
 			Assert.Equal(3, saved.Split("<WorldObj>").Length - 1);
 			Assert.Contains("xsi:type=\"GE_3DText\" eventID=\"hello\" text=\"Hi there\"", saved);
-			Assert.True(File.Exists(Path.Combine(play.DataDir, "RaceTheSunWorlds", "myworld.png")));
+			Assert.True(File.Exists(Path.Combine(play.WorldsDir, "myworld.png")));
 
 			string reopened = play.Run(Reopen + "gui Objects; gui Block; frames 2; show; gui <- BACK; gui Patterns; frames 2; show; "
 				+ "gui Events; gui hello (GE_3DText); frames 2; show; gui SAVE");

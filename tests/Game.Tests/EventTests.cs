@@ -31,13 +31,12 @@ public class EventTests
 </events></GameEventBase>
 </events></rootGroup></gameEvents></worldDef></WorldSaveData>";
 
-	const string PlayWorld = "frames 60; click loginCancelButton; frames 60; click modeList/2; frames 30; click nextWorldBtn; frames 5; "
-		+ "click buttonGrid/0; frames 10; click cancelButton; frames 3; gui TEST; frames 2; gui Go!; ";
+	const string PlayWorld = Play.SignedOut + Play.EditUserWorld + "click cancelButton; frames 3; gui TEST; frames 2; gui Go!; ";
 
 	static string Run(Play play, string commands)
 	{
-		Directory.CreateDirectory(Path.Combine(play.DataDir, "RaceTheSunWorlds"));
-		File.WriteAllText(Path.Combine(play.DataDir, "RaceTheSunWorlds", "events.xml"), World);
+		Directory.CreateDirectory(play.WorldsDir);
+		File.WriteAllText(Path.Combine(play.WorldsDir, "events.xml"), World);
 		return play.Run(PlayWorld + commands);
 	}
 

@@ -6,7 +6,6 @@ public class LeaderboardTests
 	// Runs of Basic that crash into a building: 197 points (after 400 frames) and 173 (after 200).
 	const string Crash197 = "frames 400; key LeftArrow 10; key RightArrow 30; frames 900; show; ";
 	const string Crash173 = "frames 200; key LeftArrow 10; key RightArrow 30; frames 900; show; ";
-	const string ToBasic = "click modeList/0; frames 60; click buttonGrid/0; ";
 
 	[Fact]
 	public void TwoPlayersOnTheSameDayAreListedInOrderWithTheirRanks()
@@ -14,16 +13,13 @@ public class LeaderboardTests
 		using (Play play = new Play())
 		{
 			// alice: 197, then a lower 173 that must not replace it.
-			string alice = play.Run("frames 60; input username alice; input password secret; click loginOkButton; frames 300; "
-				+ ToBasic + Crash197 + "click PlayAgainBtn; " + Crash173);
+			string alice = play.Run(Play.SignIn + Play.PlayBasic + Crash197 + "click PlayAgainBtn; " + Crash173);
 			Assert.Contains("score: 197", alice);
 			Assert.Contains("score: 173", alice);
 			Assert.Contains("[screen_GameOver] 197 | Daily Rank: 1 |", alice);
 
 			// bob (alice is still signed in at start: sign out and in again through Options): 173, second on the day.
-			string bob = play.Run("frames 360; click modeList/4; frames 5; click LogInOutButton; frames 3; click LogInOutButton; frames 2; "
-				+ "input username bob; input password pw; click loginOkButton; frames 30; click optionsBackBtn; frames 5; "
-				+ ToBasic + Crash173 + "click leaderboardBtn; frames 30; show");
+			string bob = play.Run("frames 360; " + Play.SwitchToBob + Play.PlayBasic + Crash173 + "click leaderboardBtn; frames 30; show");
 			Assert.Contains("[screen_GameOver] 173 | Daily Rank: 2 |", bob);
 			Assert.Contains("[screen_Leaderboards] #1 | alice | 197 | #2 | bob | 173 | Daily | All Time | Back | Race The Sun | Your rank: #2  173", bob);
 		}
@@ -34,7 +30,7 @@ public class LeaderboardTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run("frames 60; click loginCancelButton; frames 300; " + ToBasic + Crash197);
+			string output = play.Run(Play.SignedOut + Play.PlayBasic + Crash197);
 			Assert.Contains("[screen_GameOver] 197 | ", output);
 			Assert.DoesNotContain("Failed to submit score", output);
 			Assert.DoesNotContain("Daily Rank", output);

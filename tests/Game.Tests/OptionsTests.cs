@@ -1,16 +1,9 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 public class OptionsTests
 {
-	const string SignedOutToOptions = "frames 60; click loginCancelButton; frames 300; click modeList/4; frames 5; ";
-	const string SignInToOptions = "frames 60; input username alice; input password secret; click loginOkButton; frames 300; click modeList/4; frames 5; ";
-
-	// The "show" replies in order: each starts with the state line.
-	static string[] Shows(string output)
-	{
-		return Regex.Split(output, "(?m)^state: ");
-	}
+	const string SignedOutToOptions = Play.SignedOut + "click modeList/4; frames 5; ";
+	const string SignInToOptions = Play.SignIn + "click modeList/4; frames 5; ";
 
 	[Fact]
 	public void VolumeRebindingAndDisplaySurviveARestart()
@@ -33,15 +26,15 @@ public class OptionsTests
 	{
 		using (Play play = new Play())
 		{
-			string[] shows = Shows(play.Run(SignInToOptions + "show; click LogInOutButton; frames 3; show; "
+			string[] shows = Play.Shows(play.Run(SignInToOptions + "show; click LogInOutButton; frames 3; show; "
 				+ "click LogInOutButton; frames 2; input username alice; input password secret; click loginOkButton; frames 30; show"));
-			Assert.Contains("Signed in as alice.", shows[1]);
-			Assert.Contains("[screen_Options] Sign Out |", shows[1]);
-			Assert.Contains("Not Signed in.", shows[2]);
-			Assert.Contains("[screen_Options] Sign In |", shows[2]);
-			Assert.Contains("Signed in as alice.", shows[3]);
-			Assert.Contains("[screen_Options] Sign Out |", shows[3]);
-			Assert.DoesNotContain("[loginScreen]", shows[3]);
+			Assert.Contains("Signed in as alice.", shows[0]);
+			Assert.Contains("[screen_Options] Sign Out |", shows[0]);
+			Assert.Contains("Not Signed in.", shows[1]);
+			Assert.Contains("[screen_Options] Sign In |", shows[1]);
+			Assert.Contains("Signed in as alice.", shows[2]);
+			Assert.Contains("[screen_Options] Sign Out |", shows[2]);
+			Assert.DoesNotContain("[loginScreen]", shows[2]);
 		}
 	}
 
@@ -51,13 +44,13 @@ public class OptionsTests
 		using (Play play = new Play())
 		{
 			// L+U is the level cheat; Escape under the question must not leave the screen beneath it.
-			string[] shows = Shows(play.Run(SignedOutToOptions + "key L+U; input inputBox 7; click okButton; frames 2; click okButton; "
+			string[] shows = Play.Shows(play.Run(SignedOutToOptions + "key L+U; input inputBox 7; click okButton; frames 2; click okButton; "
 				+ "click ResetButton; key Escape; frames 2; show; click okButton; frames 5; show"));
-			Assert.StartsWith("GS_LaunchScreen level: 7", shows[1]);
-			Assert.Contains("[genericDialog] Reset Progress |", shows[1]);
-			Assert.Contains("[screen_Options]", shows[1]);
-			Assert.StartsWith("GS_LaunchScreen level: 1", shows[2]);
-			Assert.StartsWith("GS_LaunchScreen level: 1", Shows(play.Run("frames 60; click loginCancelButton; frames 300; show"))[1]);
+			Assert.StartsWith("GS_LaunchScreen level: 7", shows[0]);
+			Assert.Contains("[genericDialog] Reset Progress |", shows[0]);
+			Assert.Contains("[screen_Options]", shows[0]);
+			Assert.StartsWith("GS_LaunchScreen level: 1", shows[1]);
+			Assert.StartsWith("GS_LaunchScreen level: 1", Play.Shows(play.Run(Play.SignedOut + "show"))[0]);
 		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -9,6 +11,17 @@ using Xunit;
 /// </summary>
 public class Play : IDisposable
 {
+	// Start-up to the main menu: signed in as alice (registered on first use), or through Cancel.
+	public const string SignIn = "frames 60; input username alice; input password secret; click loginOkButton; frames 300; ";
+	public const string SignedOut = "frames 60; click loginCancelButton; frames 300; ";
+	// Main menu → Play → the first world, Basic: a round starts.
+	public const string PlayBasic = "click modeList/0; frames 60; click buttonGrid/0; ";
+	// Main menu → Level Editor → the first of the user's worlds → Edit.
+	public const string EditUserWorld = "click modeList/2; frames 30; click nextWorldBtn; frames 5; click buttonGrid/0; frames 10; ";
+	// From the main menu: Options → Sign Out → Sign In as bob → back to the main menu.
+	public const string SwitchToBob = "click modeList/4; frames 5; click LogInOutButton; frames 3; click LogInOutButton; frames 2; "
+		+ "input username bob; input password pw; click loginOkButton; frames 30; click optionsBackBtn; frames 5; ";
+
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
 	// Extra environment settings for the launcher (e.g. WWW_URL_MAP, UNITY_DEVELOPMENT_BUILD).
@@ -34,6 +47,12 @@ public class Play : IDisposable
 			return output;
 		}
 	}
+
+	// The folder of the user's own worlds.
+	public string WorldsDir => Path.Combine(DataDir, "RaceTheSunWorlds");
+
+	// The "show" replies in order: each starts with the state line.
+	public static string[] Shows(string output) => Regex.Split(output, "(?m)^state: ").Skip(1).ToArray();
 
 	public void Dispose()
 	{

@@ -6,7 +6,7 @@ using Xunit;
 // +x, steering moves the ship across z; buildings of the first patterns stand at z -52.5 and +67.5.
 public class RoundTests
 {
-	const string PlayBasic = "frames 60; click loginCancelButton; frames 300; click modeList/0; frames 60; click buttonGrid/0; ";
+	const string PlayBasic = Play.SignedOut + Play.PlayBasic;
 
 	// The state lines that `show` printed, as (state, score, region, y, z, jumps, shields).
 	static (string state, long score, int region, float y, float z, int jumps, int shields)[] States(string output)

@@ -4,8 +4,6 @@ using Xunit;
 
 public class ServicesTests
 {
-	const string SignIn = "frames 60; input username alice; input password secret; click loginOkButton; frames 300; ";
-
 	// Serves the studio's web servers from a folder under the test's data folder.
 	static void Serve(Play play, string path, string text)
 	{
@@ -20,7 +18,7 @@ public class ServicesTests
 	{
 		using (Play play = new Play())
 		{
-			string offline = play.Run(SignIn + "show");
+			string offline = play.Run(Play.SignIn + "show");
 			Assert.Contains("| Couldn't Load News. |", offline);
 
 			Serve(play, "LatestNews/News.php", "<news><item id=\"1\"><title>Sunrise is out</title><description>A new world.</description><clickURL>http://store.example/sunrise</clickURL></item>"
@@ -38,7 +36,7 @@ public class ServicesTests
 		using (Play play = new Play())
 		{
 			Serve(play, "Backend/GetGameVersion.php", "1.455");
-			string same = play.Run(SignIn + "show");
+			string same = play.Run(Play.SignIn + "show");
 			Assert.Contains("Finished version check.", same);
 			Assert.DoesNotContain("[genericDialog]", same);
 
@@ -56,7 +54,7 @@ public class ServicesTests
 		{
 			// A development build: P enters the portal; the server names no world, so it is the local Void.
 			play.Env["UNITY_DEVELOPMENT_BUILD"] = "1";
-			string output = play.Run(SignIn + "click modeList/0; frames 60; click buttonGrid/0; frames 300; show; key P 1; frames 120; show; frames 300; show");
+			string output = play.Run(Play.SignIn + Play.PlayBasic + "frames 300; show; key P 1; frames 120; show; frames 300; show");
 			Assert.Contains("Couldn't load mod world: No workshop portal world info available", output);
 			Assert.Contains("[userWorldMsgObj] The Void\nby Cylelin", output);
 			MatchCollection states = Regex.Matches(output, @"state: GS_Playing score: (\d+) region: (\d+)");

@@ -9,7 +9,7 @@ public class StartupTests
 	{
 		using (Play play = new Play())
 		{
-			string first = play.Run("frames 60; input username alice; input password secret; click loginOkButton; frames 300; show");
+			string first = play.Run(Play.SignIn + "show");
 			Assert.Contains("state: GS_LaunchScreen", first);
 			Assert.Contains(MainMenu, first);
 			Assert.Contains("Signed in as alice", first);

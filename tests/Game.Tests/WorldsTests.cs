@@ -2,24 +2,20 @@ using Xunit;
 
 public class WorldsTests
 {
-	const string SignIn = "frames 60; input username alice; input password secret; click loginOkButton; frames 300; ";
-
 	[Fact]
 	public void AWorldSharedByOneUserIsListedRatedAndPlayedByAnother()
 	{
 		using (Play play = new Play())
 		{
 			// Level Editor → NEW: an empty name is refused with the message, "myworld" is created and opened.
-			string create = play.Run(SignIn + "click modeList/2; frames 30; click buttonGrid/0; frames 5; click okButton; frames 5; show; "
+			string create = play.Run(Play.SignIn + "click modeList/2; frames 30; click buttonGrid/0; frames 5; click okButton; frames 5; show; "
 				+ "input inputBox myworld; click okButton; frames 30; show");
 			Assert.Contains("[genericDialog] Create World | Please enter a file name. | OK | Cancel", create);
 			Assert.Contains("state: GS_EditMode", create);
 
 			// Next start: alice shares it, signs out and bob signs in, browses, rates it 4.
 			string share = play.Run("frames 300; click modeList/2; frames 30; click nextWorldBtn; frames 10; click buttonGrid/1; frames 5; "
-				+ "click okButton; frames 60; click worldsBackBtn; frames 5; click modeList/4; frames 5; click LogInOutButton; frames 5; "
-				+ "click LogInOutButton; frames 5; input username bob; input password pw; click loginOkButton; frames 60; "
-				+ "click optionsBackBtn; frames 5; click modeList/3; frames 60; show; click buttonGrid/1; frames 5; input slider 0.75; "
+				+ "click okButton; frames 60; click worldsBackBtn; frames 5; " + Play.SwitchToBob + "click modeList/3; frames 60; show; click buttonGrid/1; frames 5; input slider 0.75; "
 				+ "click ratingOkButton; frames 10");
 			Assert.Contains("World submitted successfully.", share);
 			Assert.Contains("[screen_Worlds] myworld | alice | created by | Play | Rate | Back", share);
