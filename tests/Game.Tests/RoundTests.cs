@@ -63,6 +63,15 @@ public class RoundTests
 			s = States(output);
 			Assert.Equal(s[0].region + 1, s[1].region);
 			Assert.InRange(s[1].score - s[0].score, 1000, 1050);
+
+			// Apocalypse (level 9 by the cheat): the Pain pickup at z 30 is taken; it slows the ship and reduces the multiplier.
+			output = play.Run(Play.SignedOut + "click modeList/4; frames 5; key L+U; input inputBox 9; click okButton; frames 2; click okButton; "
+				+ "click optionsBackBtn; frames 3; click modeList/0; frames 30; click nextWorldBtn; frames 30; click buttonGrid/0; "
+				+ "frames 200; key LeftArrow 11; frames 190; show; frames 30; show; frames 30; show; find Pain(Clone)");
+			s = States(output);
+			Assert.Contains("| 2 | MULTIPLIER REDUCED!", output);
+			Assert.True(s[2].score - s[1].score < (s[1].score - s[0].score) * 2 / 3, output);
+			Assert.DoesNotContain("(2167.5, 3.0, 30.0)", output);
 		}
 	}
 }
