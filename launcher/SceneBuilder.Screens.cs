@@ -315,10 +315,11 @@ public partial class SceneBuilder
 		return button.transform.Find("label").GetComponent<UILabel>();
 	}
 
-	// A back button: a click leaves the screen; with escape, the Escape key clicks it.
+	// A back button, its label localised: a click leaves the screen; with escape, the Escape key clicks it.
 	static void BackButton(GameObject go, NGUIScreen_Base screen, bool escape = true)
 	{
-		Btn(go, "Back");
+		Btn(go, "");
+		LabelOf(go).gameObject.AddComponent<Localizer>().key = "InputName_MenuBack";
 		if (escape)
 			go.AddComponent<NGUI_SpecialKeyBinding>();
 		OnClick(go, screen, "OnScreenExit");
