@@ -119,6 +119,16 @@ public partial class SceneBuilder
 
 		WorldSpawnManager spawner = Child<WorldSpawnManager>(Prefabs, "SpawnManager");
 		spawner.mFootprintDebugPrefab = Child(spawner.gameObject, "FootprintDebug");
+		// A cloud: a blank box from the ground to y 40 that the ship flies into.
+		spawner.mCloudPrefab = Child(Prefabs, "Cloud");
+		spawner.mCloudPrefab.layer = GameState.LAYER_CLOUDS;
+		spawner.mCloudPrefab.AddComponent<MeshRenderer>().sharedMaterial = Mat("Cloud");
+		BoxCollider cloudBox = spawner.mCloudPrefab.AddComponent<BoxCollider>();
+		cloudBox.isTrigger = true;
+		cloudBox.center = new Vector3(0, 20, 0);
+		cloudBox.size = new Vector3(120, 40, 120);
+		spawner.mPowerupPrefabs = new PowerupPrefabInfo[] { PickupUnlock("Boost", ItemID.Pickup_SpeedBoost), PickupUnlock("Jump", ItemID.Pickup_Jump),
+			PickupUnlock("Shield", ItemID.Pickup_Shield), PickupUnlock("RegionWarp", ItemID.Pickup_RegionWarp) };
 		Game.mSpawnManagerPrefab = spawner;
 		GameObject sun = Child(Prefabs, "SunPivot");
 		Child<Light>(sun, "Sun");
@@ -179,6 +189,11 @@ public partial class SceneBuilder
 		lib.mAudioClips = new AudioRef[] { new AudioRef { id = "Blank", audioClip = Clip("Blank") } };
 		lib.mMusicClips = new AudioRef[] { new AudioRef { id = "Music", audioClip = Clip("Music") } };
 		return lib;
+	}
+
+	PowerupPrefabInfo PickupUnlock(string id, ItemID unlock)
+	{
+		return new PowerupPrefabInfo { Prefab = Game.mAssetLibrary.FindGameObject(id), mRequiredItemUnlock = unlock };
 	}
 
 	SpawnableRef Spawnable(string id, bool trigger)

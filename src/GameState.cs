@@ -1172,6 +1172,8 @@ public class GameState : MonoBehaviour {
 		StartCoroutine("CountRoundTimePlayed");
 		
 		StartCoroutine("DoRoundProgressionSequence");
+		
+		StartCoroutine(GetInWorldPlayerHighscores(mSpawnManager.ShowScoreMarkers));
 	}
 	
 	IEnumerator CountRoundTimePlayed()

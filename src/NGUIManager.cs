@@ -104,13 +104,13 @@ public class NGUIManager : MonoBehaviour
 	// Game states and code events
 	//
 
-	// Shows the screen of the new state and hides the others (menus opened on top included).
+	// Shows the screen of the new state and hides the others (menus opened on top included). A round
+	// starts with all hidden: the Player shows the HUD once the ship is under way.
 	public void NotifyStateChange(CurrentGameState s)
 	{
 		mCurrentState = s;
 		GameObject shown = null;
 		if (s == CurrentGameState.GS_LaunchScreen) shown = screen_Launch.gameObject;
-		else if (s == CurrentGameState.GS_Playing) shown = gameHUD.gameObject;
 		else if (s == CurrentGameState.GS_GameOver) shown = screen_GameOver;
 
 		foreach (GameObject go in AllScreens()) {

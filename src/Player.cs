@@ -594,6 +594,7 @@ public class Player : MonoBehaviour
         this.roundStats = roundStats;
 
         activatedHud = false;
+        touchedCloud = false;
 
         Transform playerStart = GameState.Instance().mPlayerStartPoint;
         myT.position = playerStart.position;
@@ -1053,6 +1054,17 @@ public class Player : MonoBehaviour
         StatsLogic().UpdateStat(Stats(), PlayerStatType.CloudsTouched, 1);
     }
 
+    // Clouds are triggers on LAYER_CLOUDS (WorldSpawnManager); the first one in a round brings the hint.
+    void OnTriggerEnter(Collider c)
+    {
+        if (c.gameObject.layer != GameState.LAYER_CLOUDS)
+            return;
+        if (!touchedCloud)
+            HintManager.TryHint(HintType.AvoidClouds);
+        touchedCloud = true;
+        NotifyHitCloud();
+    }
+
     public Vector3 MeasuredVelocity()
     {
         return character.velocity;
@@ -1262,6 +1274,7 @@ public class Player : MonoBehaviour
     bool bDoingIntro = false;
 
     bool activatedHud;
+    bool touchedCloud;
 
     float mGryoWheel;
     float mTurnAccel;

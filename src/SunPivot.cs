@@ -65,9 +65,9 @@ public class SunPivot : MonoBehaviour {
 
 		ApplyColors();
 
-		// The ship is lit unless a building stands between it and the sun, or the sun has set.
+		// The ship is lit unless a building or a cloud stands between it and the sun, or the sun has set.
 		if (mPlayer && mRoundActive) {
-			bool shaded = SunIsSet() || Physics.Raycast(mPlayer.transform.position, transform.up, 5000f, 1 << GameState.LAYER_BUILDINGS);
+			bool shaded = SunIsSet() || Physics.Raycast(mPlayer.transform.position, transform.up, 5000f, (1 << GameState.LAYER_BUILDINGS) | (1 << GameState.LAYER_CLOUDS));
 			mPlayer.CurrentLightLevel = shaded ? 0f : 1f;
 		}
 	}

@@ -20,6 +20,14 @@ public class WorldSpawnManager : MonoBehaviour {
 	const int LANES_BESIDE = 1;
 
 	public GameObject mFootprintDebugPrefab;
+	// Pickups whose kind waits for an unlock item; others (coins, Pain) need none.
+	public PowerupPrefabInfo[] mPowerupPrefabs = new PowerupPrefabInfo[0];
+	// Clouds: triggers on LAYER_CLOUDS that the ship flies into (Player.OnTriggerEnter), laid with the
+	// chunks of the regions that have them, up to MAX_CLOUDS_PER_CHUNK at a cloudDensity of 1.
+	public GameObject mCloudPrefab;
+	const int MAX_CLOUDS_PER_CHUNK = 6;
+	// The in-world score markers stand this far ahead of the ship.
+	static Vector3 SCORE_MARKER_OFFSET = new Vector3(400f, 40f, 0f);
 
 	[System.NonSerialized] public WorldDefinition worldDef;
 	[System.NonSerialized] public Player player;
@@ -30,6 +38,10 @@ public class WorldSpawnManager : MonoBehaviour {
 	Dictionary<int, int> mRowStages = new Dictionary<int, int>();
 	Dictionary<int, int> mLaneLastPattern = new Dictionary<int, int>();
 	List<GameObject> mCleanupObjs = new List<GameObject>();
+	Dictionary<int, bool> mCloudStages = new Dictionary<int, bool>();
+	Dictionary<SpawnedChunk, List<GameObject>> mChunkClouds = new Dictionary<SpawnedChunk, List<GameObject>>();
+	Stack<GameObject> mCloudPool = new Stack<GameObject>();
+	Dictionary<FloatingScoreData, GameObject> mScoreMarkers = new Dictionary<FloatingScoreData, GameObject>();
 
 	Vector3 mOrigin;
 	int mCurrentStage = -1;
@@ -68,6 +80,8 @@ public class WorldSpawnManager : MonoBehaviour {
 		CleanupWorld(false);
 		worldDef = def;
 		mStages.Clear();
+		mCloudStages.Clear();
+		mScoreMarkers.Clear();
 		GameState gs = GameState.Instance();
 		Transform start = gs.mPlayerStartPoint;
 		// The ship is built once per spawn manager; restarts reuse it.
@@ -89,10 +103,34 @@ public class WorldSpawnManager : MonoBehaviour {
 		UpdateChunks();
 	}
 
+	// The round's in-world score markers (GameState.GetInWorldPlayerHighscores): each one's text rides
+	// ahead of the ship until the round's score passes it.
+	public void ShowScoreMarkers(List<FloatingScoreData> scores) {
+		foreach (FloatingScoreData d in scores) {
+			Vector3 offset = SCORE_MARKER_OFFSET + Vector3.up * 20f * mScoreMarkers.Count;
+			GameObject text = player.AddSkyMessage(d.displayText + d.score, 0f, 0f, 1f, player.transform.position + offset);
+			text.transform.parent = player.transform;
+			mScoreMarkers[d] = text;
+		}
+	}
+
+	void UpdateScoreMarkers() {
+		long score = GameState.Instance().roundStats.score;
+		foreach (FloatingScoreData d in new List<FloatingScoreData>(mScoreMarkers.Keys)) {
+			if (score <= d.score)
+				continue;
+			Destroy(mScoreMarkers[d]);
+			mScoreMarkers.Remove(d);
+			if (d.onPass != null)
+				d.onPass();
+		}
+	}
+
 	void Update() {
 		if (!player || worldDef == null)
 			return;
 		UpdateChunks();
+		UpdateScoreMarkers();
 		if (mPowerupMagnetRange > 0f && !player.Dead())
 			Powerup.UpdateMagnet(player, mPowerupMagnetRange);
 	}
@@ -200,7 +238,7 @@ public class WorldSpawnManager : MonoBehaviour {
 			Vector3 chunkOrigin = new Vector3(RowX(row), 0f, mOrigin.z + lane * GridSize());
 			List<SpawnObjectInfo> defs = worldDef.ObjectDefinitions;
 			foreach (WorldObj o in worldDef.patterns.mPatterns[c.mPatternIdx].spawnObjects) {
-				if (o.disabled || o.classIdx < 0 || o.classIdx >= defs.Count || !defs[o.classIdx].prefab)
+				if (o.disabled || o.classIdx < 0 || o.classIdx >= defs.Count || !defs[o.classIdx].prefab || !PickupUnlocked(defs[o.classIdx].prefab))
 					continue;
 				SpawnObjectInfo info = defs[o.classIdx];
 				Vector3 pos = chunkOrigin + WorldEditor.GetWorldPosition(o.gridIdx, Vector3.zero) + info.offset.ToVector();
@@ -208,7 +246,40 @@ public class WorldSpawnManager : MonoBehaviour {
 				obj.spawnedChunkIdx = c.spawnChunkID;
 				c.activeBuildings.mPool.Push(obj);
 			}
+			if (StageHasClouds(c.mSourceStage))
+				SpawnClouds(c, chunkOrigin);
 		}
+	}
+
+	bool PickupUnlocked(GameObject prefab) {
+		Powerup pu = prefab.GetComponent<Powerup>();
+		GameState gs = GameState.Instance();
+		foreach (PowerupPrefabInfo p in mPowerupPrefabs)
+			if (pu && p.Prefab.GetComponent<Powerup>().type == pu.type)
+				return gs.mStatsLogic.IsItemUnlocked(gs.mStats, p.mRequiredItemUnlock);
+		return true;
+	}
+
+	// Every region has clouds with alwaysSpawnClouds; with spawnClouds, about every other one.
+	bool StageHasClouds(int stage) {
+		bool clouds;
+		if (!mCloudStages.TryGetValue(stage, out clouds)) {
+			clouds = worldDef.alwaysSpawnClouds || (worldDef.spawnClouds && Random.value < 0.5f);
+			mCloudStages[stage] = clouds;
+		}
+		return clouds;
+	}
+
+	void SpawnClouds(SpawnedChunk c, Vector3 chunkOrigin) {
+		List<GameObject> clouds = new List<GameObject>();
+		int count = Mathf.RoundToInt(worldDef.cloudDensity * MAX_CLOUDS_PER_CHUNK);
+		for (int i = 0; i < count; i++) {
+			GameObject cloud = mCloudPool.Count > 0 ? mCloudPool.Pop() : (GameObject)Instantiate(mCloudPrefab, transform);
+			cloud.transform.position = chunkOrigin + new Vector3(Random.value * GridSize(), 0f, Random.value * GridSize());
+			cloud.SetActive(true);
+			clouds.Add(cloud);
+		}
+		mChunkClouds[c] = clouds;
 	}
 
 	// Sequence-next first, then a frequency-weighted pick among the patterns allowed in the stage.
@@ -253,6 +324,14 @@ public class WorldSpawnManager : MonoBehaviour {
 			if (o)
 				RecycleBuildingIntoBucket(o, o.classIdx, true, false);
 		c.activeBuildings.mPool.Clear();
+		List<GameObject> clouds;
+		if (mChunkClouds.TryGetValue(c, out clouds)) {
+			foreach (GameObject cloud in clouds) {
+				cloud.SetActive(false);
+				mCloudPool.Push(cloud);
+			}
+			mChunkClouds.Remove(c);
+		}
 	}
 
 	BuildingPool GetPool(int classIdx) {

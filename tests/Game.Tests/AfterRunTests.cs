@@ -10,9 +10,6 @@ public class AfterRunTests
 	const string LongRun = "frames 200; key RightArrow 30; frames 1500; ";
 	const string ToShip = "click modeList/1; frames 5; show";
 
-	// The level cheat on the Options screen, then back to the main menu.
-	static string ToLevel(int level) => "click modeList/4; frames 5; key L+U; input inputBox " + level + "; click okButton; frames 2; click okButton; click optionsBackBtn; frames 3; ";
-
 	static long Score(string show) => long.Parse(Regex.Match(show, @"score: (\d+)").Groups[1].Value);
 
 	[Fact]
@@ -21,9 +18,9 @@ public class AfterRunTests
 		using (Play play = new Play())
 		{
 			string[] s = Play.Shows(play.Run(Play.SignedOut + Play.PlayBasic + "frames 200; key RightArrow 20; frames 200; show; frames 200; show; "
-				// The second game over explains the objectives once, and waits for OK.
-				+ "click PlayAgainBtn; " + LongRun + "click highlightButton; frames 200; show; "
-				+ "click PlayAgainBtn; " + LongRun + "frames 300; show; "
+				// The second run passes the first one's score; its game over explains the objectives once, and waits for OK.
+				+ "click PlayAgainBtn; frames 200; key RightArrow 30; frames 300; show; frames 1200; click highlightButton; frames 200; show; "
+				+ "click PlayAgainBtn; frames 880; key RightArrow 30; frames 900; show; "
 				+ "click PlayAgainBtn; " + ShortRun + "show; click HomeBtn; frames 60; show"));
 			// Just after the crash the score counts up, and Play Again waits for the end of the sequence.
 			Assert.StartsWith("GS_GameOver", s[0]);
@@ -34,25 +31,28 @@ public class AfterRunTests
 			Assert.Contains("Score 1,000 points in one run | " + Score(s[1]) + " / 1,000", s[1]);
 			Assert.Contains("Level 1 | 0 / 2 XP | Play Again | Home", s[1]);
 
-			// A better run: a new highscore, and the finished objective's XP; its slot gets a new objective.
+			// A better run: past the saved best, its in-world marker tells so; then a new highscore, and the finished
+			// objective's XP; its slot gets a new objective.
 			Assert.True(Score(s[2]) > Score(s[1]), s[2]);
-			Assert.Contains("NEW HIGHSCORE", s[2]);
-			Assert.Contains("Travel 2,000 meters in one run | 0 / 2,000", s[2]);
-			Assert.Contains("Level 1 | 1 / 2 XP", s[2]);
-			Assert.DoesNotContain("LEVEL UP", s[2]);
+			Assert.Contains("| New all-time highscore!", s[2]);
+			Assert.True(Score(s[3]) > Score(s[1]), s[3]);
+			Assert.Contains("NEW HIGHSCORE", s[3]);
+			Assert.Contains("Travel 2,000 meters in one run | 0 / 2,000", s[3]);
+			Assert.Contains("Level 1 | 1 / 2 XP", s[3]);
+			Assert.DoesNotContain("LEVEL UP", s[3]);
 
 			// Better again, and the new objective brings level 2 with its unlocks.
-			Assert.True(Score(s[3]) > Score(s[2]), s[3]);
-			Assert.Contains("NEW HIGHSCORE", s[3]);
-			Assert.Contains("level: 2", s[3]);
-			Assert.Contains("Level 2 | 0 / 2 XP | LEVEL UP! Unlocked: Score Multiplier, Speed Boost", s[3]);
+			Assert.True(Score(s[4]) > Score(s[3]), s[4]);
+			Assert.Contains("NEW HIGHSCORE", s[4]);
+			Assert.Contains("level: 2", s[4]);
+			Assert.Contains("Level 2 | 0 / 2 XP | LEVEL UP! Unlocked: Score Multiplier, Speed Boost", s[4]);
 
 			// A worse run is no highscore; Home returns to the main menu.
-			Assert.True(Score(s[4]) < Score(s[3]), s[4]);
-			Assert.DoesNotContain("NEW HIGHSCORE", s[4]);
-			Assert.DoesNotContain("LEVEL UP", s[4]);
-			Assert.StartsWith("GS_LaunchScreen", s[5]);
-			Assert.Contains("[screen_Launch] Play |", s[5]);
+			Assert.True(Score(s[5]) < Score(s[4]), s[5]);
+			Assert.DoesNotContain("NEW HIGHSCORE", s[5]);
+			Assert.DoesNotContain("LEVEL UP", s[5]);
+			Assert.StartsWith("GS_LaunchScreen", s[6]);
+			Assert.Contains("[screen_Launch] Play |", s[6]);
 		}
 	}
 
@@ -63,7 +63,7 @@ public class AfterRunTests
 		{
 			// The second world; Play does nothing while it is locked.
 			string[] s = Play.Shows(play.Run(Play.SignedOut + "click modeList/0; frames 30; click nextWorldBtn; frames 30; click buttonGrid/0; frames 60; show; "
-				+ "click worldsBackBtn; frames 3; " + ToLevel(9) + "click modeList/0; frames 30; show; click buttonGrid/0; frames 100; show"));
+				+ "click worldsBackBtn; frames 3; " + Play.ToLevel(9) + "click modeList/0; frames 30; show; click buttonGrid/0; frames 100; show"));
 			Assert.Contains("LOCKED | Unlocks at level 9. | LOCKED | Unlocks at level 18.", s[0]);
 			Assert.StartsWith("GS_LaunchScreen", s[0]);
 			Assert.Contains("Apocalypse | A mode that will truly test your skill! | LOCKED | Unlocks at level 18.", s[1]);
@@ -76,7 +76,7 @@ public class AfterRunTests
 	{
 		using (Play play = new Play())
 		{
-			string[] s = Play.Shows(play.Run(Play.SignedOut + ToLevel(5) + Play.PlayBasic + ShortRun + "show; click configureShipBtn; frames 5; "
+			string[] s = Play.Shows(play.Run(Play.SignedOut + Play.ToLevel(5) + Play.PlayBasic + ShortRun + "show; click configureShipBtn; frames 5; "
 				+ "click abilitiesList/0; click badgesLeftScreen/availableBadgeList/0; frames 2; show; click playerBackBtn; frames 3; show"));
 			Assert.Contains("| Configure Ship |", s[0]);
 			Assert.Contains("[screen_Player] Magnet | Pulls nearby pickups towards you. | EQUIPPED | LOCKED |", s[1]);
@@ -97,7 +97,7 @@ public class AfterRunTests
 	{
 		using (Play play = new Play())
 		{
-			string first = play.Run(Play.SignedOut + ToLevel(3) + Play.PlayBasic + ShortRun + "show");
+			string first = play.Run(Play.SignedOut + Play.ToLevel(3) + Play.PlayBasic + ShortRun + "show");
 			long score = Score(Play.Shows(first)[0]);
 			string[] s = Play.Shows(play.Run(Play.SignedOut + ToShip));
 			Assert.Contains("level: 3", s[0]);

@@ -12,10 +12,10 @@ public class LeaderboardTests
 	{
 		using (Play play = new Play())
 		{
-			// alice: 197, then a lower 173 that must not replace it.
+			// alice: 197, then a lower 176 that must not replace it.
 			string alice = play.Run(Play.SignIn + Play.PlayBasic + Crash197 + "click PlayAgainBtn; " + Crash173);
 			Assert.Contains("score: 197", alice);
-			Assert.Contains("score: 173", alice);
+			Assert.Contains("score: 176", alice);
 			Assert.Contains("[screen_GameOver] 197 | Daily Rank: 1 |", alice);
 
 			// bob (alice is still signed in at start: sign out and in again through Options): 173, second on the day.

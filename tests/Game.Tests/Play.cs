@@ -22,6 +22,9 @@ public class Play : IDisposable
 	public const string SwitchToBob = "click modeList/4; frames 5; click LogInOutButton; frames 3; click LogInOutButton; frames 2; "
 		+ "input username bob; input password pw; click loginOkButton; frames 30; click optionsBackBtn; frames 5; ";
 
+	// The level cheat on the Options screen (hold L+U, type the level), then back to the main menu.
+	public static string ToLevel(int level) => "click modeList/4; frames 5; key L+U; input inputBox " + level + "; click okButton; frames 2; click okButton; click optionsBackBtn; frames 3; ";
+
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
 	// Extra environment settings for the launcher (e.g. WWW_URL_MAP, UNITY_DEVELOPMENT_BUILD).
