@@ -193,7 +193,7 @@ public partial class SceneBuilder
 		NGUIScreen_Leaderboards s = NewScreen<NGUIScreen_Leaderboards>(cam, "screen_Leaderboards");
 		ListOf(W(s, "scoreList"), Row("scoreRow", "ranklabel", "username", "score"));
 		// Clicks are wired by the screen itself.
-		string[,] buttons = { { "dailyButton", "Daily" }, { "allTimeButton", "All Time" }, { "prevButton", "<" }, { "nextButton", ">" } };
+		string[,] buttons = { { "prevButton", "<" }, { "nextButton", ">" } };
 		for (int i = 0; i < buttons.GetLength(0); i++)
 			Btn(W(s, buttons[i, 0]), buttons[i, 1]);
 		Btn(W(s, "backButton", null, "leaderboardsBackBtn"), "Back").AddComponent<NGUI_SpecialKeyBinding>();

@@ -31,10 +31,11 @@ public static class ControllerProfiles
 		return allProfiles[0];
 	}
 
-	// No joystick is read, so none is ever detected.
+	// The first joystick's name; "None" when there is none.
 	public static string GetPlayerJoystickName()
 	{
-		return "None";
+		string[] names = UnityEngine.Input.GetJoystickNames();
+		return names.Length > 0 ? names[0] : "None";
 	}
 
 	// The text shown for a binding (a cInput key name). An unbound key ("None") shows as "None", or

@@ -49,8 +49,9 @@ public static class MovementManager
 		}
 	}
 
-	// Without a spawnable there is nothing to move: an idle instance is returned.
-	static MovementInstance GetInstance(SpawnObjectScriptBase s)
+	// The instance with a new move (or rotation) id. Without a spawnable there is nothing to move:
+	// an idle instance is returned.
+	static MovementInstance GetInstance(SpawnObjectScriptBase s, bool rotation)
 	{
 		MovementInstance inst;
 		if (!s)
@@ -64,15 +65,33 @@ public static class MovementManager
 			mInstances[s] = inst;
 		}
 		inst.mTransform = s.transform;
+		if (rotation)
+		{
+			inst.rotationUniqueID = ++mLastID;
+		}
+		else
+		{
+			inst.movementUniqueID = ++mLastID;
+		}
 		return inst;
+	}
+
+	// A recycled object's move and rotation end with it, as deactivating it ends its event coroutines.
+	public static void Stop(SpawnObjectScriptBase s)
+	{
+		MovementInstance inst;
+		if (mInstances.TryGetValue(s, out inst))
+		{
+			inst.moving = false;
+			inst.rotating = false;
+		}
 	}
 
 	// The goal is the offset from the target (its axes in Local space), or from the object's own
 	// start in world axes when there is no target.
 	public static MovementInstance StartMovement(SpawnObjectScriptBase s, GameObject target, MoveObjectParameters p)
 	{
-		MovementInstance inst = GetInstance(s);
-		inst.movementUniqueID = ++mLastID;
+		MovementInstance inst = GetInstance(s, false);
 		if (!inst.mTransform)
 		{
 			return inst;
@@ -99,8 +118,7 @@ public static class MovementManager
 	// there is no target): about world axes in World space, about its own axes in Local space.
 	public static MovementInstance StartRotation(SpawnObjectScriptBase s, Transform target, RotateObjectParameters p)
 	{
-		MovementInstance inst = GetInstance(s);
-		inst.rotationUniqueID = ++mLastID;
+		MovementInstance inst = GetInstance(s, true);
 		if (!inst.mTransform)
 		{
 			return inst;

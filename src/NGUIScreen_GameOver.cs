@@ -198,8 +198,8 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         endGameEpitaph.text = deathMessage;
         GameState game = Game();
         
-        // Without an initialized platform, a signed-in user with the server's date, or a permitted submission, the rank label is cleared.
-        bool shouldSubmit = Platform.IsInitialized() && Platform.IsSignedInAndConnected() && game.ShouldSubmitHighscore();
+        // Without an initialized platform or a permitted submission, the rank label is cleared.
+        bool shouldSubmit = Platform.IsInitialized() && game.ShouldSubmitHighscore();
         
         if(shouldSubmit)
         {

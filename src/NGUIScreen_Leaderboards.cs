@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
-/// Leaderboard screen for one world: Daily and AllTime tabs, pages of PAGE_SIZE rows
-/// {ranklabel, username, score} and the player's own rank.
+/// Leaderboard screen for one world's daily board, as the platform serves it: pages of PAGE_SIZE
+/// rows {ranklabel, username, score} and the player's own rank.
 /// </summary>
 public class NGUIScreen_Leaderboards : NGUIScreen_Base
 {
@@ -14,14 +14,11 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 	public UILabel statusLabel;
 	public UILabel rankLabel;
 	public NGUI_ListPopulator scoreList;
-	public GameObject dailyButton;
-	public GameObject allTimeButton;
 	public GameObject prevButton;
 	public GameObject nextButton;
 	public GameObject backButton;
 
 	WorldInfo world;
-	LeaderboardType type = LeaderboardType.Daily;
 	int page;
 	bool lastPageFull;
 	int loadCount;
@@ -34,7 +31,6 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 			yield break;
 		}
 		world = w;
-		type = LeaderboardType.Daily;
 		page = 0;
 		titleLabel.text = w.name;
 		EnableScreen();
@@ -44,18 +40,9 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 	public override void OnEnable()
 	{
 		base.OnEnable();
-		UIEventListener.Get(dailyButton).onClick = delegate(GameObject go) { SetType(LeaderboardType.Daily); };
-		UIEventListener.Get(allTimeButton).onClick = delegate(GameObject go) { SetType(LeaderboardType.AllTime); };
 		UIEventListener.Get(prevButton).onClick = delegate(GameObject go) { BrowseLeft(); };
 		UIEventListener.Get(nextButton).onClick = delegate(GameObject go) { BrowseRight(); };
 		UIEventListener.Get(backButton).onClick = delegate(GameObject go) { OnScreenExit(); };
-	}
-
-	void SetType(LeaderboardType t)
-	{
-		type = t;
-		page = 0;
-		StartCoroutine(LoadPage());
 	}
 
 	public override void BrowseLeft()
@@ -85,7 +72,7 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 		string error = null;
 		// Ranks are 1-based and the range is inclusive.
 		int first = page * PAGE_SIZE + 1;
-		Platform.DownloadScores(world, type, first, first + PAGE_SIZE - 1, LeaderboardFilter.Global,
+		Platform.DownloadScores(world, LeaderboardType.Daily, first, first + PAGE_SIZE - 1, LeaderboardFilter.Global,
 			delegate(List<Hashtable> r) { rows = r; done = true; },
 			delegate(string e) { error = e; done = true; });
 		while (!done) {
@@ -105,14 +92,14 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 		prevButton.SetActive(page > 0);
 		nextButton.SetActive(lastPageFull);
 
-		yield return StartCoroutine(Platform.GetRank(world, type, delegate(int rank, long score) {
+		yield return StartCoroutine(Platform.GetRank(world, LeaderboardType.Daily, delegate(int rank, long score) {
 			rankLabel.text = rank > 0 ? "Your rank: #" + rank + "  " + score.ToString("n0") : string.Empty;
 		}));
 	}
 
 	public override GameObject GetDefaultSelectedButton()
 	{
-		return dailyButton;
+		return backButton;
 	}
 
 	// Time left in today's world as h:mm:ss; false while it is unknown.

@@ -45,7 +45,7 @@ public class NGUIScreen_ObjectivesPanel : MonoBehaviour
 				// The definition of the level being left holds the items it unlocks.
 				PlayerLevelDefinition def = logic.GetObjectiveInfoForCurrentLevel(stats);
 				logic.DoLevelup(stats);
-				levelUpLabel.text = "LEVEL UP! Unlocked: " + string.Join(", ", def.mUnlocks.Where(u => u != ItemID.None).Select(u => logic.GetItemUnlock(u).mItemName));
+				levelUpLabel.text += (levelUpLabel.text.Length > 0 ? "\n" : "") + "LEVEL UP! Unlocked: " + string.Join(", ", def.mUnlocks.Where(u => u != ItemID.None).Select(u => logic.GetItemUnlock(u).mItemName));
 				UpdateLevel();
 				yield return new WaitForSeconds(0.5f);
 			}

@@ -43,7 +43,7 @@ public class NewsFetcher : MonoBehaviour
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(www.text);
 			foreach (XmlElement e in doc.DocumentElement.SelectNodes("item"))
-				items.Add(new NewsItem(e.GetAttribute("id"), Field(e, "title"), Field(e, "description"), Field(e, "clickURL"), Field(e, "imageURL"), null));
+				items.Add(new NewsItem(e.GetAttribute("id"), Field(e, "title"), Field(e, "description"), e["clickURL"] != null ? Field(e, "clickURL") : null, Field(e, "imageURL"), null));
 		} catch (XmlException e) {
 			listener.OnNewsFailed(e.Message);
 			yield break;

@@ -62,6 +62,7 @@ public class SaveGame : MonoBehaviour
 		allSaveKeys.Add( new SaveKeySignature() { key="opt_sfx_volume", defaultVal =  100 } );
 		allSaveKeys.Add( new SaveKeySignature() { key="disable_cloud_save", defaultVal =  0 } ); // bool - 0 = enabled, 1 = disabled
 		allSaveKeys.Add( new SaveKeySignature() { key="disable_vsync", defaultVal =  0 } ); // bool - 0 = enabled, 1 = disabled
+		allSaveKeys.Add( new SaveKeySignature() { key="send_stats", defaultVal =  0 } ); // bool - 1 = analytics on
 		allSaveKeys.Add( new SaveKeySignature() { key="BasicHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );
 		allSaveKeys.Add( new SaveKeySignature() { key="BasicDailyHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );
 		allSaveKeys.Add( new SaveKeySignature() { key="ApocalypseHighscore", type = SaveKeyType.Long, defaultVal = (long)0, updateType = SaveUpdateType.Greater } );

@@ -321,6 +321,7 @@ public class WorldSpawnManager : MonoBehaviour {
 		}
 		obj.spawnedChunkIdx = -1;
 		obj.SetSpawnableActive(false);
+		MovementManager.Stop(obj);
 		obj.transform.parent = null;
 		obj.transform.position = RECYCLE_LOC;
 		GetPool(classIdx).mPool.Push(obj);

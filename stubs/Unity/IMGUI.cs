@@ -34,13 +34,10 @@ namespace UnityEngine
     {
         public GUIStyle box = new GUIStyle { name = "box" }, button = new GUIStyle { name = "button" }, label = new GUIStyle { name = "label" };
         public GUIStyle textField = new GUIStyle { name = "textfield" }, window = new GUIStyle { name = "window" };
-        public GUIStyle[] customStyles = new GUIStyle[0];
         public GUIStyle FindStyle(string styleName)
         {
             foreach (GUIStyle s in new[] { box, button, label, textField, window })
                 if (string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
-            foreach (GUIStyle s in customStyles)
-                if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
             return null;
         }
         public GUIStyle GetStyle(string styleName) { return FindStyle(styleName) ?? new GUIStyle { name = styleName }; }

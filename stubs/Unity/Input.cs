@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): Input (keys and mouse fed by the host) and KeyCode.
+// Stand-in for UnityEngine (Unity engine): Input (keys and mouse fed by the host; no joystick) and KeyCode.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,6 +33,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool anyKeyDown => down.Count > 0;
+        public static string[] GetJoystickNames() => new string[0];
 
         internal static void EndFrame()
         {

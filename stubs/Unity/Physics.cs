@@ -72,7 +72,7 @@ namespace UnityEngine
         {
             Vector3 start = transform.position;
             var solids = Physics.Candidates(gameObject.layer, ~0).Where(c => c != this && !c.isTrigger && !(c is CharacterController cc && !cc.detectCollisions)).Select(c => (c, box: c.WorldBox())).ToList();
-            var hits = new List<ControllerColliderHit>();
+            var hits = new List<(ControllerColliderHit h, Bounds box, int axis)>();
             CollisionFlags flags = CollisionFlags.None;
             Bounds me = WorldBox();
             foreach (int axis in new[] { 1, 0, 2 })
@@ -91,14 +91,18 @@ namespace UnityEngine
                 {
                     flags |= axis != 1 ? CollisionFlags.Sides : motion.y > 0 ? CollisionFlags.Above : CollisionFlags.Below;
                     Vector3 n = Vector3.zero; n[axis] = -Math.Sign(motion[axis]);
-                    Vector3 p = hitBox.ClosestPoint(me.center); p[axis] = motion[axis] > 0 ? hitBox.min[axis] : hitBox.max[axis];
-                    hits.Add(new ControllerColliderHit { collider = hitCol, normal = n, point = p });
+                    hits.Add((new ControllerColliderHit { collider = hitCol, normal = n }, hitBox, axis));
                 }
                 off = Vector3.zero; off[axis] = d; me.center += off;
             }
             transform.position = start + (me.center - WorldBox().center);
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
-            foreach (var h in hits) if (!destroyed) gameObject.SendMessage("OnControllerColliderHit", h, SendMessageOptions.DontRequireReceiver);
+            foreach (var (h, box, axis) in hits)
+            {
+                // The contact point is taken from the final position, after every axis has moved.
+                Vector3 p = box.ClosestPoint(me.center); p[axis] = h.normal[axis] < 0 ? box.min[axis] : box.max[axis]; h.point = p;
+                if (!destroyed) gameObject.SendMessage("OnControllerColliderHit", h, SendMessageOptions.DontRequireReceiver);
+            }
             if (!destroyed) UpdateTriggers();
             return flags;
         }

@@ -4,8 +4,7 @@ namespace UnityEngine
 {
     public struct Resolution
     {
-        public int width, height, refreshRate;
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+        public int width, height;
     }
 
     public static class Screen
@@ -24,7 +23,7 @@ namespace UnityEngine
         }
         public static Resolution currentResolution { get { return Res(width, height); } }
         public static void SetResolution(int w, int h, bool full) { PlayerPrefs.SetInt(WidthKey, w); PlayerPrefs.SetInt(HeightKey, h); fullScreen = full; }
-        static Resolution Res(int w, int h) { return new Resolution { width = w, height = h, refreshRate = 60 }; }
+        static Resolution Res(int w, int h) { return new Resolution { width = w, height = h }; }
     }
 
     public static class QualitySettings

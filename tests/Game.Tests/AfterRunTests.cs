@@ -57,6 +57,17 @@ public class AfterRunTests
 	}
 
 	[Fact]
+	public void AFirstRoundThatGainsThreeLevelsNamesEachLevelsUnlocks()
+	{
+		using (Play play = new Play())
+		{
+			// Far enough to finish all three objectives: 1 + 2 + 3 XP make levels 2, 3 and 4.
+			string output = play.Run(Play.SignedOut + Play.PlayBasic + "frames 2000; key RightArrow 30; frames 600; show");
+			Assert.Contains("Level 4 | 0 / 2 XP | LEVEL UP! Unlocked: Score Multiplier, Speed Boost\nLEVEL UP! Unlocked: Jump\nLEVEL UP! Unlocked: Magnet |", output);
+		}
+	}
+
+	[Fact]
 	public void ApocalypseUnlocksAtLevelNine()
 	{
 		using (Play play = new Play())
@@ -72,12 +83,13 @@ public class AfterRunTests
 	}
 
 	[Fact]
-	public void ConfigureShipFromTheGameOverAssignsAnAbilityAndADecal()
+	public void ConfigureShipFromTheGameOverAndTheProgressSurviveARestartAndResetClearsThem()
 	{
 		using (Play play = new Play())
 		{
 			string[] s = Play.Shows(play.Run(Play.SignedOut + ToLevel(5) + Play.PlayBasic + ShortRun + "show; click configureShipBtn; frames 5; "
 				+ "click abilitiesList/0; click badgesLeftScreen/availableBadgeList/0; frames 2; show; click playerBackBtn; frames 3; show"));
+			long score = Score(s[0]);
 			Assert.Contains("| Configure Ship |", s[0]);
 			Assert.Contains("[screen_Player] Magnet | Pulls nearby pickups towards you. | EQUIPPED | LOCKED |", s[1]);
 			Assert.Contains("| Badge 1 | ON WING |", s[1]);
@@ -86,22 +98,11 @@ public class AfterRunTests
 
 			// Leaving the screen saved; a click on the row again unassigns.
 			s = Play.Shows(play.Run(Play.SignedOut + ToShip + "; click abilitiesList/0; frames 2; show"));
+			Assert.Contains("level: 5", s[0]);
+			Assert.Contains("High Score | " + score + " |", s[0]);
 			Assert.Contains("Magnet | Pulls nearby pickups towards you. | EQUIPPED |", s[0]);
 			Assert.Contains("| Badge 1 | ON WING |", s[0]);
 			Assert.Contains("Magnet | Pulls nearby pickups towards you. | LOCKED |", s[1]);
-		}
-	}
-
-	[Fact]
-	public void LevelAndHighscoresSurviveARestartAndResetClearsThem()
-	{
-		using (Play play = new Play())
-		{
-			string first = play.Run(Play.SignedOut + ToLevel(3) + Play.PlayBasic + ShortRun + "show");
-			long score = Score(Play.Shows(first)[0]);
-			string[] s = Play.Shows(play.Run(Play.SignedOut + ToShip));
-			Assert.Contains("level: 3", s[0]);
-			Assert.Contains("High Score | " + score + " |", s[0]);
 
 			// `reset` clears the data already loaded, so the save that leaving the screen makes keeps it cleared.
 			s = Play.Shows(play.Run(Play.SignedOut + ToShip + "; click playerBackBtn; frames 3", "reset"));

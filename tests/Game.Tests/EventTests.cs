@@ -33,10 +33,10 @@ public class EventTests
 
 	const string PlayWorld = Play.SignedOut + Play.EditUserWorld + "click cancelButton; frames 3; gui TEST; frames 2; gui Go!; ";
 
-	static string Run(Play play, string commands)
+	static string Run(Play play, string commands, string world = World)
 	{
 		Directory.CreateDirectory(play.WorldsDir);
-		File.WriteAllText(Path.Combine(play.WorldsDir, "events.xml"), World);
+		File.WriteAllText(Path.Combine(play.WorldsDir, "events.xml"), world);
 		return play.Run(PlayWorld + commands);
 	}
 
@@ -53,13 +53,28 @@ public class EventTests
 		using (Play play = new Play())
 		{
 			const string Find = "find Tower(Clone); find Flag1; ";
-			var r = Rounds(Run(play, "frames 30; " + Find + "frames 60; " + Find + "frames 60; " + Find + "frames 60; " + Find));
+			string output = Run(play, "frames 30; " + Find + "frames 60; " + Find + "frames 60; " + Find + "frames 60; " + Find);
+			Assert.Contains("Warning: Couldn't find game event: Tower.NoSuchEvent", output);	// logged; the group goes on
+			Assert.DoesNotContain("Exception", output);
+			var r = Rounds(output);
 			Assert.Equal(4, r.Length);
 			Assert.Equal((5f, null), r[0]);				// waiting
 			Assert.InRange(r[1].tower, 6f, 34f);		// rising
 			Assert.Null(r[1].flag);
 			Assert.Equal((35f, "55.0 active"), r[2]);	// risen; the flag stands 20 above it
 			Assert.Equal("-5000.0 inactive", r[3].flag);	// destroyed: back in its pool
+		}
+	}
+
+	[Fact]
+	public void APooledCopyWithALongMoveStandsInItsNewRow()
+	{
+		using (Play play = new Play())
+		{
+			// The rise takes 60 s and the round goes on: the first row (x 2407.5) is recycled and its copies placed in a new row.
+			string output = Run(play, "frames 900; find Tower(Clone)", World.Replace("Interpolate_Time=\"1\"", "Interpolate_Time=\"60\"").Replace("delayTime=\"5\"", "delayTime=\"60\""));
+			Assert.DoesNotContain("found Tower(Clone) (2407.5,", output);
+			Assert.Contains("found Tower(Clone) (6247.5, 5.5,", output);	// its new rise has just begun
 		}
 	}
 
@@ -72,18 +87,6 @@ public class EventTests
 			string[] states = Regex.Matches(output, @"state: (\w+)").Select(m => m.Groups[1].Value).ToArray();
 			Assert.Equal(new[] { "GS_Playing", "GS_GameOver" }, states);
 			Assert.Contains("| Swallowed by the dark", output);
-		}
-	}
-
-	[Fact]
-	public void AnEventPathThatDoesNotExistIsLoggedAndDoesNothing()
-	{
-		using (Play play = new Play())
-		{
-			string output = Run(play, "frames 240; find Flag1");
-			Assert.Contains("Warning: Couldn't find game event: Tower.NoSuchEvent", output);
-			Assert.DoesNotContain("Exception", output);
-			Assert.Contains("found Flag1 (0.0, -5000.0, 0.0) inactive", output);	// the group went on
 		}
 	}
 }

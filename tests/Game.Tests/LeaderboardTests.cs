@@ -21,18 +21,17 @@ public class LeaderboardTests
 			// bob (alice is still signed in at start: sign out and in again through Options): 173, second on the day.
 			string bob = play.Run("frames 360; " + Play.SwitchToBob + Play.PlayBasic + Crash173 + "click leaderboardBtn; frames 30; show");
 			Assert.Contains("[screen_GameOver] 173 | Daily Rank: 2 |", bob);
-			Assert.Contains("[screen_Leaderboards] #1 | alice | 197 | #2 | bob | 173 | Daily | All Time | Back | Race The Sun | Your rank: #2  173", bob);
+			Assert.Contains("[screen_Leaderboards] #1 | alice | 197 | #2 | bob | 173 | Back | Race The Sun | Your rank: #2  173", bob);
 		}
 	}
 
 	[Fact]
-	public void SignedOutNoScoreIsSubmitted()
+	public void SignedOutTheGameOverShowsWhatThePlatformAnswers()
 	{
 		using (Play play = new Play())
 		{
 			string output = play.Run(Play.SignedOut + Play.PlayBasic + Crash197);
-			Assert.Contains("[screen_GameOver] 197 | ", output);
-			Assert.DoesNotContain("Failed to submit score", output);
+			Assert.Contains("[screen_GameOver] 197 | Failed to submit score:\nServer error |", output);
 			Assert.DoesNotContain("Daily Rank", output);
 		}
 	}

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class OptionsTests
@@ -13,11 +14,16 @@ public class OptionsTests
 			// Rebinding Action: the next key pressed becomes the binding; Escape then frees the back button.
 			play.Run(SignedOutToOptions + "input musicVolume 0.3; click inputButtonList/0/btn_0; frames 2; key J; key Escape; frames 3; "
 				+ "click resolutionNext; click fullscreenCheck; click optionsBackBtn; frames 3");
-			string second = play.Run(SignedOutToOptions + "show");
+			// A save holding send_stats 1 turns analytics on when the options are saved.
+			string prefs = Path.Combine(play.DataDir, "playerprefs.json");
+			File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("\"send_stats\": 0", "\"send_stats\": 1"));
+			string second = play.Run(SignedOutToOptions + "show; click optionsBackBtn; frames 3");
 			Assert.Contains("musicVolume 0.30 | fxVolume 1.00", second);
 			Assert.Contains("| Jump | J | Select |", second);
 			Assert.Contains("[screen_Options] Sign In | Reset Progress | 1600x900 |", second);
 			Assert.Contains("fullscreenCheck on", second);
+			Assert.Contains("Controller Detected: None", second);
+			Assert.Contains("Anonymous statistics enabled.", second);
 		}
 	}
 

@@ -21,8 +21,9 @@ public class RoundTests
 	{
 		using (Play play = new Play())
 		{
+			// The crash is head-on while steering left (into the building at z +67.5).
 			string output = play.Run(PlayBasic + "frames 200; show; key LeftArrow 10; key Space 5; key RightArrow 30; show; "
-				+ "key Escape; show; frames 60; show; click resumeButton; frames 600; show");
+				+ "key Escape; show; frames 60; show; click resumeButton; frames 108; key LeftArrow 100; frames 300; show");
 			var s = States(output);
 			Assert.Equal(5, s.Length);
 			Assert.Equal("GS_Playing", s[0].state);

@@ -23,10 +23,11 @@ public class ServicesTests
 
 			Serve(play, "LatestNews/News.php", "<news><item id=\"1\"><title>Sunrise is out</title><description>A new world.</description><clickURL>http://store.example/sunrise</clickURL></item>"
 				+ "<item id=\"2\"><title>Weekly event</title><description>Race the portal.</description></item></news>");
-			string served = play.Run("frames 300; show; click latestNewsList/0; frames 5");
+			string served = play.Run("frames 300; show; click latestNewsList/1; frames 5; click latestNewsList/0; frames 5");
 			Assert.Contains("| Sunrise is out | A new world. | Weekly event | Race the portal. |", served);
 			Assert.DoesNotContain("Couldn't Load News.", served);
 			Assert.Contains("OpenURL: http://store.example/sunrise", served);
+			Assert.DoesNotContain("OpenURL: \n", served);	// the item without a link does nothing
 		}
 	}
 
