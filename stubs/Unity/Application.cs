@@ -30,7 +30,8 @@ namespace UnityEngine
         public static void Quit() => Engine.Quit();
         public static void CaptureScreenshot(string path, int superSize)
         {
-            var t = new Texture2D(1, 1);
+            // The (never drawn) screen at superSize times its size.
+            var t = new Texture2D(Screen.width * superSize, Screen.height * superSize);
             File.WriteAllBytes(path, t.EncodeToPNG());
         }
         public static void LoadLevelAdditive(string name) => Debug.Log("LoadLevelAdditive: " + name + " (no scenes in this build)");

@@ -1,8 +1,9 @@
-// Stand-in for UnityEngine (Unity engine): cameras, renderers, materials, textures (with real PNG encode/decode) and other render components. Nothing is drawn; they hold state.
+// Stand-in for UnityEngine (Unity engine): cameras, renderers, materials, textures (PNG through StbImageWriteSharp and StbImageSharp) and other render components. Nothing is drawn; they hold state.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
+using StbImageSharp;
+using StbImageWriteSharp;
 
 namespace UnityEngine
 {
@@ -212,112 +213,33 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG()
         {
-            bool alpha = format != TextureFormat.RGB24;
-            int ch = alpha ? 4 : 3;
-            var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--) {
-                raw.WriteByte(0);
-                for (int x = 0; x < width; x++) {
-                    Color32 c = pixels[y * width + x];
-                    raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b);
-                    if (alpha) raw.WriteByte(c.a);
-                }
+            int ch = format != TextureFormat.RGB24 ? 4 : 3;
+            var raw = new byte[width * height * ch];
+            for (int i = 0; i < width * height; i++) {
+                Color32 c = pixels[TopDown(i)];
+                raw[i * ch] = c.r; raw[i * ch + 1] = c.g; raw[i * ch + 2] = c.b;
+                if (ch == 4) raw[i * ch + 3] = c.a;
             }
-            var z = new MemoryStream();
-            using (var zs = new ZLibStream(z, CompressionLevel.Optimal, true)) raw.WriteTo(zs);
             var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var ihdr = new byte[13];
-            BE(ihdr, 0, width); BE(ihdr, 4, height);
-            ihdr[8] = 8; ihdr[9] = (byte)(alpha ? 6 : 2);
-            Chunk(png, "IHDR", ihdr);
-            Chunk(png, "IDAT", z.ToArray());
-            Chunk(png, "IEND", new byte[0]);
+            new ImageWriter().WritePng(raw, width, height, ch == 4 ? StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha : StbImageWriteSharp.ColorComponents.RedGreenBlue, png);
             return png.ToArray();
         }
 
-        /// <summary>Decodes an 8-bit, non-interlaced grey/grey+alpha/RGB/RGBA PNG and resizes the texture to it.</summary>
+        /// <summary>Decodes a PNG and resizes the texture to it.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 8 || data[0] != 137 || data[1] != 80 || data[2] != 78 || data[3] != 71) return false;
-            int w = 0, h = 0, colorType = 0;
-            var idat = new MemoryStream();
-            for (int p = 8; p + 8 <= data.Length;) {
-                int len = RBE(data, p);
-                string type = System.Text.Encoding.ASCII.GetString(data, p + 4, 4);
-                int d = p + 8;
-                if (type == "IHDR") {
-                    w = RBE(data, d); h = RBE(data, d + 4); colorType = data[d + 9];
-                    if (data[d + 8] != 8 || data[d + 12] != 0) return false;
-                }
-                else if (type == "IDAT") idat.Write(data, d, len);
-                else if (type == "IEND") break;
-                p = d + len + 4;
-            }
-            int ch = colorType switch { 0 => 1, 4 => 2, 2 => 3, 6 => 4, _ => 0 };
-            if (ch == 0 || w <= 0 || h <= 0) return false;
-            idat.Position = 0;
-            var raw = new MemoryStream();
-            try { using (var zs = new ZLibStream(idat, CompressionMode.Decompress)) zs.CopyTo(raw); }
-            catch (InvalidDataException) { return false; }
-            byte[] b = raw.GetBuffer();
-            int stride = w * ch;
-            if (raw.Length < (long)(stride + 1) * h) return false;
-            var cur = new byte[stride];
-            var prev = new byte[stride];
-            var px = new Color32[w * h];
-            for (int y = 0; y < h; y++) {
-                int row = y * (stride + 1), f = b[row];
-                for (int i = 0; i < stride; i++) {
-                    int a = i >= ch ? cur[i - ch] : 0, up = prev[i], c = i >= ch ? prev[i - ch] : 0;
-                    int pred = f switch { 1 => a, 2 => up, 3 => (a + up) / 2, 4 => Paeth(a, up, c), _ => 0 };
-                    cur[i] = (byte)(b[row + 1 + i] + pred);
-                }
-                for (int x = 0; x < w; x++) {
-                    int o = x * ch;
-                    px[(h - 1 - y) * w + x] = ch switch {
-                        1 => new Color32(cur[o], cur[o], cur[o], 255),
-                        2 => new Color32(cur[o], cur[o], cur[o], cur[o + 1]),
-                        3 => new Color32(cur[o], cur[o + 1], cur[o + 2], 255),
-                        _ => new Color32(cur[o], cur[o + 1], cur[o + 2], cur[o + 3]),
-                    };
-                }
-                var t = prev; prev = cur; cur = t;
-            }
-            width = w; height = h; pixels = px;
-            format = ch == 2 || ch == 4 ? TextureFormat.RGBA32 : TextureFormat.RGB24;
+            ImageResult img;
+            try { img = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (InvalidOperationException) { return false; }
+            width = img.Width; height = img.Height;
+            pixels = new Color32[width * height];
+            for (int i = 0; i < width * height; i++)
+                pixels[TopDown(i)] = new Color32(img.Data[i * 4], img.Data[i * 4 + 1], img.Data[i * 4 + 2], img.Data[i * 4 + 3]);
+            format = img.SourceComp == StbImageSharp.ColorComponents.GreyAlpha || img.SourceComp == StbImageSharp.ColorComponents.RedGreenBlueAlpha ? TextureFormat.RGBA32 : TextureFormat.RGB24;
             return true;
         }
 
-        static int Paeth(int a, int b, int c)
-        {
-            int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
-            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
-        }
-        static void BE(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
-        static int RBE(byte[] b, int o) { return (b[o] << 24) | (b[o + 1] << 16) | (b[o + 2] << 8) | b[o + 3]; }
-
-        static uint[] crcTable;
-        static void Chunk(Stream s, string type, byte[] body)
-        {
-            var head = new byte[8];
-            BE(head, 0, body.Length);
-            for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
-            s.Write(head); s.Write(body);
-            if (crcTable == null) {
-                crcTable = new uint[256];
-                for (uint n = 0; n < 256; n++) {
-                    uint c = n;
-                    for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-                    crcTable[n] = c;
-                }
-            }
-            uint crc = 0xFFFFFFFFu;
-            for (int i = 4; i < 8; i++) crc = crcTable[(crc ^ head[i]) & 0xFF] ^ (crc >> 8);
-            foreach (byte x in body) crc = crcTable[(crc ^ x) & 0xFF] ^ (crc >> 8);
-            var tail = new byte[4];
-            BE(tail, 0, (int)~crc);
-            s.Write(tail);
-        }
+        // The index in pixels (row 0 at the bottom) of the i-th pixel of a top-down PNG.
+        int TopDown(int i) { return (height - 1 - i / width) * width + i % width; }
     }
 }

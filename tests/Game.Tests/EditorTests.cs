@@ -4,7 +4,7 @@ using Xunit;
 public class EditorTests
 {
 	// Main menu → Level Editor → NEW "myworld" → the editor (its help dialog cancelled).
-	const string NewWorld = Play.SignedOut + "click modeList/2; frames 30; click buttonGrid/0; frames 10; "
+	public const string NewWorld = Play.SignedOut + "click modeList/2; frames 30; click buttonGrid/0; frames 10; "
 		+ "input inputBox myworld; click okButton; frames 30; click cancelButton; frames 3; ";
 	// Object type "Block" (a red cube, 20 units, epitaph "a block"), and a pattern with three of them
 	// in a line across the ship's path, placed with the mouse on the ground grid.
@@ -30,7 +30,9 @@ public class EditorTests
 			Assert.Contains("<x>20</x>", saved);
 			Assert.Equal(3, saved.Split("<WorldObj>").Length - 1);
 			Assert.Contains("xsi:type=\"GE_3DText\" eventID=\"hello\" text=\"Hi there\"", saved);
-			Assert.True(File.Exists(Path.Combine(play.WorldsDir, "myworld.png")));
+			// The editor's preview on leaving, at the size it asks for (800x600).
+			Assert.Contains("Saving preview image: myworld", built);
+			Assert.Equal((800, 600), Play.PngSize(Path.Combine(play.WorldsDir, "myworld.png")));
 
 			string reopened = play.Run(Reopen + "gui Objects; gui Block; frames 2; show; gui <- BACK; gui Patterns; frames 2; show; "
 				+ "gui Events; gui hello (GE_3DText); frames 2; show; gui SAVE");

@@ -39,6 +39,13 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void TheLoveCodeForcesALevelUp()
+	{
+		using (Play play = new Play())
+			Assert.StartsWith("GS_LaunchScreen level: 2", Play.Shows(play.Run(SignedOutToOptions + "key L; key O; key V; key E; frames 2; show"))[0]);
+	}
+
+	[Fact]
 	public void ResetProgressAsksFirstThenSetsTheLevelBackToOne()
 	{
 		using (Play play = new Play())

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -50,6 +51,14 @@ public class Play : IDisposable
 
 	// The folder of the user's own worlds.
 	public string WorldsDir => Path.Combine(DataDir, "RaceTheSunWorlds");
+
+	// The width and height in a PNG file's header.
+	public static (int, int) PngSize(string path)
+	{
+		byte[] b = File.ReadAllBytes(path);
+		Assert.Equal(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, b.Take(8).ToArray());
+		return (BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(20)));
+	}
 
 	// The "show" replies in order: each starts with the state line.
 	public static string[] Shows(string output) => Regex.Split(output, "(?m)^state: ").Skip(1).ToArray();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -33,6 +34,19 @@ public class RoundTests
 			Assert.Equal(s[2], s[3]);					// paused: nothing moves, the score stands
 			Assert.Equal("GS_GameOver", s[4].state);
 			Assert.Contains("Method of death: \nCrashed into a building", output);
+		}
+	}
+
+	[Fact]
+	public void TheScreenshotKeyWritesAPngOfTheScreensSize()
+	{
+		using (Play play = new Play())
+		{
+			// F12 writes to Documents/RaceTheSun_Screenshots under HOME (the data folder).
+			Directory.CreateDirectory(Path.Combine(play.DataDir, "Documents"));
+			play.Run(PlayBasic + "frames 200; key F12; frames 2");
+			string shot = Assert.Single(Directory.GetFiles(Path.Combine(play.DataDir, "Documents", "RaceTheSun_Screenshots"), "*.png"));
+			Assert.Equal((1280, 720), Play.PngSize(shot));
 		}
 	}
 

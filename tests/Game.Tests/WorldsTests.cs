@@ -1,7 +1,42 @@
+using System.IO;
 using Xunit;
 
 public class WorldsTests
 {
+	// A new "myworld" saved on leaving the editor: the Level Editor's Worlds screen with it selected, its
+	// buttons Edit, Share, Duplicate, Delete.
+	const string MyWorldSelected = EditorTests.NewWorld + "gui BACK; click okButton; frames 10; ";
+
+	[Fact]
+	public void DuplicateRefusesAnExistingNameThenCopiesTheWorldWithAPreview()
+	{
+		using (Play play = new Play())
+		{
+			string[] shows = Play.Shows(play.Run(MyWorldSelected + "click buttonGrid/2; frames 3; input inputBox myworld; click okButton; frames 3; show; "
+				+ "input inputBox copy; click okButton; frames 5; show"));
+			Assert.Contains("[genericDialog] DUPLICATE WORLD | myworld | A world with that file name already exists. | OK | Cancel", shows[0]);
+			Assert.DoesNotContain("[genericDialog]", shows[1]);
+			Assert.Contains("| myworld | Filename: \ncopy\n", shows[1]);
+			Assert.Equal(File.ReadAllText(Path.Combine(play.WorldsDir, "myworld.xml")), File.ReadAllText(Path.Combine(play.WorldsDir, "copy.xml")));
+			Assert.Equal((800, 600), Play.PngSize(Path.Combine(play.WorldsDir, "copy.png")));
+		}
+	}
+
+	[Fact]
+	public void DeleteAsksFirstCancelKeepsTheWorldAndOkRemovesIt()
+	{
+		using (Play play = new Play())
+		{
+			string[] shows = Play.Shows(play.Run(MyWorldSelected + "click buttonGrid/3; frames 3; show; click cancelButton; frames 3; show; "
+				+ "click buttonGrid/3; frames 3; click okButton; frames 5; show"));
+			Assert.Contains("[genericDialog] Delete World | Delete the world \"myworld\"? This cannot be undone. | OK | Cancel", shows[0]);
+			Assert.DoesNotContain("[genericDialog]", shows[1]);
+			Assert.Contains("Filename: \nmyworld\n", shows[1]);
+			Assert.DoesNotContain("myworld", shows[2]);
+			Assert.False(File.Exists(Path.Combine(play.WorldsDir, "myworld.xml")));
+		}
+	}
+
 	[Fact]
 	public void AWorldSharedByOneUserIsListedRatedAndPlayedByAnother()
 	{
