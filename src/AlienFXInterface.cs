@@ -81,6 +81,10 @@ public class AlienFXInterface : MonoBehaviour
 				instance = GameState.Instance().gameObject.AddComponent<AlienFXInterface>();
 				instance.lightFX = lightFX;
 			}
+			else
+			{
+				lightFX.LFX_Release();
+			}
 		}
 	}
 

@@ -72,7 +72,8 @@ public class Analytics : MonoBehaviour
                 // Page paths join the prefix with a slash, unlike event categories.
                 page = mCategoryPrefix + "/" + page;
             }
-			Google.analytics.logPageView( page );
+			if (Google.analytics)
+				Google.analytics.logPageView( page );
 		}
 	}
 }

@@ -98,10 +98,9 @@ using Ionic.Zlib;
 			if (t.IsCanceled)
 			{
 				Debug.Log("LogInAsync was Cancelled!");
-				onFail("canceled login");
+				failMsg = "canceled login";
 			}
-
-			if (t.IsFaulted)
+			else if (t.IsFaulted)
 			{
 				Debug.Log("LogInAsync is faulted!");
 				Debug.Log("Task Exception: " + t.Exception.Message);
@@ -552,9 +551,14 @@ using Ionic.Zlib;
 				yield return null;
 			}
 
-			if(!query.IsFaulted)
+			if(!query.IsFaulted && !query.IsCanceled)
 			{
 				leaderboardEntries = new List<ParseObject>(query.Result);
+			}
+			else
+			{
+				OnFail("Server error");
+				yield break;
 			}
 
 		}
@@ -1140,6 +1144,7 @@ using Ionic.Zlib;
 		PlayerPrefs.Save();
 
 		yield return null;
+		onComplete();
 	}
 	
 	public IEnumerator DoSaveOnline(Dictionary<string, object> data, bool forceLocalVersion, System.Action onComplete, System.Action<string> onFailed)

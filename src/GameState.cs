@@ -564,7 +564,7 @@ public class GameState : MonoBehaviour {
 
 		// With cloud saves, online data is merged over local data. If the online load fails, local
 		// data is loaded alone, so each path ends in a SaveGame.Load.
-		if (Platform.SupportsSaveToCloud() && (SaveGame.GetInt("disable_cloud_save",0) == 0))
+		if (Platform.SupportsSaveToCloud() && (localData == null || !localData.ContainsKey("disable_cloud_save") || (int)localData["disable_cloud_save"] == 0))
 		{
 			//Load Online File
 			Dictionary<string,object> onlineData = null;
@@ -653,7 +653,7 @@ public class GameState : MonoBehaviour {
 		// this should not be a problem since it should occur at program start
 		
 		// add in some extra so the totem building spins around all the way
-		startTime = Time.realtimeSinceStartup - 2f ;
+		startTime -= 2f ;
 
 		RTSInput.TestForNewController();
 		
@@ -1016,6 +1016,7 @@ public class GameState : MonoBehaviour {
 		if (info == null)
 		{
 			Debug.LogError("ServerInfo was null!");
+			return;
 		}
 		
 		if (serverInfo.portalWorld != null)

@@ -14,6 +14,11 @@ public class Localizer : MonoBehaviour {
 		StringManager.OnLoadStrings += OnLanguageChanged;
 	}
 
+	void OnDestroy()
+	{
+		StringManager.OnLoadStrings -= OnLanguageChanged;
+	}
+
 	void OnEnable()
 	{
 #if UNITY_EDITOR

@@ -592,6 +592,10 @@ public class SaveGame : MonoBehaviour
 				{
 					return dummy;
 				}
+				else if( val.GetType()==typeof(int) )
+				{
+					return (int)val;
+				}
 				else
 				{
 					Debug.LogError( "Error: Wrong type in GetLong() for key " + key + " Actual Type: " + val.GetType().ToString() );

@@ -64,7 +64,7 @@ public class StringManager : MonoBehaviour
             }
 
             Debug.Log(" Strings loaded: " + stringDict.Count);
-            OnLoadStrings();
+            ProcessStringReplacements();
         }
         else
         {
