@@ -8,7 +8,7 @@ using UnityEngine;
 
 /// <summary>
 /// The host's part: builds the scene, then runs frames of 1/60 s from typed commands, one a line:
-/// frames N, key K[+K2] [N], click NAME, gui TEXT, input NAME TEXT, mouse X Y, show, find NAME, quit.
+/// frames N, key K[+K2] [N], click NAME, gui TEXT, input NAME TEXT, mouse X Y, drag X Y, show, find NAME, quit.
 /// </summary>
 public static class Program
 {
@@ -96,6 +96,18 @@ public class Launcher
 				Input.mousePosition = new Vector3(Number(m[0]), Number(m[1]), 0);
 				Frames(1);
 				Input.SetMouseButton(0, true);
+				Frames(1);
+				Input.SetMouseButton(0, false);
+				Frames(1);
+				return "";
+			}
+			case "drag":
+			{
+				// Holds the left button down at the pointer, moves it to screen pixel (X, Y), then lets go.
+				string[] m = arg.Split(' ');
+				Input.SetMouseButton(0, true);
+				Frames(1);
+				Input.mousePosition = new Vector3(Number(m[0]), Number(m[1]), 0);
 				Frames(1);
 				Input.SetMouseButton(0, false);
 				Frames(1);

@@ -50,7 +50,7 @@ public class GE_RepeatEvent : GameEventBase
 
         GameEventStateManager evtManager = GameEventStateManager.Instance();
         Player p = GameState.Instance().mPlayer;
-        if (cachedEvent == null && eventPath != string.Empty)
+        if (cachedEvent == null)
         {
             if (eventPath != string.Empty)
             {

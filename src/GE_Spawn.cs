@@ -164,7 +164,7 @@ public class GE_Spawn : GameEventBase
 		}
 	}
 
-	[OnDeserializing]
+	[OnDeserialized]
 	private void OnDeserialize(StreamingContext sc)
 	{
 		// Older data may hold null here, while Execute compares against an empty string to decide

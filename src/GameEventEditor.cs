@@ -17,6 +17,8 @@ public class GameEventEditor : ScriptableObject
     static int SelectedColorPropertyArrayIndex = 0;
     static ColorSerialized colorPickerValue;
     static Vector2 objectRefPickerOffset = Vector2.zero;
+    static Vector2 audioRefPickerOffset = Vector2.zero;
+    static Vector2 musicRefPickerOffset = Vector2.zero;
     static bool showingEventTypePicker = false;
     static string SelectedColorPropertyTitle = string.Empty;
     
@@ -96,6 +98,11 @@ public class GameEventEditor : ScriptableObject
                 eventEditingPath.Add(eventSelectIt);
                 eventSelectIt = eventSelectIt.GetSelectedChild();
             }
+        }
+        // One scroll position per depth, grown when the path runs deeper than any before.
+        if (eventEditorScrollPos.Length < eventEditingPath.Count)
+        {
+            Array.Resize(ref eventEditorScrollPos, eventEditingPath.Count);
         }
 
         bool restoreGUIenabled = GUI.enabled;
@@ -269,7 +276,7 @@ public class GameEventEditor : ScriptableObject
 
         AudioRef[] clipsAvail = GameState.Instance().mAssetLibrary.mAudioClips;
         
-        GUILayout.BeginScrollView(Vector2.zero,
+        audioRefPickerOffset = GUILayout.BeginScrollView(audioRefPickerOffset,
                                     GUILayout.Height(200));
        
         GUILayout.BeginVertical();    
@@ -296,7 +303,7 @@ public class GameEventEditor : ScriptableObject
     {
         GUILayout.Label(title);
         AudioRef[] clipsAvail = GameState.Instance().mAssetLibrary.mMusicClips;
-        GUILayout.BeginScrollView(Vector2.zero, GUILayout.Height(200));
+        musicRefPickerOffset = GUILayout.BeginScrollView(musicRefPickerOffset, GUILayout.Height(200));
         GUILayout.BeginVertical();    
         foreach (AudioRef protoRef in clipsAvail)
         {
@@ -497,10 +504,10 @@ public class GameEventEditor : ScriptableObject
         GUI.SetNextControlName(propX + val.GetHashCode());
         SetPropertyStringValue(propX, val, GUILayout.TextField(outValX, GUILayout.MinWidth(60)));
         GUI.contentColor = Color.green * 2.0f;
-        GUI.SetNextControlName(propX + val.GetHashCode());
+        GUI.SetNextControlName(propY + val.GetHashCode());
         SetPropertyStringValue(propY, val, GUILayout.TextField(outValY, GUILayout.MinWidth(60)));
         GUI.contentColor = Color.blue * 2.0f;
-        GUI.SetNextControlName(propX + val.GetHashCode());
+        GUI.SetNextControlName(propZ + val.GetHashCode());
         SetPropertyStringValue(propZ, val, GUILayout.TextField(outValZ, GUILayout.MinWidth(60)));
         
         GUI.color = Color.white;
@@ -605,9 +612,10 @@ public class GameEventEditor : ScriptableObject
 
         string newOutVal = GUILayout.TextField(outVal, GUILayout.Width(50));
         
-        // The typed text is cached only while it fails to parse, so the user can keep editing it.
-        // Once it parses, or is left unchanged, the entry is dropped and the field shows the
-        // integer again.
+        // The typed text is cached only while it fails to parse, so the user can keep editing it,
+        // e.g. a lone "-" before the digits. Once it parses, or the field shows the integer
+        // unchanged, the entry is dropped and the field shows the integer again, kept within
+        // minVal and maxVal.
         if (newOutVal != outVal)
         {
             // TryParse writes 0 into val on failure, so a bad entry counts as a change from any
@@ -621,10 +629,11 @@ public class GameEventEditor : ScriptableObject
             }
             else
             {
+                val = Mathf.Clamp(val, minVal, maxVal);
                 ClearPropertyStringValue(title, forObject);
             }
         }
-        else
+        else if (outVal == stringVal)
         {
             ClearPropertyStringValue(title, forObject);
         }

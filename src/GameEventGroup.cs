@@ -84,9 +84,16 @@ public class GameEventGroup : GameEventBase
 					}
 				}
 			}
-			// The count is checked before incrementing, so the first check sees 0.
-			repeat = this.CheckShouldRepeat(sourceObject, contextID, repeatCount, startTime);
+			// The count is checked before incrementing, so the first check sees 0. A source
+			// destroyed by the last child ends the group instead of being read for the check.
+			repeat = sourceObject != null && this.CheckShouldRepeat(sourceObject, contextID, repeatCount, startTime);
 			repeatCount++;
+			// A pass with no child to run yielded nothing, so one frame is waited before the next;
+			// else an empty repeating group would spin forever within one frame.
+			if (repeat && events.TrueForAll(e => e == null))
+			{
+				yield return null;
+			}
 		}
 	}
 

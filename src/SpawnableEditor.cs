@@ -169,17 +169,17 @@ public class SpawnableEditor : MonoBehaviour {
 		GUILayout.BeginVertical(GUILayout.Width(w+10));
 		editor.DrawPickerIcon(objPreviewTexture, string.Empty, string.Empty, true);
 
-		// Layout rects are only valid during Repaint, so the viewport is cached then and read on
-		// the following Layout pass.
+		// Layout rects are only valid during Repaint, so the viewport is cached then and read
+		// right below.
 		if(Event.current.type == EventType.Repaint) {
 			viewportRect = GUILayoutUtility.GetLastRect();
 		}
 
 		Vector2 m = Event.current.mousePosition;
 
-		// Input is handled only on the Layout event, so zoom and orbit are applied once per GUI
+		// Input is handled only on the Repaint event, so zoom and orbit are applied once per GUI
 		// frame and not once per event.
-		if(Event.current.type == EventType.Layout 
+		if(Event.current.type == EventType.Repaint 
 		   && viewportRect.Contains(m)) {
 			float zoomDiff = cInput.GetAxis("MouseZoom") * 5.0f;
 			if(zoomDiff != 0) {
@@ -214,8 +214,10 @@ public class SpawnableEditor : MonoBehaviour {
 		if(GUILayout.Button("Test")) {
 			UpdateSpawnObject();
 
-			// Rebuilds first so the events run on the freshly instantiated preview.
-			GameEventStateManager.Instance().ExecuteEventsForSpawnObject(spawnedPreview.GetComponent<SpawnObjectScriptBase>(), spawnObjInfo, 0.0f);
+			// Rebuilds first so the events run on the freshly instantiated preview, if one was built.
+			if(spawnedPreview) {
+				GameEventStateManager.Instance().ExecuteEventsForSpawnObject(spawnedPreview.GetComponent<SpawnObjectScriptBase>(), spawnObjInfo, 0.0f);
+			}
 		}
 		GUILayout.EndHorizontal();
 		
@@ -463,6 +465,7 @@ public class SpawnableEditor : MonoBehaviour {
 		if(spawnedPreview) {
 			Object.Destroy(spawnedPreview);
 		}
+		spawnedPreview = null;
 
 		editor.worldDef.ConstructSpawnObjectPrefab(spawnObjInfo);
 

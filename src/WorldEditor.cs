@@ -406,9 +406,8 @@ public class WorldEditor : MonoBehaviour {
 				int newClassIdx = currentClassIdx;
 				if (Input.GetKeyDown(KeyCode.RightArrow)) {
 					// The index wraps in both directions. With 3 definitions, Right from 2 goes to
-					// 0, and Left from 0 goes to 2. With zero definitions, the modulo would divide
-					// by zero.
-					newClassIdx = (newClassIdx + 1) % displayableIconCount;
+					// 0, and Left from 0 goes to 2. With zero definitions the index stays.
+					newClassIdx = displayableIconCount > 0 ? (newClassIdx + 1) % displayableIconCount : newClassIdx;
 				}
 				if (Input.GetKeyDown(KeyCode.LeftArrow)) {
 					--newClassIdx;
@@ -443,8 +442,9 @@ public class WorldEditor : MonoBehaviour {
 			
 				bool placeObject = Input.GetMouseButtonDown(0);
 				// Dragging only counts once the cursor has entered a different cell, so holding
-				// the button in one cell does not repeat the placement each frame.
-				bool dragObject = Input.GetMouseButton(0) && !GridPointsAreEqual(lastGridPoint, currentPoint);
+				// the button in one cell does not repeat the placement each frame. The cell is
+				// compared below, once currentPoint holds this frame's cell.
+				bool dragObject = Input.GetMouseButton(0);
 				
 				Ray inRay = Camera.main.ScreenPointToRay(Input.mousePosition);
 			
@@ -503,7 +503,7 @@ public class WorldEditor : MonoBehaviour {
 							currentPoint.row = currentGridCellX;
 							currentPoint.col = currentGridCellY;
 						
-							if (placeObject || dragObject) {
+							if (placeObject || (dragObject && !GridPointsAreEqual(lastGridPoint, currentPoint))) {
 								AddBuildingAtSpace(currentPoint, selectionBox.transform.position, worldDef);
 								CalculatePatternComplexity(currentPattern);
 							}
@@ -563,7 +563,7 @@ public class WorldEditor : MonoBehaviour {
 			int displayableIconCount = worldDef.ObjectDefinitions.Count;
 			
 			currentClassIdx = classIdx;
-			if (currentClassIdx < displayableIconCount) {
+			if (currentClassIdx >= 0 && currentClassIdx < displayableIconCount) {
 				// The placement name comes from the icon list. This relies on iconList_Spawnables
 				// being in the same order as ObjectDefinitions.
 				currentPlacementObjectName = iconList_Spawnables[currentClassIdx].id;
@@ -607,7 +607,7 @@ public class WorldEditor : MonoBehaviour {
 				return null;
 			}
 			
-			if (worldDef != null && currentClassIdx < worldDef.ObjectDefinitions.Count && worldDef.ObjectDefinitions[currentClassIdx] != null) {
+			if (worldDef != null && IsValidObjectDefIndex(currentClassIdx) && worldDef.ObjectDefinitions[currentClassIdx] != null) {
 				return worldDef.ObjectDefinitions[currentClassIdx].prefab;
 			}
 			
@@ -1276,10 +1276,11 @@ public class WorldEditor : MonoBehaviour {
 			foreach(SkyColorMoment moment in worldDef.skyColors) {
 				GUILayout.BeginHorizontal();
 				if (GUILayout.Button("Remove")) {
-					// The list changed during the foreach, so the draw stops for this frame to
-					// avoid an invalid enumerator.
+					// The list changed during the foreach, so the list's draw stops for this frame
+					// to avoid an invalid enumerator; its open row is closed first.
 					worldDef.skyColors.Remove(moment);
-					return;
+					GUILayout.EndHorizontal();
+					break;
 				}
 				GameEventEditor.DoGUIFloat("Sun Angle:", ref moment.mTime, moment);
 				GameEventEditor.DoGUIColor("Sky Color:", ref moment.mSkyColor, colorIdx);
@@ -1626,6 +1627,7 @@ public class WorldEditor : MonoBehaviour {
 		private void SetupPickableLists() {
 			GameEventAssetLibrary assetLibrary = GameState.Instance().mAssetLibrary;
 			
+			iconList_Materials.Clear();
 			foreach(MaterialRefSerialized mat in assetLibrary.mMaterials) {
 				Texture tex = null;
 				// A material without a texture is only listed if its id is "default". Any other
@@ -1644,7 +1646,7 @@ public class WorldEditor : MonoBehaviour {
 			}
 			
 			// Primitive icons are only rendered once and kept for later loads. Material icons are
-			// appended on every load.
+			// listed afresh on every load.
 			if (iconList_Primitives.Count == 0) {
 			
 				foreach(SpawnableRef shape in assetLibrary.mSpawnables) {
@@ -2139,10 +2141,13 @@ public class WorldEditor : MonoBehaviour {
 			ClearPattern();
 			
 			WorldDefinition worldDef = this.worldDef;
-			DeleteBuildings();
 			
 			ChunkSpawnPattern mObstacleSpawnPattern = worldDef.patterns.mPatterns[0];
+			// Entering the pattern editor spawns the current pattern. It is made the first one and
+			// its copies deleted, so only the copies spawned below stand in the preview.
+			currentPatternIndex = 0;
 			SetState(WorldEditorState.PatternEditor);
+			DeleteBuildings();
 			for(int i = 0; i < mObstacleSpawnPattern.spawnObjects.Count; ++i) {
 				int classIdx = mObstacleSpawnPattern.spawnObjects[i].classIdx;
 				GameObject prefab = GetNewBuilding(classIdx);
@@ -2227,9 +2232,9 @@ public class WorldEditor : MonoBehaviour {
 			{
 			}else{
 				string filePath = System.IO.Path.Combine(worldDir, worldFilename + ".png");
-				// OpenOrCreate does not truncate the file, so a shorter image written over a
-				// longer one would leave old bytes at the end.
-				System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.OpenOrCreate);
+				// Create truncates an existing file, so a shorter image written over a longer one
+				// leaves no old bytes at the end.
+				System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
 				file.Write(imgData, 0, imgData.Length);
 				file.Close();
 			}

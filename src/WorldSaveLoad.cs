@@ -232,9 +232,9 @@ public class WorldSaveLoad
 
         for (int i = 0; i < world.ObjectDefinitions.Count; i++)
         {
-            // Assumes every definition now has a prefab; one whose id was empty, or whose
-            // construction failed, makes this throw.
-            world.ObjectDefinitions[i].prefab.transform.parent = parent;
+            // A definition whose id was empty, or whose construction failed, has no prefab to keep.
+            if (world.ObjectDefinitions[i].prefab)
+                world.ObjectDefinitions[i].prefab.transform.parent = parent;
         }
 
         //destroy all non chunkspawn templates. on full world load, we create many level pattern templates
@@ -416,7 +416,7 @@ public class WorldSaveLoad
                 if (!obj)
                 {
                     Debug.LogError("Spawnable didn't have SpawnObjectScriptBase attached!");
-                    return;
+                    continue;
                 }
 
                 info.isDynamic = obj.bIsDynamic;
@@ -485,7 +485,7 @@ public class WorldSaveLoad
                     scriptObj.classIdx = i;
 
                     //figure out the radius of spawnable
-                    Bounds b = new Bounds();
+                    Bounds b = new Bounds(spawnedPrefab.transform.position, Vector3.zero);
                     for (int rendIdx = 0; rendIdx < scriptObj.childRenderers.Length; rendIdx++)
                     {
                         Renderer r = scriptObj.childRenderers[rendIdx];
@@ -587,8 +587,14 @@ public class WorldSaveLoad
             stream = new FileStream(path + ".alternate", FileMode.Create);
         }
 
-        WriteXMLToStream(data, stream);
-        stream.Close();
+        try
+        {
+            WriteXMLToStream(data, stream);
+        }
+        finally
+        {
+            stream.Close();
+        }
 
         return true;
     }

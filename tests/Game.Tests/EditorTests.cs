@@ -7,10 +7,10 @@ public class EditorTests
 	public const string NewWorld = Play.SignedOut + "click modeList/2; frames 30; click buttonGrid/0; frames 10; "
 		+ "input inputBox myworld; click okButton; frames 30; click cancelButton; frames 3; ";
 	// Object type "Block" (a red cube, 20 units, epitaph "a block"), and a pattern with three of them
-	// in a line across the ship's path, placed with the mouse on the ground grid.
+	// in a line across the ship's path, placed with the mouse on the ground grid (the third by dragging on).
 	const string BlockPattern = "gui Objects; gui ADD; input Name: Block; gui Create; frames 3; "
 		+ "input Scale: 20; input Scale:#2 20; input Scale:#3 20; input Epitaph name: a block; gui Material:; gui Red; frames 3; gui <- BACK; frames 2; "
-		+ "gui Patterns; frames 2; mouse 640 360; mouse 640 420; mouse 640 480; ";
+		+ "gui Patterns; frames 2; mouse 640 360; mouse 640 420; drag 640 480; ";
 	// Reopens myworld from the Worlds screen of a new start.
 	const string Reopen = Play.SignedOut + Play.EditUserWorld;
 
@@ -21,9 +21,12 @@ public class EditorTests
 	{
 		using (Play play = new Play())
 		{
-			string built = play.Run(NewWorld + BlockPattern + "show; gui Events; frames 2; gui Add; gui GE_3DText; gui GE_3DText; "
+			// A lone "-" typed on the way to -1 stays in its field.
+			string built = play.Run(NewWorld + BlockPattern + "input Max Region: (-1 infinite) -; frames 2; show; input Max Region: (-1 infinite) -1; "
+				+ "gui Events; frames 2; gui Add; gui GE_3DText; gui GE_3DText; "
 				+ "input Event ID:#2 hello; input Text: Hi there; frames 2; gui SAVE; gui BACK; click okButton; frames 10; show");
 			Assert.Contains("Pattern Complexity: 3/100", built);
+			Assert.Contains("Max Region: (-1 infinite) | [-] |", built);
 			Assert.Contains("[screen_Worlds]", built);
 			string saved = WorldFile(play);
 			Assert.Contains("<id>Red</id>", saved);
@@ -39,7 +42,7 @@ public class EditorTests
 			Assert.Contains("ID: | [Block] | Event: | [] | Test | Primitive: | Cube | Material:  | Red", reopened);
 			Assert.Contains("Epitaph name: | [a block]", reopened);
 			Assert.Contains("Scale: | [20] | [20] | [20]", reopened);
-			Assert.Contains("Pattern Complexity: 3/100", reopened);
+			Assert.Contains("Pattern Complexity: 3/100 | Min Region: | [0] | Max Region: (-1 infinite) | [-1]", reopened);
 			Assert.Contains("Text: | [Hi there]", reopened);
 			Assert.Equal(saved, WorldFile(play));
 		}
@@ -67,7 +70,7 @@ public class EditorTests
 		using (Play play = new Play())
 		{
 			string output = play.Run(NewWorld + BlockPattern + "gui Objects; gui Block; gui DELETE OBJECT; frames 2; gui Patterns; frames 2; show; "
-				+ "gui Remove; mouse 640 360; frames 2; gui SAVE; gui BACK; click okButton; frames 10; show");
+				+ "gui Select Type; mouse 640 420; gui Remove; mouse 640 360; frames 2; gui SAVE; gui BACK; click okButton; frames 10; show");
 			Assert.DoesNotContain("Exception", output);
 			Assert.Contains("Pattern Complexity: 0/100", output);
 			Assert.Contains("No Object definitions found!", output);

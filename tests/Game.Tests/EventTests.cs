@@ -5,7 +5,8 @@ using Xunit;
 
 // A hand-written user world played from the Level Editor list (Edit → TEST → Go!). Its Tower spawnable
 // fires the group "Tower": wait 1 s, rise 30 in 1 s, spawn a Flag 20 above it (named Flag + context),
-// fire a path that doesn't exist, wait 1 s, destroy the Flag by name. "GameStart" ends the round after 5 s.
+// fire a path that doesn't exist, wait 1 s, destroy the Flag by name. "GameStart" ends the round after 5 s,
+// then runs a repeating group without children for 1 s. "A" holds B, C, D and E, each in the one before.
 public class EventTests
 {
 	const string World = @"<?xml version=""1.0"" encoding=""utf-8""?>
@@ -28,7 +29,11 @@ public class EventTests
 <GameEventBase xsi:type=""GameEventGroup"" eventID=""GameStart""><events>
 <GameEventBase xsi:type=""GE_Delay"" delayTime=""5"" delayType=""Seconds"" />
 <GameEventBase xsi:type=""GE_GameOver"" message=""Swallowed by the dark"" />
+<GameEventBase xsi:type=""GameEventGroup"" eventID=""Idle"" repeat=""true"" repeat_condition=""FixedTime"" repeat_value=""1"" />
 </events></GameEventBase>
+<GameEventBase xsi:type=""GameEventGroup"" eventID=""A""><events><GameEventBase xsi:type=""GameEventGroup"" eventID=""B""><events><GameEventBase xsi:type=""GameEventGroup"" eventID=""C""><events>
+<GameEventBase xsi:type=""GameEventGroup"" eventID=""D""><events><GameEventBase xsi:type=""GameEventGroup"" eventID=""E"" /></events></GameEventBase>
+</events></GameEventBase></events></GameEventBase></events></GameEventBase>
 </events></rootGroup></gameEvents></worldDef></WorldSaveData>";
 
 	const string PlayWorld = Play.SignedOut + Play.EditUserWorld + "click cancelButton; frames 3; gui TEST; frames 2; gui Go!; ";
@@ -83,10 +88,14 @@ public class EventTests
 	{
 		using (Play play = new Play())
 		{
-			string output = Run(play, "frames 240; show; frames 120; show");
+			// Back in the editor, the Events tab opens the groups down to E: six in the path with the root.
+			string output = Run(play, "frames 240; show; frames 120; show; frames 60; click HomeBtn; frames 30; "
+				+ "gui Events; gui A(1); gui B(1); gui C(1); gui D(1); gui E(0); frames 2; show");
 			string[] states = Regex.Matches(output, @"state: (\w+)").Select(m => m.Groups[1].Value).ToArray();
-			Assert.Equal(new[] { "GS_Playing", "GS_GameOver" }, states);
+			Assert.Equal(new[] { "GS_Playing", "GS_GameOver", "GS_EditMode" }, states);
 			Assert.Contains("| Swallowed by the dark", output);
+			Assert.DoesNotContain("Exception", output);
+			Assert.Contains("Event ID: | [E] |", output);
 		}
 	}
 }

@@ -46,9 +46,13 @@ public class Play : IDisposable
 		{
 			p.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");
 			p.StandardInput.Close();
-			string output = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(120000), "the launcher did not stop");
-			return output;
+			// Read alongside, so a launcher that hangs fails the wait instead of blocking the read.
+			var output = p.StandardOutput.ReadToEndAsync();
+			bool stopped = p.WaitForExit(120000);
+			if (!stopped)
+				p.Kill(true);
+			Assert.True(stopped, "the launcher did not stop");
+			return output.Result;
 		}
 	}
 
