@@ -2143,9 +2143,8 @@ public class WorldEditor : MonoBehaviour {
 			WorldDefinition worldDef = this.worldDef;
 			
 			ChunkSpawnPattern mObstacleSpawnPattern = worldDef.patterns.mPatterns[0];
-			// Entering the pattern editor spawns the current pattern. It is made the first one and
-			// its copies deleted, so only the copies spawned below stand in the preview.
-			currentPatternIndex = 0;
+			// Entering the pattern editor spawns the current pattern; its copies are deleted, so
+			// only the copies spawned below stand in the preview.
 			SetState(WorldEditorState.PatternEditor);
 			DeleteBuildings();
 			for(int i = 0; i < mObstacleSpawnPattern.spawnObjects.Count; ++i) {
