@@ -417,12 +417,16 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
     public void Update()
     {
         // Only moves the background once the digit count passes the minimum; e.g. min 6, shift 10,
-        // 8 digits gives x = 20. Below the minimum the last position is kept.
+        // 8 digits gives x = 20. At or below the minimum it sits at x = 0.
         int digits = scoreLabel.text.ToString().Length;
         if(digits > scoreBGMinDigits)
         {
             float currentOffsetX = ((float)digits - scoreBGMinDigits) * scoreBGShiftPerDigit;
             scoreBGParent.localPosition = new Vector3(currentOffsetX, scoreBGParent.localPosition.y);
+        }
+        else
+        {
+            scoreBGParent.localPosition = new Vector3(0, scoreBGParent.localPosition.y);
         }
     }
     public void HudMessageDeactivated()

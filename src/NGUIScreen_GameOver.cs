@@ -62,7 +62,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
             UIEventListener.Get(shareBtn).onClick += onClickGameOver_Share;
         }
         
-        leaderboardBtn.SetActive(game.currentMasterWorldInfo != null && game.currentMasterWorldInfo.hasLeaderboards);
+        leaderboardBtn.SetActive(game && game.currentMasterWorldInfo != null && game.currentMasterWorldInfo.hasLeaderboards);
         
         // lastGameState is also set in OnDisable, so the end sequence starts only when the screen
         // is entered from another state.

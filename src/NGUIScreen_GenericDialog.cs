@@ -104,7 +104,7 @@ public class NGUIScreen_GenericDialog : NGUIScreen_Base
     {
         // Passing a null onOK is fine because onClickOK prefers onOKInputMessage, set after
         // DoDialog returns.
-        DialogType type = showCancel ? DialogType.OK_CANCEL : DialogType.OK;
+        DialogType type = showOK ? (showCancel ? DialogType.OK_CANCEL : DialogType.OK) : (showCancel ? DialogType.CANCEL : DialogType.NO_BUTTONS);
         DoDialog(title, message, type, null, onCancel, null);
 
         inputBox.gameObject.SetActive(true);

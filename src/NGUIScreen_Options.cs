@@ -615,7 +615,7 @@ public class NGUIScreen_Options : NGUIScreen_Base
 		string button = cInput.GetText(ButtonNames[actionIndex], buttonIndex);
 
 
-		label.text = ControllerProfiles.GetUIImageForProfile(RTSInput.CurrentProfile(), button, true);
+		label.text = ControllerProfiles.GetUIImageForProfile(RTSInput.CurrentProfile(), button, buttonIndex != 1);
 
 		backBtnDisabled = true;
 

@@ -356,9 +356,12 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
                 // community level it came from.
                 data.worldDef.communitySharedID = string.Empty;
 
-                // The copy is added to the list even when saving fails, and the error text is
-                // returned after that.
+                // The copy is listed only once it is saved; a failed save returns the error text.
                 bool returnVal = WorldSaveLoad.SaveToFile(targetFileName, GameState.USER_WORLD_DIR, data);
+                if (!returnVal)
+                {
+                    return "Unknown Error. Please check your log file for details. ";
+                }
 
                 GameUtilities.SaveDefaultTexture(targetFileName);
 
@@ -377,10 +380,6 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
 
                 worldBrowser.AddOrUpdateWorldInfo(newData, true);
 
-                if (!returnVal)
-                {
-                    return "Unknown Error. Please check your log file for details. ";
-                }
                 return string.Empty;
             }
             else

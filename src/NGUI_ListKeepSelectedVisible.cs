@@ -54,7 +54,7 @@ public class NGUI_ListKeepSelectedVisible : MonoBehaviour
 
             Bounds b = NGUIMath.CalculateRelativeWidgetBounds(draggablePanel.transform, UICamera.selectedObject.transform);
 
-            UIPanel p = GetComponent<UIPanel>();
+            UIPanel p = draggablePanel.GetComponent<UIPanel>();
 
             Vector3 offset = p.CalculateConstrainOffset(b.min, b.max, true);
 
@@ -72,7 +72,7 @@ public class NGUI_ListKeepSelectedVisible : MonoBehaviour
             // checked again on later frames.
             if (offset.sqrMagnitude > 0.000001f)
             {
-                SpringPanel.Begin(p.gameObject, mTrans.localPosition + offset, 13f);
+                SpringPanel.Begin(p.gameObject, p.transform.localPosition + offset, 13f);
                 lastFollowed = UICamera.selectedObject;
             }
         }

@@ -185,6 +185,7 @@ public class Player : MonoBehaviour
             }
 
             roundStats.trisCollectedThisRegion = 0;
+            roundStats.currentRegionScore = 0;
             roundStats.barrelRollsThisRegion = 0;
             roundStats.currentRegionSpeedBoostsCollected = 0;
 
@@ -499,6 +500,8 @@ public class Player : MonoBehaviour
         Camera.main.fieldOfView = mCameraDefaultFOV;
         if(mCameraRoot)
             GameState.Instance().primaryCamera.transform.parent = null;
+        if(deathCamPivot)
+            Destroy(deathCamPivot);
 
         DiscardDeathScreenshot();
     }
@@ -691,8 +694,8 @@ public class Player : MonoBehaviour
         StopCoroutine("DoIntroSequence");
         sunWentDownThisRound = false;
 
-        // Resets FOV and detaches the camera from the last round's death pivot before the intro
-        // reattaches it.
+        // Resets FOV, detaches the camera from the last round's death pivot and destroys that
+        // pivot before the intro reattaches the camera.
         CleanupRound();
 
         bDead = false;
@@ -841,7 +844,7 @@ public class Player : MonoBehaviour
         float rebounder = 0f;
         if (heightDiff < 0.0f)
         {
-            float zv = reboundForce * mDesiredVelocity.y;
+            float zv = reboundDamping * mDesiredVelocity.y;
             rebounder = Mathf.Clamp(reboundForce * -heightDiff - zv, 0f, 100f);
         }
 
@@ -1275,6 +1278,7 @@ public class Player : MonoBehaviour
 
     bool activatedHud;
     bool touchedCloud;
+    GameObject deathCamPivot;
 
     float mGryoWheel;
     float mTurnAccel;
@@ -1783,6 +1787,7 @@ public class Player : MonoBehaviour
     private IEnumerator DoDeathSequence()
     {
         GameObject camPivot = new GameObject();
+        deathCamPivot = camPivot;
         camPivot.transform.position = myT.position;
         camPivot.transform.parent = myT;
 
@@ -2072,6 +2077,9 @@ public class Player : MonoBehaviour
 
         Camera.main.transform.localRotation = localRot;
         Camera.main.transform.localPosition = localPos;
+        // The slide sets the camera in world space, so it can leave the pivot, which goes.
+        Camera.main.transform.parent = null;
+        Destroy(dummy);
         
         // Flight resumes at stage max speed after the warp.
         mDesiredVelocity.x = CurrentMaxSpeed();

@@ -1015,7 +1015,7 @@ public class PlayerStats : MonoBehaviour
         stats.mPendingLevelup = false;
         
         // Integer division truncates. Example: 125 seconds counts as 2 minutes.
-        int totalMinutes = (int)stats.mStatsTotals[(int)PlayerStatType.SpeedBoost_Seconds] / 60;
+        int totalMinutes = (int)stats.mStatsTotals[(int)PlayerStatType.SecondsPlayed] / 60;
         Analytics.TrackEvent("Gameplay", "Reached_Level_" + (stats.Level), "Total_Minutes_Played", totalMinutes);
         Analytics.TrackPageView("Reached_Level_" + (stats.Level));
         Kongregate.SubmitStat("LevelAchieved", stats.Level);

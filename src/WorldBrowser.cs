@@ -446,12 +446,13 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		GameObject go = previewObj.previewGameObject;
 		if (setupInfo)
 		{
-			go.name = worldIndex.ToString();
 			go.transform.parent = previewObjRoot.transform;
-			go.transform.localPosition = new Vector3(worldIndex * previewObjectSpacing, 0.0f, 0.0f);
 			go.transform.localRotation = Quaternion.identity;
 			go.transform.localScale = Vector3.one;
 		}
+		// Named and placed by index on every pass, so removing a world moves the ones after it up.
+		go.name = worldIndex.ToString();
+		go.transform.localPosition = new Vector3(worldIndex * previewObjectSpacing, 0.0f, 0.0f);
 
 		// Only the selected preview and its immediate neighbours stay active. For example, with
 		// selection 5, only previews 4, 5 and 6 are visible.
@@ -461,7 +462,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 
 	void Update ()
 	{
-		if (targetSelectorOffset != previewObjRoot.transform.localPosition)
+		if (previewObjRoot && targetSelectorOffset != previewObjRoot.transform.localPosition)
 		{
 			// Eases 10 * deltaTime of the way toward the target each frame, then snaps once within
 			// one unit so the movement actually finishes.

@@ -121,6 +121,9 @@ public class AfterRunTests
 		{
 			// Signed in, the day is the server's; a lower run the next start must not replace today's best.
 			play.Run(Play.SignIn + Play.PlayBasic + LongRun + "frames 300");
+			// Two regions cleared: each region end takes back only that region's score, so the stat stays in 0..score.
+			string saved = File.ReadAllText(Path.Combine(play.DataDir, "playerprefs.json"));
+			Assert.InRange(long.Parse(Regex.Match(saved, "\"Score_Region\": *\"(-?\\d+)\"").Groups[1].Value), 0, long.Parse(Regex.Match(saved, "\"BasicHighscore\": *\"(\\d+)\"").Groups[1].Value));
 			play.Run("frames 360; " + Play.PlayBasic + ShortRun + "click highlightButton; frames 300");
 			string prefs = File.ReadAllText(Path.Combine(play.DataDir, "playerprefs.json"));
 			Assert.Equal(Regex.Match(prefs, "\"BasicHighscore\": *\"(\\d+)\"").Groups[1].Value, Regex.Match(prefs, "\"BasicDailyHighscore\": *\"(\\d+)\"").Groups[1].Value);

@@ -19,6 +19,11 @@ public class WorldsTests
 			Assert.Contains("| myworld | Filename: \ncopy\n", shows[1]);
 			Assert.Equal(File.ReadAllText(Path.Combine(play.WorldsDir, "myworld.xml")), File.ReadAllText(Path.Combine(play.WorldsDir, "copy.xml")));
 			Assert.Equal((800, 600), Play.PngSize(Path.Combine(play.WorldsDir, "copy.png")));
+
+			// Next start: deleting myworld, not the last, moves the copy's preview up into its place, centred.
+			string deleted = play.Run(Play.SignedOut + "click modeList/2; frames 30; click nextWorldBtn; frames 60; click buttonGrid/3; frames 3; click okButton; frames 5; show; find 1");
+			Assert.Contains("Filename: \ncopy\n", deleted);
+			Assert.Contains("found 1 (0.0, 0.0, 0.0) active", deleted);
 		}
 	}
 
