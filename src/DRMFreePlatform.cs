@@ -232,7 +232,7 @@ using Ionic.Zlib;
 	void GetScoresQueryParms(int dateCode, int skip_num, int limit, string worldId, string orderBy, out object filter, out string extraParms)
     {
         
-		filter =  new jm<String, int>(worldId, dateCode);
+		filter =  new System.Tuple<String, int>(worldId, dateCode);
 		extraParms = "order=-" + orderBy + "&limit="+limit + "&skip=" + skip_num;
     }
 	
