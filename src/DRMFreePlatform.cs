@@ -341,7 +341,7 @@ using Ionic.Zlib;
 			case WorldBrowseMode.LevelEditor:
 				onWorldInfoFetched(new LocalWorldData("NEW", "Create a level from scratch", string.Empty, string.Empty, false, true, false, ItemID.Undefined, false));
 
-				var userWorlds = GetLocaUserlUGCLevelInfo();
+				var userWorlds = GetLocalUserUGCLevelInfo();
 				foreach(WorldInfo info in userWorlds)
 				{
 					onWorldInfoFetched(info);
@@ -885,7 +885,7 @@ using Ionic.Zlib;
 
     #region USER_WORLDS
 
-    public List<WorldInfo> GetLocaUserlUGCLevelInfo()
+    public List<WorldInfo> GetLocalUserUGCLevelInfo()
     {
         List<WorldInfo> worlds = new List<WorldInfo>();
         DirectoryInfo dirInfo = new DirectoryInfo(GameState.USER_WORLD_DIR);

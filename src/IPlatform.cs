@@ -78,7 +78,7 @@ public interface IPlatform
     System.Collections.IEnumerator SubmitUserRating(WorldInfo info, float rating);
 
     string[] GetTags();
-    System.Collections.Generic.List<WorldInfo> GetLocaUserlUGCLevelInfo();
+    System.Collections.Generic.List<WorldInfo> GetLocalUserUGCLevelInfo();
     System.Collections.IEnumerator UnsubscribeFromLevel(WorldInfo info, System.Action<WorldInfo> onComplete, System.Action onFail);
     System.Collections.IEnumerator DownloadAndPlayUGCLevel(WorldInfo info, System.Action onSuccess, System.Action onFail);
     System.Collections.IEnumerator DuplicateUGCLevel(WorldInfo world, string targetFileName, System.Action OnComplete, System.Action OnFail);

@@ -366,10 +366,8 @@ public static class Platform {
     /// Function to return WorldInfo's for any level this user subscribes to.
     /// </summary>
     /// <returns>The levels the given user subscribes to.</returns>
-    public static List<WorldInfo> GetLocaUserlUGCLevelInfo() {
-        // The method name is kept as it is spelled on IPlatform, since renaming it here would
-        // break callers.
-        return _platform.GetLocaUserlUGCLevelInfo();
+    public static List<WorldInfo> GetLocalUserUGCLevelInfo() {
+        return _platform.GetLocalUserUGCLevelInfo();
     }
 
     /// <summary>
