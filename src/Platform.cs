@@ -412,7 +412,7 @@ public static class Platform {
     /// </summary>
     /// <param name="world">The world to import locally.</param>
     /// <param name="targetFileName">The fileName the world source file should be saved under.</param>
-    public static IEnumerator DuplidateUGCLevel(WorldInfo world, System.Action onComplete, System.Action onFail, string targetFileName) {
+    public static IEnumerator DuplicateUGCLevel(WorldInfo world, System.Action onComplete, System.Action onFail, string targetFileName) {
         // The wrapper takes onComplete, onFail, targetFileName, but the backend takes world,
         // targetFileName, onComplete, onFail. Keep this reordering if either signature changes.
         yield return (_platform as MonoBehaviour).StartCoroutine(_platform.DuplicateUGCLevel(world, targetFileName, onComplete, onFail));
