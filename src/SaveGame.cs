@@ -72,10 +72,10 @@ public class SaveGame : MonoBehaviour
 		allSaveKeys.Add( new SaveKeySignature() { key="DailyScoreDataTime", type = SaveKeyType.String, defaultVal = string.Empty } );
 		allSaveKeys.Add( new SaveKeySignature() { key="DailyScoreDateCode", type = SaveKeyType.Long, defaultVal = (long)-1, updateType = SaveUpdateType.Greater } );
 
-		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Basic", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );
-		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Apocalypse", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );
-		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Labyrinth", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );
-		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Zen", defaultVal = (int)0, updateType = SaveUpdateType.Greater } );
+		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Basic", defaultVal = 0, updateType = SaveUpdateType.Greater } );
+		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Apocalypse", defaultVal = 0, updateType = SaveUpdateType.Greater } );
+		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Labyrinth", defaultVal = 0, updateType = SaveUpdateType.Greater } );
+		allSaveKeys.Add( new SaveKeySignature() { key="HasPlayed_Zen", defaultVal = 0, updateType = SaveUpdateType.Greater } );
 
 		GameState.Instance().mStatsLogic.RegisterSaveKeys( allSaveKeys );
 
@@ -587,10 +587,10 @@ public class SaveGame : MonoBehaviour
 			}
 			else if( val.GetType() != typeof( long ) ) // if we get an int out of a save slot, try casting it from an int because sometimes the deserialize gets the wrong type in a agnostic dictionary like this because we dont have real strong typing (which mightve been annoying both with saving and in our sia class declarations as longs vs ints could be a pain maybe)
 			{
-				long dummy;
-				if( val.GetType()==typeof(string) && long.TryParse( (string)val, out dummy ) )
+				long parsed;
+				if( val.GetType()==typeof(string) && long.TryParse( (string)val, out parsed ) )
 				{
-					return dummy;
+					return parsed;
 				}
 				else if( val.GetType()==typeof(int) )
 				{
