@@ -687,8 +687,8 @@ public class GameState : MonoBehaviour {
 		long alltimeScore = 0;
 		// Nothing is fetched unless local scores exist for the level and the server info is known. Without force, the
 		// leaderboard is queried only when the local all-time score is 0.
-		bool check = SaveGame.GetLocalScoresForLevel(worldName, out dailyScore, out alltimeScore);
-		if(check && serverInfo != null)
+		bool hasLocalScores = SaveGame.GetLocalScoresForLevel(worldName, out dailyScore, out alltimeScore);
+		if(hasLocalScores && serverInfo != null)
 		{
 			if (alltimeScore == 0 || force) {
 			Debug.Log("Update local keys/scores for " + worldName + " fro leaderboard.");
@@ -1498,8 +1498,8 @@ public class GameState : MonoBehaviour {
 		
 		// Falls back to the first local portal world. If that also fails, only a warning is
 		// logged.
-		WorldInfo xx = mLocalPortalWorlds[0];
-		EnterGameMode(xx, overrideParms, delegate() {StartCoroutine(EnteredPortalWorld());},
+		WorldInfo fallbackWorld = mLocalPortalWorlds[0];
+		EnterGameMode(fallbackWorld, overrideParms, delegate() {StartCoroutine(EnteredPortalWorld());},
 		            delegate() { Debug.LogWarning("Couldn't load local portal world!");});
 	}
 	
@@ -1664,7 +1664,7 @@ public class GameState : MonoBehaviour {
 		PlatformObj.transform.parent = persistentObjectRoot;
 
 		Debug.Log("Creating DRMFree platform.");
-		DRMFreePlatform drmfree = PlatformObj.AddComponent<DRMFreePlatform>();
+		PlatformObj.AddComponent<DRMFreePlatform>();
 		
 		PlatformObj.SendMessage("Init");
 	}
