@@ -15,25 +15,25 @@ public class HintManager : MonoBehaviour
 	
 	public static void TryHint(HintType type)
 	{		
-		string key = null;
+		string message = null;
 		switch(type)
 		{
 			case HintType.Steer:
-				key = "Left/Right To Steer";
+				message = "Left/Right To Steer";
 				break;
 			case HintType.Jump:
-				key = StringManager.GetString("Gameplay_Hint_Jump",true);
+				message = StringManager.GetString("Gameplay_Hint_Jump",true);
 				break;
 			case HintType.AvoidClouds:
-				key = "Avoid The Shadows!";
+				message = "Avoid The Shadows!";
 				break;
 		}
 		
-		// Hint types with no case here leave key null, so no message is shown.
-		if (key != null)
+		// Hint types with no case here leave message null, so no message is shown.
+		if (message != null)
 		{
 			float showTime = 3f;
-			GameState.Instance().mPlayer.SetPlayerMessage(key,showTime,0,false);
+			GameState.Instance().mPlayer.SetPlayerMessage(message,showTime,0,false);
 		}
 	}
 }
