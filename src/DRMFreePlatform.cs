@@ -285,7 +285,7 @@ using Ionic.Zlib;
 			if(!query.IsFaulted)
 			{
 				List<ParseObject> resultList = new List<ParseObject>(query.Result);
-				rank = resultList.FindIndex(entry=> (((ParseObject)entry.Get<ParseUser>("user")).ObjectId == ((ParseObject)ParseUser.CurrentUser).ObjectId)) + 1;
+				rank = resultList.FindIndex(entry=> (entry.Get<ParseUser>("user").ObjectId == ParseUser.CurrentUser.ObjectId)) + 1;
 				if(rank < 0)
 				{
 					rank = 0;
@@ -756,10 +756,10 @@ using Ionic.Zlib;
 			}
 
 			long msSince1970 = serverInfo.dateCode * GameState.MsPerDay();
-			DateTime date = new System.DateTime(1970, 1, 1).AddTicks(System.Convert.ToInt64(msSince1970)*10000);
+			DateTime date = new System.DateTime(1970, 1, 1).AddTicks(msSince1970*10000);
 
 			//Leaderboards Start 1 day ago.
-			date = date.AddDays((double)-1);							
+			date = date.AddDays(-1);							
 
 			serverInfo.currentLeaderboardDate = date;
 			infoFetched(serverInfo);
