@@ -1416,17 +1416,17 @@ using Ionic.Zlib;
                     var fileName = pf.Name;
 					Debug.Log ("uploaded filename: " + filename);   
 					
-                    Dictionary <string, object> setModPam = new Dictionary<string, object>();
-					setModPam["fileName"] = fileName;
-					setModPam["name"] = worldName;
-					setModPam["description"] = worldSave.worldDef.worldDescription;
+                    Dictionary <string, object> setModParams = new Dictionary<string, object>();
+					setModParams["fileName"] = fileName;
+					setModParams["name"] = worldName;
+					setModParams["description"] = worldSave.worldDef.worldDescription;
 					if(worldSave.worldDef.communitySharedID != string.Empty)
 					{
-						setModPam["existingWorldID"] = worldSave.worldDef.communitySharedID;
+						setModParams["existingWorldID"] = worldSave.worldDef.communitySharedID;
 					}
 					
 					
-					Task<string> addModEntryTask =  ParseCloud.CallFunctionAsync<string>("submit_user_world", setModPam);
+					Task<string> addModEntryTask =  ParseCloud.CallFunctionAsync<string>("submit_user_world", setModParams);
                     while(!addModEntryTask.IsCompleted)
                     {
 					    yield return null;
