@@ -24,8 +24,6 @@ public class SaveGame : MonoBehaviour
 	public static bool forceLoadDefaults = false;  // used by stream serializer when reloading after importing to force serialize to use defaults if save line is missing, not logically elegant, but minimizes code changes
 	protected static Dictionary<string, object> saveData = new Dictionary<string, object>();
 	protected static List<SaveKeySignature> allSaveKeys = new List<SaveKeySignature>();
-	
-	private static Dictionary<string, int> lf = null;
 
 	public static bool saveGameBroken = false;
 	public static bool previousSaveImportedMessage = false;

@@ -19,7 +19,6 @@ public class StringManager : MonoBehaviour
     public static AvailableLanguage currentLanguage = AvailableLanguage.CANCEL;
 
     public static System.Action OnLoadStrings = delegate { };
-    static System.Action lg;
 
     public static SystemLanguage CurrentLanguage
     {
