@@ -276,7 +276,7 @@ public class GameState : MonoBehaviour {
 		// add nothing.
 		if(enabled && !Analytics.isEnabled)
 		{
-			this.GoogleAnalyticsObj = (GameObject)Instantiate(GoogleAnalyticsObjPrefab);
+			this.GoogleAnalyticsObj = Instantiate(GoogleAnalyticsObjPrefab);
 			this.GoogleAnalyticsObj.transform.parent = persistentObjectRoot;
 			Debug.Log("Anonymous statistics enabled.");
 		}
@@ -473,7 +473,7 @@ public class GameState : MonoBehaviour {
 		InitBloom();
 		
 		// Create a new sunPivot
-		mSunPivot = ((GameObject)Instantiate(SunPivotPrefab.gameObject, Vector3.zero, SunPivotPrefab.transform.rotation)).GetComponent<SunPivot>();
+		mSunPivot = Instantiate(SunPivotPrefab.gameObject, Vector3.zero, SunPivotPrefab.transform.rotation).GetComponent<SunPivot>();
 		mSunPivot.Init();
 		
 		ReadCommandlineArgs();
@@ -910,7 +910,7 @@ public class GameState : MonoBehaviour {
 		Debug.Log("starting edit mode.");
 		bool createSuccess = true;
 		
-		editor = ((GameObject)Instantiate(editorPrefab.gameObject)).GetComponent<WorldEditor>();
+		editor = Instantiate(editorPrefab.gameObject).GetComponent<WorldEditor>();
 		editor.Init();
 		
 		if (overrideParms != null && overrideParms.fileName != null)
@@ -1115,7 +1115,7 @@ public class GameState : MonoBehaviour {
 		{
 			// Created on demand, because CleanupWorld destroys the spawn manager with each world
 			// change.
-			mSpawnManager = ((GameObject)Instantiate(mSpawnManagerPrefab.gameObject,new Vector3(0f,0f,0f), Quaternion.identity ) ).GetComponent<WorldSpawnManager>() ;
+			mSpawnManager = Instantiate(mSpawnManagerPrefab.gameObject,new Vector3(0f,0f,0f), Quaternion.identity ).GetComponent<WorldSpawnManager>() ;
 		}
 
 		GameEventStateManager.Instance().Reset(worldDef);
@@ -1601,7 +1601,7 @@ public class GameState : MonoBehaviour {
 		// arriving from the launch screen. So check just in case
 		if(mMusicGeneratorPrefab && !mMusicGenerator)
 		{
-			GameObject musicGenObj = (GameObject)Instantiate(mMusicGeneratorPrefab.gameObject, Vector3.zero,Quaternion.identity);
+			GameObject musicGenObj = Instantiate(mMusicGeneratorPrefab.gameObject, Vector3.zero,Quaternion.identity);
 			mMusicGenerator = musicGenObj.GetComponent<MusicGenerator>();
 			
 			mMusicGenerator.Init();
