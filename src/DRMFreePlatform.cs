@@ -232,7 +232,7 @@ using Ionic.Zlib;
 	void GetScoresQueryParms(int dateCode, int skip_num, int limit, string worldId, string orderBy, out object filter, out string extraParms)
     {
         
-		filter =  new jm<String, int>(worldId, dateCode);
+		filter =  new System.Tuple<String, int>(worldId, dateCode);
 		extraParms = "order=-" + orderBy + "&limit="+limit + "&skip=" + skip_num;
     }
 	
@@ -285,7 +285,7 @@ using Ionic.Zlib;
 			if(!query.IsFaulted)
 			{
 				List<ParseObject> resultList = new List<ParseObject>(query.Result);
-				rank = resultList.FindIndex(entry=> (((ParseObject)entry.Get<ParseUser>("user")).ObjectId == ((ParseObject)ParseUser.CurrentUser).ObjectId)) + 1;
+				rank = resultList.FindIndex(entry=> (entry.Get<ParseUser>("user").ObjectId == ParseUser.CurrentUser.ObjectId)) + 1;
 				if(rank < 0)
 				{
 					rank = 0;
@@ -341,7 +341,7 @@ using Ionic.Zlib;
 			case WorldBrowseMode.LevelEditor:
 				onWorldInfoFetched(new LocalWorldData("NEW", "Create a level from scratch", string.Empty, string.Empty, false, true, false, ItemID.Undefined, false));
 
-				var userWorlds = GetLocaUserlUGCLevelInfo();
+				var userWorlds = GetLocalUserUGCLevelInfo();
 				foreach(WorldInfo info in userWorlds)
 				{
 					onWorldInfoFetched(info);
@@ -756,10 +756,10 @@ using Ionic.Zlib;
 			}
 
 			long msSince1970 = serverInfo.dateCode * GameState.MsPerDay();
-			DateTime date = new System.DateTime(1970, 1, 1).AddTicks(System.Convert.ToInt64(msSince1970)*10000);
+			DateTime date = new System.DateTime(1970, 1, 1).AddTicks(msSince1970*10000);
 
 			//Leaderboards Start 1 day ago.
-			date = date.AddDays((double)-1);							
+			date = date.AddDays(-1);							
 
 			serverInfo.currentLeaderboardDate = date;
 			infoFetched(serverInfo);
@@ -885,7 +885,7 @@ using Ionic.Zlib;
 
     #region USER_WORLDS
 
-    public List<WorldInfo> GetLocaUserlUGCLevelInfo()
+    public List<WorldInfo> GetLocalUserUGCLevelInfo()
     {
         List<WorldInfo> worlds = new List<WorldInfo>();
         DirectoryInfo dirInfo = new DirectoryInfo(GameState.USER_WORLD_DIR);
@@ -1416,17 +1416,17 @@ using Ionic.Zlib;
                     var fileName = pf.Name;
 					Debug.Log ("uploaded filename: " + filename);   
 					
-                    Dictionary <string, object> setModPam = new Dictionary<string, object>();
-					setModPam["fileName"] = fileName;
-					setModPam["name"] = worldName;
-					setModPam["description"] = worldSave.worldDef.worldDescription;
+                    Dictionary <string, object> setModParams = new Dictionary<string, object>();
+					setModParams["fileName"] = fileName;
+					setModParams["name"] = worldName;
+					setModParams["description"] = worldSave.worldDef.worldDescription;
 					if(worldSave.worldDef.communitySharedID != string.Empty)
 					{
-						setModPam["existingWorldID"] = worldSave.worldDef.communitySharedID;
+						setModParams["existingWorldID"] = worldSave.worldDef.communitySharedID;
 					}
 					
 					
-					Task<string> addModEntryTask =  ParseCloud.CallFunctionAsync<string>("submit_user_world", setModPam);
+					Task<string> addModEntryTask =  ParseCloud.CallFunctionAsync<string>("submit_user_world", setModParams);
                     while(!addModEntryTask.IsCompleted)
                     {
 					    yield return null;

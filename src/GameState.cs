@@ -276,7 +276,7 @@ public class GameState : MonoBehaviour {
 		// add nothing.
 		if(enabled && !Analytics.isEnabled)
 		{
-			this.GoogleAnalyticsObj = (GameObject)Instantiate(GoogleAnalyticsObjPrefab);
+			this.GoogleAnalyticsObj = Instantiate(GoogleAnalyticsObjPrefab);
 			this.GoogleAnalyticsObj.transform.parent = persistentObjectRoot;
 			Debug.Log("Anonymous statistics enabled.");
 		}
@@ -473,7 +473,7 @@ public class GameState : MonoBehaviour {
 		InitBloom();
 		
 		// Create a new sunPivot
-		mSunPivot = ((GameObject)Instantiate(SunPivotPrefab.gameObject, Vector3.zero, SunPivotPrefab.transform.rotation)).GetComponent<SunPivot>();
+		mSunPivot = Instantiate(SunPivotPrefab.gameObject, Vector3.zero, SunPivotPrefab.transform.rotation).GetComponent<SunPivot>();
 		mSunPivot.Init();
 		
 		ReadCommandlineArgs();
@@ -687,8 +687,8 @@ public class GameState : MonoBehaviour {
 		long alltimeScore = 0;
 		// Nothing is fetched unless local scores exist for the level and the server info is known. Without force, the
 		// leaderboard is queried only when the local all-time score is 0.
-		bool check = SaveGame.GetLocalScoresForLevel(worldName, out dailyScore, out alltimeScore);
-		if(check && serverInfo != null)
+		bool hasLocalScores = SaveGame.GetLocalScoresForLevel(worldName, out dailyScore, out alltimeScore);
+		if(hasLocalScores && serverInfo != null)
 		{
 			if (alltimeScore == 0 || force) {
 			Debug.Log("Update local keys/scores for " + worldName + " fro leaderboard.");
@@ -910,7 +910,7 @@ public class GameState : MonoBehaviour {
 		Debug.Log("starting edit mode.");
 		bool createSuccess = true;
 		
-		editor = ((GameObject)Instantiate(editorPrefab.gameObject)).GetComponent<WorldEditor>();
+		editor = Instantiate(editorPrefab.gameObject).GetComponent<WorldEditor>();
 		editor.Init();
 		
 		if (overrideParms != null && overrideParms.fileName != null)
@@ -1115,7 +1115,7 @@ public class GameState : MonoBehaviour {
 		{
 			// Created on demand, because CleanupWorld destroys the spawn manager with each world
 			// change.
-			mSpawnManager = ((GameObject)Instantiate(mSpawnManagerPrefab.gameObject,new Vector3(0f,0f,0f), Quaternion.identity ) ).GetComponent<WorldSpawnManager>() ;
+			mSpawnManager = Instantiate(mSpawnManagerPrefab.gameObject,new Vector3(0f,0f,0f), Quaternion.identity ).GetComponent<WorldSpawnManager>() ;
 		}
 
 		GameEventStateManager.Instance().Reset(worldDef);
@@ -1498,8 +1498,8 @@ public class GameState : MonoBehaviour {
 		
 		// Falls back to the first local portal world. If that also fails, only a warning is
 		// logged.
-		WorldInfo xx = mLocalPortalWorlds[0];
-		EnterGameMode(xx, overrideParms, delegate() {StartCoroutine(EnteredPortalWorld());},
+		WorldInfo fallbackWorld = mLocalPortalWorlds[0];
+		EnterGameMode(fallbackWorld, overrideParms, delegate() {StartCoroutine(EnteredPortalWorld());},
 		            delegate() { Debug.LogWarning("Couldn't load local portal world!");});
 	}
 	
@@ -1601,7 +1601,7 @@ public class GameState : MonoBehaviour {
 		// arriving from the launch screen. So check just in case
 		if(mMusicGeneratorPrefab && !mMusicGenerator)
 		{
-			GameObject musicGenObj = (GameObject)Instantiate(mMusicGeneratorPrefab.gameObject, Vector3.zero,Quaternion.identity);
+			GameObject musicGenObj = Instantiate(mMusicGeneratorPrefab.gameObject, Vector3.zero,Quaternion.identity);
 			mMusicGenerator = musicGenObj.GetComponent<MusicGenerator>();
 			
 			mMusicGenerator.Init();
@@ -1664,7 +1664,7 @@ public class GameState : MonoBehaviour {
 		PlatformObj.transform.parent = persistentObjectRoot;
 
 		Debug.Log("Creating DRMFree platform.");
-		DRMFreePlatform drmfree = PlatformObj.AddComponent<DRMFreePlatform>();
+		PlatformObj.AddComponent<DRMFreePlatform>();
 		
 		PlatformObj.SendMessage("Init");
 	}
