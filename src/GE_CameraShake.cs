@@ -1,7 +1,6 @@
 using ThinksquirrelSoftware.Utilities;
 using UnityEngine;
 using System.Collections;
-using ThinksquirrelSoftware.Utilities;
 
 [System.Serializable]
 public class GE_CameraShake : GameEventBase
