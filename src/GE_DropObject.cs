@@ -33,7 +33,7 @@ public class GE_DropObject : GameEventBase
     {
         GameObject sourceObject = source.gameObject;
         GameObject objToDrop = FindObjectFromLink(this.objectToDrop, sourceObject, contextID);
-        if ((bool) objToDrop)
+        if (objToDrop)
         {
             // Sample three frames of source movement so the start velocity is an average, not one
             // noisy frame.

@@ -27,7 +27,7 @@ public class GE_GameOver : GameEventBase
     {
         GameState game = GameState.Instance();
         // Does nothing if there is no game state or no player, such as outside a round.
-        if ((bool)game && (bool)game.mPlayer)
+        if (game && game.mPlayer)
         {
             game.mPlayer.ForceGameOver(message);
         }

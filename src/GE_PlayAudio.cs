@@ -65,7 +65,7 @@ public class GE_PlayAudio : GameEventBase
                 else
                 {
                     MusicGenerator m = GameState.Instance().mMusicGenerator;
-                    if ((bool)m)
+                    if (m)
                     {
                         // One-shots go through the music generator when one exists; otherwise they
                         // play directly on the source.

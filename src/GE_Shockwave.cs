@@ -64,7 +64,7 @@ public class GE_Shockwave : GameEventBase
                 debugSpherePrefab = assetLib.FindGameObject(debugSpherePrefabName);
                 if (debugSpherePrefab)
                 {
-                    debugSphere = (GameObject)(GameObject.Instantiate(debugSpherePrefab, position, Quaternion.identity));
+                    debugSphere = GameObject.Instantiate(debugSpherePrefab, position, Quaternion.identity);
                     if (mShockwaveMaterial.id != "default")
                     {
                         Material mat = assetLib.FindMaterial(mShockwaveMaterial.id);

@@ -567,7 +567,7 @@ public class GameEventEditor : ScriptableObject
             val = 0;
         }
         outVal = GUILayout.TextField(outVal, GUILayout.MinWidth(60));
-        SetPropertyStringValue(title, parentObject, outVal.ToString());
+        SetPropertyStringValue(title, parentObject, outVal);
         GUI.color = Color.white;
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
@@ -625,7 +625,7 @@ public class GameEventEditor : ScriptableObject
             {
                 GUI.color = Color.red;
                 val = 0;                
-                SetPropertyStringValue(title, forObject, newOutVal.ToString());
+                SetPropertyStringValue(title, forObject, newOutVal);
             }
             else
             {

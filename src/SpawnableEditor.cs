@@ -52,7 +52,7 @@ public class SpawnableEditor : MonoBehaviour {
 		objPreviewTexture = new RenderTexture(480, 360, 16, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default);
 		objPreviewTexture.Create();
 		
-		objPreviewRoot = (GameObject)Instantiate(GameState.Instance().objectPreviewPrefab);
+		objPreviewRoot = Instantiate(GameState.Instance().objectPreviewPrefab);
 		previewCamera = objPreviewRoot.transform.FindChild("CameraRoot/EditorPreviewCamera").gameObject;
 		if(previewCamera) {
 			Camera cam = previewCamera.GetComponent<Camera>();
@@ -470,7 +470,7 @@ public class SpawnableEditor : MonoBehaviour {
 		editor.worldDef.ConstructSpawnObjectPrefab(spawnObjInfo);
 
 		if(spawnObjInfo.prefab) {
-			spawnedPreview = (GameObject)Instantiate(spawnObjInfo.prefab);
+			spawnedPreview = Instantiate(spawnObjInfo.prefab);
 
 			spawnedPreview.SetActive(true);
 

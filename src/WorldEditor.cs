@@ -130,7 +130,7 @@ public class WorldEditor : MonoBehaviour {
 			theHud = RaceTheSunHUD.Instance();
 		
 			// setup ground
-			groundReference = GameObject.Instantiate(GameState.Instance().groundPrefab) as GameObject;
+			groundReference = GameObject.Instantiate(GameState.Instance().groundPrefab);
 			groundReference.GetComponent<MeshRenderer>().enabled = true;
 		
 			if (groundReference.GetComponent<Collider>() == null) {
@@ -356,7 +356,7 @@ public class WorldEditor : MonoBehaviour {
 			++currentPatternBuildingCount;
 			
 			if (prefab) {
-				GameObject newBuilding = GameObject.Instantiate(prefab) as GameObject;
+				GameObject newBuilding = GameObject.Instantiate(prefab);
 				newBuilding.layer = GameState.LAYER_BUILDINGS;
 				
 				MakeVisible(newBuilding);
@@ -582,7 +582,7 @@ public class WorldEditor : MonoBehaviour {
 			float halfSize= gridSize/2;
 			GameObject buildingBox = new GameObject();
 			
-			GameObject eventBox = GameObject.Instantiate(eventBoxPrefab) as GameObject;
+			GameObject eventBox = GameObject.Instantiate(eventBoxPrefab);
 			eventBox.transform.parent = buildingBox.transform;
 			// The box is moved back by half a cell, because the prefab is corner-anchored and the
 			// parent sits at the cell center.
@@ -623,7 +623,7 @@ public class WorldEditor : MonoBehaviour {
 			// spawn new event box
 			GameObject prefab = GetCurrentBuildingPrebab();
 			if (prefab) {
-				selectionBox = GameObject.Instantiate(prefab) as GameObject;
+				selectionBox = GameObject.Instantiate(prefab);
 				
 				MakeVisible(selectionBox);
 				
@@ -1371,9 +1371,9 @@ public class WorldEditor : MonoBehaviour {
 			objPreviewTexture = new RenderTexture(512, 320, 16, RenderTextureFormat.Default);
 			objPreviewTexture.Create();
 			
-			objPreviewRoot = GameObject.Instantiate(GameState.Instance().objectPreviewPrefab) as GameObject;
+			objPreviewRoot = GameObject.Instantiate(GameState.Instance().objectPreviewPrefab);
 			
-			GameObject cameraNode = (objPreviewRoot.transform.FindChild("CameraRoot/EditorPreviewCamera") as Transform).gameObject;
+			GameObject cameraNode = objPreviewRoot.transform.FindChild("CameraRoot/EditorPreviewCamera").gameObject;
 			if (cameraNode) {
 				cameraNode.GetComponent<Camera>().targetTexture = objPreviewTexture;
 				Camera cam = cameraNode.GetComponentInChildren<Camera>();
@@ -1383,7 +1383,7 @@ public class WorldEditor : MonoBehaviour {
 			
 			
 			GameObject playerPrefabObj = GameState.Instance().mPlayerPrefab.gameObject;
-			objPreviewObject = GameObject.Instantiate(playerPrefabObj, objPreviewRoot.transform.position, objPreviewRoot.transform.rotation * playerPrefabObj.transform.rotation) as GameObject;
+			objPreviewObject = GameObject.Instantiate(playerPrefabObj, objPreviewRoot.transform.position, objPreviewRoot.transform.rotation * playerPrefabObj.transform.rotation);
 			objPreviewObject.transform.parent = objPreviewRoot.transform;
 			
 			
@@ -1489,7 +1489,7 @@ public class WorldEditor : MonoBehaviour {
 			previewRootObj = GameObject.Instantiate(GameState.Instance().objectPreviewPrefab,
 				pos,
 				GameState.Instance().objectPreviewPrefab.transform.rotation
-			) as GameObject;
+			);
 		
 			
 			spawnedCamera = null;
@@ -1564,7 +1564,7 @@ public class WorldEditor : MonoBehaviour {
 			GameObject spawnedObject = GameObject.Instantiate(prefab,
 					previewRootObj.transform.position,
 					previewRootObj.transform.rotation * prefab.transform.rotation
-				) as GameObject;
+				);
 				
 			spawnedObject.transform.parent = previewRootObj.transform;
 			spawnedObject.transform.localPosition = offset;
@@ -1718,7 +1718,7 @@ public class WorldEditor : MonoBehaviour {
 			}
 		}
 		
-		private Vector2 iconPickerScrollPos = (Vector2)Vector3.zero;
+		private Vector2 iconPickerScrollPos = Vector2.zero;
 		
 		void DrawIconPicker(Rect areaRect) {
 			GUI.BringWindowToFront(WINDOW_ID_ICONPICKER);
@@ -2107,7 +2107,7 @@ public class WorldEditor : MonoBehaviour {
 
 			MaterialRefSerialized matRef = assetLibrary.FindMaterialRef(info.material.id);
 			if (matRef != null && matRef.material != null && matRef.mainTextureID != string.Empty) {
-				return matRef.material.GetTexture(matRef.mainTextureID) as Texture;
+				return matRef.material.GetTexture(matRef.mainTextureID);
 			}
 			
 			return null;

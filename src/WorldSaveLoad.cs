@@ -320,7 +320,7 @@ public class WorldSaveLoad
                     GameObject objPrefab = info.prefab;
                     if (objPrefab && info.combineChildren && !info.isDynamic)
                     {
-                        GameObject combinableObj = (GameObject)GameObject.Instantiate(objPrefab);
+                        GameObject combinableObj = GameObject.Instantiate(objPrefab);
                         combinableObj.transform.position =
                             WorldEditor.GetWorldPosition(pattern.spawnObjects[objIdx].gridIdx, Vector3.zero) +
                             worldDef.ObjectDefinitions[objInfoIdx].offset.ToVector();
