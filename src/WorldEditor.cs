@@ -145,11 +145,11 @@ public class WorldEditor : MonoBehaviour {
 			Vector3 offset = new Vector3(-10000,0,0);
 			groundReference.transform.position = Vector3.zero + offset;
 			
-			float mod = gridSize/2;
+			float halfGridSize = gridSize/2;
 			// The camera starts above and behind the ground copy at x = -10000, looking across the
 			// grid, and centered on half the grid size in z.
-			Camera.main.transform.position = new Vector3(-100, 900, mod) + offset;
-			Camera.main.transform.LookAt(offset + new Vector3(gridSize * 0.35f, 0 , mod));
+			Camera.main.transform.position = new Vector3(-100, 900, halfGridSize) + offset;
+			Camera.main.transform.LookAt(offset + new Vector3(gridSize * 0.35f, 0 , halfGridSize));
 		
 			RenderSettings.fog  = false;
 			eventBoxPrefab = GameState.Instance().mSpawnManagerPrefab.mFootprintDebugPrefab;
@@ -672,14 +672,14 @@ public class WorldEditor : MonoBehaviour {
 					continue;
 				}
 				int classIdx = p.spawnObjects[i].classIdx;
-				GameObject prefab = GetNewBuilding(classIdx);
-				if (prefab) {
+				GameObject building = GetNewBuilding(classIdx);
+				if (building) {
 					Vector3 offset = Vector3.zero;
 					if (IsValidObjectDefIndex(classIdx)) {
 						offset = worldDef.ObjectDefinitions[classIdx].offset.ToVector();
 					}
-					prefab.transform.position = GetWorldPosition(p.spawnObjects[i].gridIdx, groundReference.transform.position) + offset;
-					mSpawnedBuildingsByGridIdx[p.spawnObjects[i].gridIdx] = prefab;
+					building.transform.position = GetWorldPosition(p.spawnObjects[i].gridIdx, groundReference.transform.position) + offset;
+					mSpawnedBuildingsByGridIdx[p.spawnObjects[i].gridIdx] = building;
 				}
 				else {
 					Debug.Log("Couldn't spawn object for pattern, at object definition index " + classIdx);
@@ -722,9 +722,9 @@ public class WorldEditor : MonoBehaviour {
 		
 		public bool LoadWorldDef(string fileName, string folder, GameEnvironmentOverride returningOverrideParms = null) {
 		
-			WorldSaveData stuff = WorldSaveLoad.LoadFromFile(fileName, true, folder);
-			if (stuff != null && stuff.worldDef != null) {
-				worldDef = stuff.worldDef;
+			WorldSaveData saveData = WorldSaveLoad.LoadFromFile(fileName, true, folder);
+			if (saveData != null && saveData.worldDef != null) {
+				worldDef = saveData.worldDef;
 				patternCollection = worldDef.patterns;
 				currentWorldFilename = fileName;
 				currentWorldFilepath = folder;
@@ -900,8 +900,8 @@ public class WorldEditor : MonoBehaviour {
 			GUI.enabled = !drawingSubDialog;
 			
 			GUILayout.BeginArea(modeContentRect);
-			float gaw = modeContentRect.width;
-			float gah = modeContentRect.height;
+			float contentW = modeContentRect.width;
+			float contentH = modeContentRect.height;
 			
 			// Content is disabled while the event overlay, the icon picker or the test dialog is
 			// open, so clicks do not reach controls underneath it.
@@ -910,7 +910,7 @@ public class WorldEditor : MonoBehaviour {
 			switch (editorState) {
 				case WorldEditorState.WorldEdit :
 					if (worldDef != null) {
-						DrawWorldParmsEditor(gaw, gah);
+						DrawWorldParmsEditor(contentW, contentH);
 					}
 					break;
 				case WorldEditorState.SpawnObjectEdit :
@@ -924,7 +924,7 @@ public class WorldEditor : MonoBehaviour {
 					DrawPatternEditorContentStuff(modeContentRectWithBorders);
 					break;
 				case WorldEditorState.EventEditor :
-					DrawEventEditor(gaw, gah);
+					DrawEventEditor(contentW, contentH);
 					break;
 			}
 			
@@ -1337,9 +1337,9 @@ public class WorldEditor : MonoBehaviour {
 			GUILayout.EndVertical();
 			
 			GUILayout.BeginVertical();
-			Rect ptr = GUILayoutUtility.GetRect(512, 320);
+			Rect previewRect = GUILayoutUtility.GetRect(512, 320);
 			if (objPreviewTexture) {
-				GUI.DrawTexture(ptr, objPreviewTexture);
+				GUI.DrawTexture(previewRect, objPreviewTexture);
 			}
 			
 			GUILayout.EndVertical();
@@ -1540,13 +1540,13 @@ public class WorldEditor : MonoBehaviour {
 		static void MakeVisible(GameObject obj) {
 			// make these visible  (this is a glitch with instantiate / or folks turning off layer rendering on child objects)
 			obj.SetActive(true);
-			var arr = obj.GetComponentsInChildren<Renderer>();
-			for (int i = 0; i < arr.Length; ++i) {
-				arr[i].enabled = true;
+			var renderers = obj.GetComponentsInChildren<Renderer>();
+			for (int i = 0; i < renderers.Length; ++i) {
+				renderers[i].enabled = true;
 			}
-			var arr2 = obj.GetComponentsInChildren<Collider>();
-			for (int i = 0; i < arr2.Length; ++i) {
-				arr2[i].enabled = true;
+			var colliders = obj.GetComponentsInChildren<Collider>();
+			for (int i = 0; i < colliders.Length; ++i) {
+				colliders[i].enabled = true;
 			}
 		}
 		
@@ -1668,8 +1668,8 @@ public class WorldEditor : MonoBehaviour {
 		
 		public bool DrawPickerIcon(List<PickableObject> iconList, int index, string title, bool sizeToTexture) {
 			Texture tex = index >= 0 && index < iconList.Count ? iconList[index].tex : null;
-			string ttl = index >= 0 && index < iconList.Count ? iconList[index].id : string.Empty;
-			return DrawPickerIcon(tex, ttl, title, sizeToTexture);
+			string itemID = index >= 0 && index < iconList.Count ? iconList[index].id : string.Empty;
+			return DrawPickerIcon(tex, itemID, title, sizeToTexture);
 		}
 		
 		public string materiarPicker_resultID = string.Empty;
@@ -2140,23 +2140,21 @@ public class WorldEditor : MonoBehaviour {
 		{
 			ClearPattern();
 			
-			WorldDefinition worldDef = this.worldDef;
-			
-			ChunkSpawnPattern mObstacleSpawnPattern = worldDef.patterns.mPatterns[0];
+			ChunkSpawnPattern firstPattern = worldDef.patterns.mPatterns[0];
 			// Entering the pattern editor spawns the current pattern; its copies are deleted, so
 			// only the copies spawned below stand in the preview.
 			SetState(WorldEditorState.PatternEditor);
 			DeleteBuildings();
-			for(int i = 0; i < mObstacleSpawnPattern.spawnObjects.Count; ++i) {
-				int classIdx = mObstacleSpawnPattern.spawnObjects[i].classIdx;
-				GameObject prefab = GetNewBuilding(classIdx);
-				if (prefab) {
-					prefab.transform.position = GetWorldPosition(mObstacleSpawnPattern.spawnObjects[i].gridIdx, groundReference.transform.position) + (IsValidObjectDefIndex(classIdx) ? worldDef.ObjectDefinitions[classIdx].offset.ToVector() : Vector3.zero);
-					mSpawnedBuildingsByGridIdx[mObstacleSpawnPattern.spawnObjects[i].gridIdx] = prefab;
+			for(int i = 0; i < firstPattern.spawnObjects.Count; ++i) {
+				int classIdx = firstPattern.spawnObjects[i].classIdx;
+				GameObject building = GetNewBuilding(classIdx);
+				if (building) {
+					building.transform.position = GetWorldPosition(firstPattern.spawnObjects[i].gridIdx, groundReference.transform.position) + (IsValidObjectDefIndex(classIdx) ? worldDef.ObjectDefinitions[classIdx].offset.ToVector() : Vector3.zero);
+					mSpawnedBuildingsByGridIdx[firstPattern.spawnObjects[i].gridIdx] = building;
 				}
 			}
 			
-			CalculatePatternComplexity(mObstacleSpawnPattern);
+			CalculatePatternComplexity(firstPattern);
 		}
 		
 		void SavePreviewImage(string filename, string fileFolder)
@@ -2165,16 +2163,16 @@ public class WorldEditor : MonoBehaviour {
 			int photoH = 600;
 			
 			
-			RenderTexture previewAppearArea = new RenderTexture(photoW, photoH, 16, RenderTextureFormat.Default);
-			previewAppearArea.Create();
-			RenderTexture.active = previewAppearArea;
+			RenderTexture photoTexture = new RenderTexture(photoW, photoH, 16, RenderTextureFormat.Default);
+			photoTexture.Create();
+			RenderTexture.active = photoTexture;
 			
 			
-			GameObject prefab;
+			GameObject previewRig;
 			Camera cam;
-			SpawnPreviewObjectRig(out prefab, out cam, new Vector3(-9200, 150, 40));
+			SpawnPreviewObjectRig(out previewRig, out cam, new Vector3(-9200, 150, 40));
 			
-			prefab.transform.rotation = Quaternion.Euler(30, 320, 0);
+			previewRig.transform.rotation = Quaternion.Euler(30, 320, 0);
 			
 			cam.name = "SCREENSHOT_CAM";
 			
@@ -2183,10 +2181,10 @@ public class WorldEditor : MonoBehaviour {
 			
 			
 			List<Transform> trash = new List<Transform>();
-			foreach(Transform t in prefab.transform) {
+			foreach(Transform t in previewRig.transform) {
 				// Every child of the rig except CameraRoot is removed, so the photo shows only the
 				// scene.
-				if (t == prefab) { continue; }
+				if (t == previewRig) { continue; }
 				if (t.name.Equals("CameraRoot")) {
 				}
 				else {
@@ -2198,15 +2196,15 @@ public class WorldEditor : MonoBehaviour {
 			}
 			trash.Clear();
 			
-			cam.targetTexture = previewAppearArea;
-			cam.aspect = (float)previewAppearArea.width/(float)previewAppearArea.height;
+			cam.targetTexture = photoTexture;
+			cam.aspect = (float)photoTexture.width/(float)photoTexture.height;
 			
 			cam.Render();
 		
 			
 			Texture2D newPhoto = new Texture2D(photoW, photoH);
 			// The pixels are read from the active preview render texture that was set above.
-			newPhoto.ReadPixels(new Rect(0f, 0f, (float)previewAppearArea.width, (float)previewAppearArea.height), 0, 0 );
+			newPhoto.ReadPixels(new Rect(0f, 0f, (float)photoTexture.width, (float)photoTexture.height), 0, 0 );
 			
 			// encode output
 			byte[] newPhotoData = newPhoto.EncodeToPNG();
@@ -2214,14 +2212,14 @@ public class WorldEditor : MonoBehaviour {
 			
 			// cleanup temp ui scene shit
 			cam.targetTexture = null;
-			prefab.SetActive(false);
-			GameObject.DestroyImmediate(prefab);
+			previewRig.SetActive(false);
+			GameObject.DestroyImmediate(previewRig);
 			
 			RenderTexture.active = null;
 			
-			previewAppearArea.DiscardContents();
-			previewAppearArea.Release();
-			previewAppearArea = null;
+			photoTexture.DiscardContents();
+			photoTexture.Release();
+			photoTexture = null;
 		}
 		
 		void WritePreviewFile(byte[] imgData, string worldFilename, string worldDir) {
