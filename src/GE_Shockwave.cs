@@ -124,7 +124,6 @@ public class GE_Shockwave : GameEventBase
             // Example: duration 2 with 0.5 left gives pct 0.75.
             float pct = Mathf.Clamp01((duration - timeLeft) / duration);
             float radius = Mathf.Lerp(startRadius, endRadius, pct);
-            float radius2 = radius * radius;
             if (sphereT)
             {
                 // Scales relative to the prefab's own scale, so a prefab of unit radius matches
@@ -181,11 +180,11 @@ public class GE_Shockwave : GameEventBase
     private bool DoesLineSegmentIntersectSphere(Vector3 LinePointStart, Vector3 LinePointEnd, Vector3 SphereCenter, float SphereRadius)
     {
         Vector3 linesegmentPoint2PointVector = LinePointEnd - LinePointStart;
-        float closestFraction = linesegmentPoint2PointVector.sqrMagnitude;
+        float segmentLengthSqr = linesegmentPoint2PointVector.sqrMagnitude;
         Vector3 linesegmentPoint2SphereCenterVector = SphereCenter - LinePointStart;
         float linePointVectorsDotProduct = Vector3.Dot(linesegmentPoint2PointVector, linesegmentPoint2SphereCenterVector);
         // A segment of zero length becomes the single start point.
-        float closestPointOnLineProportional = closestFraction > 0 ? linePointVectorsDotProduct / closestFraction : 0;
+        float closestPointOnLineProportional = segmentLengthSqr > 0 ? linePointVectorsDotProduct / segmentLengthSqr : 0;
         if (closestPointOnLineProportional < 0)
         {
             closestPointOnLineProportional = 0;
@@ -196,7 +195,7 @@ public class GE_Shockwave : GameEventBase
         }
         Vector3 closestPointOnLineSegment = LinePointStart + closestPointOnLineProportional * (LinePointEnd - LinePointStart);
         Vector3 difference = closestPointOnLineSegment - SphereCenter;
-        float differenceLength = difference.sqrMagnitude;
-        return differenceLength <= (SphereRadius * SphereRadius);
+        float distanceSqr = difference.sqrMagnitude;
+        return distanceSqr <= (SphereRadius * SphereRadius);
 	}
 }

@@ -35,9 +35,9 @@ public class GE_Spawn : GameEventBase
 	/// </summary>
 	private SpawnObjectScriptBase FindParentScriptable(Transform t)
 	{
-		for (Transform transforms = t; transforms; transforms = transforms.parent)
+		for (Transform current = t; current; current = current.parent)
 		{
-			SpawnObjectScriptBase component = transforms.gameObject.GetComponent<SpawnObjectScriptBase>();
+			SpawnObjectScriptBase component = current.gameObject.GetComponent<SpawnObjectScriptBase>();
 			if (component)
 			{
 				return component;

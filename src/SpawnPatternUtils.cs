@@ -191,8 +191,7 @@ public class SpawnPatternUtils : MonoBehaviour
 
 	public static ChunkSpawnPattern GetNewSpawnPattern()
 	{
-		ChunkSpawnPattern newPattern = new ChunkSpawnPattern();
-		return newPattern;
+		return new ChunkSpawnPattern();
 	}
 
 	// is there already a building rooted here?

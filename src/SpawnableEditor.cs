@@ -240,10 +240,10 @@ public class SpawnableEditor : MonoBehaviour {
 		GameEventEditor.DoGUIMaterial("Material: ", ref spawnObjInfo.material, null);
 		GUILayout.EndHorizontal();
 
-		bool updateValue = GameEventEditor.DoGUIBool("Apply Material To Children: ", ref spawnObjInfo.mMaterialOverrideChildren);
+		bool applyToChildrenChanged = GameEventEditor.DoGUIBool("Apply Material To Children: ", ref spawnObjInfo.mMaterialOverrideChildren);
 
 		GameEventEditor.DoGUIBool("No collision (performance)", ref spawnObjInfo.noCollision);
-		if(updateValue) {
+		if(applyToChildrenChanged) {
 			UpdateSpawnObject();
 		}
 
@@ -261,22 +261,22 @@ public class SpawnableEditor : MonoBehaviour {
 		GUILayout.EndVertical();
 		GUILayout.BeginVertical();
 
-		bool de_UpdateSpawnObject = false;
+		bool transformChanged = false;
 		// Each call comes before the || so every vector field is drawn even once an earlier one
 		// has changed.
-		de_UpdateSpawnObject = GameEventEditor.DoGUIVector("Offset:", ref spawnObjInfo.offset);
-		de_UpdateSpawnObject = GameEventEditor.DoGUIVector("Rotation:", ref spawnObjInfo.rotation) || de_UpdateSpawnObject;
-		de_UpdateSpawnObject = GameEventEditor.DoGUIVector("Scale:", ref spawnObjInfo.scale) || de_UpdateSpawnObject;
+		transformChanged = GameEventEditor.DoGUIVector("Offset:", ref spawnObjInfo.offset);
+		transformChanged = GameEventEditor.DoGUIVector("Rotation:", ref spawnObjInfo.rotation) || transformChanged;
+		transformChanged = GameEventEditor.DoGUIVector("Scale:", ref spawnObjInfo.scale) || transformChanged;
 
-		bool allowDirtiedCallback = false;
+		bool componentChanged = false;
 		if(spawnObjInfo.prefab) {
 			SpawnObjectScriptBase component = spawnObjInfo.prefab.GetComponent<SpawnObjectScriptBase>();
 			if(component) {
-				allowDirtiedCallback = component.DrawGUI();
+				componentChanged = component.DrawGUI();
 			}
 		}
 		
-		if(de_UpdateSpawnObject || allowDirtiedCallback) {
+		if(transformChanged || componentChanged) {
 			UpdateSpawnObject();
 		}
 

@@ -49,9 +49,9 @@ public class WorldSaveLoad
 	/// changed even if the write fails. The ".xml" extension is appended here, so pass the name
 	/// without one.
 	/// </summary>
-	public static bool SaveToFile(string filenameNoExt, string Directory, WorldSaveData data)
+	public static bool SaveToFile(string filenameNoExt, string directory, WorldSaveData data)
 	{
-        string filenameNoExtPath = Path.Combine(Directory, filenameNoExt);
+        string filenameNoExtPath = Path.Combine(directory, filenameNoExt);
 
         data.worldDef.worldDefVersion = WorldDefinition.WORLD_FILE_VERSION;
 
@@ -371,11 +371,11 @@ public class WorldSaveLoad
                 Rigidbody kphys = combineControl.AddComponent<Rigidbody>();
                 kphys.isKinematic = true;
 
-                SpawnObjectScriptBase __son = combineControl.AddComponent<SpawnObjectScriptBase>();
-                __son.SetupSpawnable();
-                __son.noWhizBySound = true;
-                __son.classIdx = objInfoIdx;
-                __son.complexity = complexity;
+                SpawnObjectScriptBase combinedScriptable = combineControl.AddComponent<SpawnObjectScriptBase>();
+                combinedScriptable.SetupSpawnable();
+                combinedScriptable.noWhizBySound = true;
+                combinedScriptable.classIdx = objInfoIdx;
+                combinedScriptable.complexity = complexity;
 
                 if (objInfoIdx == -1)
                 {
