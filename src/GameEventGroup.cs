@@ -194,7 +194,7 @@ public class GameEventGroup : GameEventBase
 	{
 		base.OnGUI();
 		// Reference comparison picks which label to draw for the world's top-level group.
-		bool isRoot = (object)GameState.Instance().editor.worldDef.gameEvents.rootGroup == this;
+		bool isRoot = GameState.Instance().editor.worldDef.gameEvents.rootGroup == this;
 		if (isRoot)
 		{
 			GUILayout.Label("Root Game Events:", new GUILayoutOption[0]);

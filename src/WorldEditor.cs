@@ -2240,12 +2240,12 @@ public class WorldEditor : MonoBehaviour {
 			float w = theHud.safeRegionRect.width;
 			float h = theHud.safeRegionRect.height;
 			GUI.BeginGroup(theHud.safeRegionRect);
-			Matrix4x4 tmp = GUI.matrix;
+			Matrix4x4 oldMatrix = GUI.matrix;
 			// IMGUI is scaled by the HUD factor inside the safe region. Update divides mousePosGUI
 			// by the same factor, so both use the same coordinates.
 			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(theHud.guiScaleFactor, theHud.guiScaleFactor, 1.0f));
 			DrawEditorGui(w, h);
-			GUI.matrix = tmp;
+			GUI.matrix = oldMatrix;
 			GUI.EndGroup();
 		}
 	

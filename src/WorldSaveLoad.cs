@@ -239,11 +239,11 @@ public class WorldSaveLoad
 
         //destroy all non chunkspawn templates. on full world load, we create many level pattern templates
         //  and need to destroy those.        
-        GameObject[] worldStuff = UnityEngine.Object.FindObjectsOfType<GameObject>();
+        GameObject[] sceneObjects = UnityEngine.Object.FindObjectsOfType<GameObject>();
         // Everything outside the parent hierarchy is destroyed immediately, including any other
         // scene objects. Templates must therefore be reparented in the previous loop or they are
         // lost.
-        foreach (GameObject go in worldStuff)
+        foreach (GameObject go in sceneObjects)
         {
             if (go != null && go != parent.gameObject && !go.transform.IsChildOf(parent))
                 UnityEngine.Object.DestroyImmediate(go);
