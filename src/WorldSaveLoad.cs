@@ -49,9 +49,9 @@ public class WorldSaveLoad
 	/// changed even if the write fails. The ".xml" extension is appended here, so pass the name
 	/// without one.
 	/// </summary>
-	public static bool SaveToFile(string filenameNoExt, string Directory, WorldSaveData data)
+	public static bool SaveToFile(string filenameNoExt, string directory, WorldSaveData data)
 	{
-        string filenameNoExtPath = Path.Combine(Directory, filenameNoExt);
+        string filenameNoExtPath = Path.Combine(directory, filenameNoExt);
 
         data.worldDef.worldDefVersion = WorldDefinition.WORLD_FILE_VERSION;
 
@@ -239,11 +239,11 @@ public class WorldSaveLoad
 
         //destroy all non chunkspawn templates. on full world load, we create many level pattern templates
         //  and need to destroy those.        
-        GameObject[] worldStuff = UnityEngine.Object.FindObjectsOfType<GameObject>();
+        GameObject[] sceneObjects = UnityEngine.Object.FindObjectsOfType<GameObject>();
         // Everything outside the parent hierarchy is destroyed immediately, including any other
         // scene objects. Templates must therefore be reparented in the previous loop or they are
         // lost.
-        foreach (GameObject go in worldStuff)
+        foreach (GameObject go in sceneObjects)
         {
             if (go != null && go != parent.gameObject && !go.transform.IsChildOf(parent))
                 UnityEngine.Object.DestroyImmediate(go);
@@ -320,7 +320,7 @@ public class WorldSaveLoad
                     GameObject objPrefab = info.prefab;
                     if (objPrefab && info.combineChildren && !info.isDynamic)
                     {
-                        GameObject combinableObj = (GameObject)GameObject.Instantiate(objPrefab);
+                        GameObject combinableObj = GameObject.Instantiate(objPrefab);
                         combinableObj.transform.position =
                             WorldEditor.GetWorldPosition(pattern.spawnObjects[objIdx].gridIdx, Vector3.zero) +
                             worldDef.ObjectDefinitions[objInfoIdx].offset.ToVector();
@@ -371,11 +371,11 @@ public class WorldSaveLoad
                 Rigidbody kphys = combineControl.AddComponent<Rigidbody>();
                 kphys.isKinematic = true;
 
-                SpawnObjectScriptBase __son = combineControl.AddComponent<SpawnObjectScriptBase>();
-                __son.SetupSpawnable();
-                __son.noWhizBySound = true;
-                __son.classIdx = objInfoIdx;
-                __son.complexity = complexity;
+                SpawnObjectScriptBase combinedScriptable = combineControl.AddComponent<SpawnObjectScriptBase>();
+                combinedScriptable.SetupSpawnable();
+                combinedScriptable.noWhizBySound = true;
+                combinedScriptable.classIdx = objInfoIdx;
+                combinedScriptable.complexity = complexity;
 
                 if (objInfoIdx == -1)
                 {
