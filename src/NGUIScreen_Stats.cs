@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Text;
 
-using ProxyToken = System.Object;
-
 /// <summary>
 /// Lifetime statistics screen; each call to Init rebuilds every row from the current save data.
 /// </summary>
