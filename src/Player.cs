@@ -118,7 +118,7 @@ public class Player : MonoBehaviour
 
             // tracking points
             int scoreInt = (int)Math.Min(int.MaxValue, score);
-            Platform.SetStat("POINTS_RUN", scoreInt, true);
+            Platform.SetStat(PlayerStats.POINTS_RUN, scoreInt, true);
 			SaveGame.RecordDateInfo();
         }
         // Only a new all-time best is reported; a new daily best alone returns false.
@@ -680,7 +680,7 @@ public class Player : MonoBehaviour
         SetVisible(true);
 
         // Re-enables collision between layers 10 and 11 that DeathSequence turned off.
-        Physics.IgnoreLayerCollision(10, 11, false);
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, false);
 
         StopCoroutine("DoGameOverCameraSequence");
         StopCoroutine("LerpCameraFOVInternal");
@@ -1667,7 +1667,7 @@ public class Player : MonoBehaviour
     {
         // Layers 10 and 11 stop colliding while dead so the wreck doesn't keep triggering hits;
         // StartRound turns them back on.
-        Physics.IgnoreLayerCollision(10, 11, true);
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, true);
         yield return new WaitForEndOfFrame();
 
         // Death drift is capped at 50 units/s so the crash camera can keep up.

@@ -442,8 +442,8 @@ public class PlayerStats : MonoBehaviour
             // The default is computed for each slot in turn. Slots loaded earlier in this loop
             // already count against repeating the same stat type.
             int defaultVal = FindValidObjectiveIndex(stats, i);
-            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], "objective_slot_" + i, save, defaultVal);
-            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], "objective_progress_" + i, save, 0);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], STATNAME_OBJECTIVE_SLOT + i, save, defaultVal);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], STATNAME_OBJECTIVE_PROGRESS + i, save, 0);
             
             // A saved objective that is already complete or locked is replaced, and its progress
             // is reset. Assignment is ignored here, because the slot holds that objective itself.
