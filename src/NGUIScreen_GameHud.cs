@@ -127,10 +127,10 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
         Player player = ThePlayer();
         if(player && ShowJumpButton())
         {
-            int num = player.NumJumpPowerups;
+            int numJumps = player.NumJumpPowerups;
             
             // Shown only while the player holds at least one jump powerup.
-            jumpButton.gameObject.SetActive(num > 0);
+            jumpButton.gameObject.SetActive(numJumps > 0);
         }
     }
     

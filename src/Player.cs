@@ -1944,7 +1944,7 @@ public class Player : MonoBehaviour
             // Every contact adds 0.1; two or more quick contacts push it past the 0.2 threshold
             // above, so being wedged against a wall turns scraping into a crash.
             stuckFactor += 0.1f;
-            const float timeToResetMultiplier = 0.8f;
+            const float sunGlanceSpeedRatio = 0.8f;
             // Contacts within 0.1 s of the last counted glance are one collision, so one scrape
             // doesn't fire stats, sounds and shakes every physics step.
             if(!isRecentlyGlancing && !inShieldCoroutine)
@@ -1969,7 +1969,7 @@ public class Player : MonoBehaviour
 
                 // The sun only reacts when the hit cut forward speed below 80% of what it was
                 // before the hit.
-                if(mDesiredVelocity.x < (velBefore.x * timeToResetMultiplier))
+                if(mDesiredVelocity.x < (velBefore.x * sunGlanceSpeedRatio))
                 {
                     GameState.Instance().sunPivot.GlancedBuilding();
                 }

@@ -755,7 +755,7 @@ public class PlayerStats : MonoBehaviour
     public void SetStat(PlayerStatType type, bool unlockAchievements)
     {
         string key = string.Empty;
-        bool useMaxInt = false;
+        bool useLifetimeTotal = false;
         switch(type)
         {
         case PlayerStatType.CoinsCollected_InAir:
@@ -765,7 +765,7 @@ public class PlayerStats : MonoBehaviour
             key = REGIONS_NO_COLLISIONS;
             break;
         case PlayerStatType.UserPortalsUsed:
-            useMaxInt = true;
+            useLifetimeTotal = true;
             key = WORLD_PORTALS;
             break;
         case PlayerStatType.CloudsTouched:
@@ -779,7 +779,7 @@ public class PlayerStats : MonoBehaviour
         }
         
         PlayerCurrentStats stats = GameState.Instance().mStats;
-        long longVal = GetStat(stats, type, useMaxInt);
+        long longVal = GetStat(stats, type, useLifetimeTotal);
         int val = (int)Math.Min((long)System.Int32.MaxValue, longVal);
         Platform.SetStat(key, val, unlockAchievements);
     }
@@ -1037,9 +1037,9 @@ public class PlayerStats : MonoBehaviour
         stats.Level = level;
     }
     
-    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool mLifetimeTotal)
+    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool lifetimeTotal)
     {
-        if(mLifetimeTotal)
+        if(lifetimeTotal)
             return stats.mStatsTotals[(int)type];
         else
             return stats.mCurrentRoundStats[(int)type];

@@ -294,24 +294,24 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		if (!showNewBadges)
 			return false;	// ie this is a user-levels list	
 		
-		string hasPlayed = GetSaveKeyForLevel(world);
-		int intHasPlayed = -1;
+		string playedKey = GetSaveKeyForLevel(world);
+		int hasPlayed = -1;
 		if (GameUtilities.WorldIsUnlocked(world))
-			intHasPlayed = SaveGame.GetInt(hasPlayed, 0);
+			hasPlayed = SaveGame.GetInt(playedKey, 0);
 		
 		if (world.localFile.name == "Basic" || world.localFile.name == "Credits")
-			intHasPlayed = 1;
+			hasPlayed = 1;
 	
 		// if no save value is found then hasPlayed == 0, but if it has been played then it has already been set to 1!
 		// the basic level should never be new!
 		// same goes for the locked levels, otherwise any unfinished game has a new badge!
 		
-		if (intHasPlayed == 1)
+		if (hasPlayed == 1)
 			return false; //Hide badge	
-		else if (intHasPlayed == -1)
+		else if (hasPlayed == -1)
 			return false; //Hide badge
 		else
-			return (intHasPlayed == 0); //Show Badge
+			return (hasPlayed == 0); //Show Badge
 	}
 
 	/// <summary>
@@ -466,13 +466,13 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		{
 			// Eases 10 * deltaTime of the way toward the target each frame, then snaps once within
 			// one unit so the movement actually finishes.
-			Vector3 dir = Vector3.Lerp(previewObjRoot.transform.localPosition, targetSelectorOffset, Time.deltaTime * 10.0f);
+			Vector3 newOffset = Vector3.Lerp(previewObjRoot.transform.localPosition, targetSelectorOffset, Time.deltaTime * 10.0f);
 			
-			if ((targetSelectorOffset - dir).magnitude < 1)
+			if ((targetSelectorOffset - newOffset).magnitude < 1)
 			{
-				dir = targetSelectorOffset;
+				newOffset = targetSelectorOffset;
 			}
-			previewObjRoot.transform.localPosition = dir;
+			previewObjRoot.transform.localPosition = newOffset;
 		}
 	}
 
