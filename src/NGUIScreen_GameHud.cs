@@ -93,8 +93,7 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
         }
         
         // The pause button is always hidden when the HUD enables.
-        bool bPortalActive = false;
-        pauseButton.SetActive(bPortalActive);
+        pauseButton.SetActive(false);
         
         UIEventListener.Get(pauseButton).onClick = OnClickPause;
         UIEventListener.Get(resumeButton).onClick = OnClickResume;

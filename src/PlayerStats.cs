@@ -882,8 +882,7 @@ public class PlayerStats : MonoBehaviour
     
     public float GetScoreMultiplier(PlayerCurrentStats stats)
     {
-        float score = 1.0f;
-        return score;
+        return 1.0f;
     }
     
     /// <summary>

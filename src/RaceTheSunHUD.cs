@@ -817,8 +817,8 @@ public class RaceTheSunHUD : MonoBehaviour {
         foreach (FloatingHudText ft in mFloatingText)
         {
             // Positions are scaled by the passed width and height, so 0.5 lands mid-screen.
-            float x = (float)w * ft.mPos.x;
-            float y = (float)h * ft.mPos.y;
+            float x = w * ft.mPos.x;
+            float y = h * ft.mPos.y;
             GUI.Label(new Rect(x, y, 100, 50), ft.mText, "playermessage");
         }
     }

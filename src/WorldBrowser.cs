@@ -437,7 +437,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 					levelInfo.Add("showBadge", false);
 				}
 
-				NGUI_ListPopulator.SetupPrefabInstanceWithItemData(levelInfo, itemLookup, (GameObject)previewObj.previewGameObject);
+				NGUI_ListPopulator.SetupPrefabInstanceWithItemData(levelInfo, itemLookup, previewObj.previewGameObject);
 			}
 			
 		}
