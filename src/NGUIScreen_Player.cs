@@ -248,9 +248,9 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 					abilityIconName			= currentAbilityDef.SpriteName;
 				}
 
-				bool hasWork				= usesReplacement || !isHidden;
+				bool isListed				= usesReplacement || !isHidden;
 
-				if(hasWork)
+				if(isListed)
 				{
 					int assignedAbilitySlot = PlayerAssignedAbilitySlot(statsLogic, stats, idx);
 

@@ -958,11 +958,11 @@ public class Player : MonoBehaviour
                 // strafe) plus the gyro offset, and the rotation is applied as a delta so other
                 // local rotation stays.
                 float strafeRel = (measuredVelocity.z / playerDef.maxStrafeSpeed);
-                float dir = clamp180(strafeRel * 5.0f);
-                dir += -mGryoWheel;
+                float targetRot = clamp180(strafeRel * 5.0f);
+                targetRot += -mGryoWheel;
 
                 float currentRot = clamp180(mCamera.localRotation.eulerAngles.z);
-                float delta = dir - currentRot;
+                float delta = targetRot - currentRot;
                 mCamera.Rotate(Vector3.forward, delta, Space.Self);
             }
 
