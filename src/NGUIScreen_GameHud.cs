@@ -297,7 +297,7 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
     {
         // Spawned at the template position under the same parent; each popup is destroyed after
         // one second.
-        GameObject pointObj = (GameObject)GameObject.Instantiate(extraScoreTemplate.gameObject, extraScoreTemplate.transform.position, extraScoreTemplate.transform.rotation);
+        GameObject pointObj = GameObject.Instantiate(extraScoreTemplate.gameObject, extraScoreTemplate.transform.position, extraScoreTemplate.transform.rotation);
         pointObj.transform.parent = extraScoreTemplate.transform.parent;
         pointObj.SetActive(true);
         

@@ -333,7 +333,7 @@ public class Player : MonoBehaviour
             if (overridePosition != null)
                 position = overridePosition.Value;
 
-            GameObject obj = (GameObject)Instantiate(prefab,position, prefab.transform.rotation);
+            GameObject obj = Instantiate(prefab,position, prefab.transform.rotation);
             obj.transform.RotateAround(transform.position, Vector3.up, rotation);
             TextMesh mesh = obj.GetComponent<TextMesh>();
             MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
@@ -572,7 +572,7 @@ public class Player : MonoBehaviour
         RaceTheSunHUD.Instance().SetPlayer(this);
 
         if (mGroundBlurPrefab)
-            mGroundBlurObj = (GameObject)Instantiate(mGroundBlurPrefab);
+            mGroundBlurObj = Instantiate(mGroundBlurPrefab);
 
         float scale = playerDef.playerScale;
         // Extra half-height added by scaling, e.g. height 2 at scale 1.5 gives 0.5; the ship is
@@ -640,7 +640,7 @@ public class Player : MonoBehaviour
         NGUIScreen_Badge.SetDecalToMaterial(rightDecalMat, GetTextureFromInt(Stats().rightDecal));
 
         if (mGlowMesh)
-            shipGlowMaterial = (Material)Instantiate(mGlowMesh.material);
+            shipGlowMaterial = Instantiate(mGlowMesh.material);
         else
             Debug.Log("mGlowMesh was null!");
 
@@ -1680,14 +1680,14 @@ public class Player : MonoBehaviour
 
         if(mDeathFXTemplate)
         {
-            spawnedDeathFX = (GameObject)Instantiate(mDeathFXTemplate.gameObject, myT.position, myT.rotation);
+            spawnedDeathFX = Instantiate(mDeathFXTemplate.gameObject, myT.position, myT.rotation);
             GameState.Instance().spawnManager.AddRoundCleanupObj(spawnedDeathFX);
             Destroy(spawnedDeathFX, 10);
         }
 
         if(mDeathEmberFXTemplate)
         {
-            GameObject embers = (GameObject)Instantiate(mDeathEmberFXTemplate.gameObject, myT.position, myT.rotation);
+            GameObject embers = Instantiate(mDeathEmberFXTemplate.gameObject, myT.position, myT.rotation);
             GameState.Instance().spawnManager.AddRoundCleanupObj(embers);
         }
 
@@ -1976,7 +1976,7 @@ public class Player : MonoBehaviour
                 
                 if(mParticlePrefab)
                 {
-                    GameObject pfx = (GameObject)Instantiate(mParticlePrefab.gameObject, hit.point, Quaternion.LookRotation(-toPoint));
+                    GameObject pfx = Instantiate(mParticlePrefab.gameObject, hit.point, Quaternion.LookRotation(-toPoint));
                     pfx.transform.parent = myT;
                     Destroy(pfx, 4);
                 }
@@ -2040,7 +2040,7 @@ public class Player : MonoBehaviour
         // Play PS
         if(mWarpPortalPrefab != null)
         {
-            GameObject portal = (GameObject)Instantiate(mWarpPortalPrefab, transform.position, Quaternion.identity);
+            GameObject portal = Instantiate(mWarpPortalPrefab, transform.position, Quaternion.identity);
             portal.GetComponent<Collider>().enabled = false;
             Destroy(portal, 5f);
         }
@@ -2445,7 +2445,7 @@ public class Player : MonoBehaviour
 
     public void TriggerMagnetEffect()
     {
-        GameObject prefab = (GameObject)Instantiate(mMagnetFXPrefab, mShipPivot.transform.position, transform.rotation);
+        GameObject prefab = Instantiate(mMagnetFXPrefab, mShipPivot.transform.position, transform.rotation);
         prefab.transform.parent = transform;
         Destroy(prefab, 0.75f);
     }

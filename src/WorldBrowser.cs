@@ -376,7 +376,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		{
 			if (previewObj.previewGameObject == null)
 			{
-				previewObj.previewGameObject = (GameObject)UnityEngine.Object.Instantiate(loadingPreviewPrefab);
+				previewObj.previewGameObject = UnityEngine.Object.Instantiate(loadingPreviewPrefab);
 				setupInfo = true;
 			}
 		}
@@ -384,7 +384,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		{
 			if (previewObj.previewGameObject == null)
 			{
-				previewObj.previewGameObject = (GameObject)UnityEngine.Object.Instantiate(previewPrefab);
+				previewObj.previewGameObject = UnityEngine.Object.Instantiate(previewPrefab);
 				setupInfo = true;
 			}
 
