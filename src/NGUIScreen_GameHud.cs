@@ -93,8 +93,7 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
         }
         
         // The pause button is always hidden when the HUD enables.
-        bool bPortalActive = false;
-        pauseButton.SetActive(bPortalActive);
+        pauseButton.SetActive(false);
         
         UIEventListener.Get(pauseButton).onClick = OnClickPause;
         UIEventListener.Get(resumeButton).onClick = OnClickResume;
@@ -127,10 +126,10 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
         Player player = ThePlayer();
         if(player && ShowJumpButton())
         {
-            int num = player.NumJumpPowerups;
+            int numJumps = player.NumJumpPowerups;
             
             // Shown only while the player holds at least one jump powerup.
-            jumpButton.gameObject.SetActive(num > 0);
+            jumpButton.gameObject.SetActive(numJumps > 0);
         }
     }
     
@@ -298,7 +297,7 @@ public class NGUIScreen_GameHud : NGUIScreen_Base
     {
         // Spawned at the template position under the same parent; each popup is destroyed after
         // one second.
-        GameObject pointObj = (GameObject)GameObject.Instantiate(extraScoreTemplate.gameObject, extraScoreTemplate.transform.position, extraScoreTemplate.transform.rotation);
+        GameObject pointObj = GameObject.Instantiate(extraScoreTemplate.gameObject, extraScoreTemplate.transform.position, extraScoreTemplate.transform.rotation);
         pointObj.transform.parent = extraScoreTemplate.transform.parent;
         pointObj.SetActive(true);
         

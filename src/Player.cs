@@ -118,7 +118,7 @@ public class Player : MonoBehaviour
 
             // tracking points
             int scoreInt = (int)Math.Min(int.MaxValue, score);
-            Platform.SetStat("POINTS_RUN", scoreInt, true);
+            Platform.SetStat(PlayerStats.POINTS_RUN, scoreInt, true);
 			SaveGame.RecordDateInfo();
         }
         // Only a new all-time best is reported; a new daily best alone returns false.
@@ -333,7 +333,7 @@ public class Player : MonoBehaviour
             if (overridePosition != null)
                 position = overridePosition.Value;
 
-            GameObject obj = (GameObject)Instantiate(prefab,position, prefab.transform.rotation);
+            GameObject obj = Instantiate(prefab,position, prefab.transform.rotation);
             obj.transform.RotateAround(transform.position, Vector3.up, rotation);
             TextMesh mesh = obj.GetComponent<TextMesh>();
             MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
@@ -572,7 +572,7 @@ public class Player : MonoBehaviour
         RaceTheSunHUD.Instance().SetPlayer(this);
 
         if (mGroundBlurPrefab)
-            mGroundBlurObj = (GameObject)Instantiate(mGroundBlurPrefab);
+            mGroundBlurObj = Instantiate(mGroundBlurPrefab);
 
         float scale = playerDef.playerScale;
         // Extra half-height added by scaling, e.g. height 2 at scale 1.5 gives 0.5; the ship is
@@ -640,7 +640,7 @@ public class Player : MonoBehaviour
         NGUIScreen_Badge.SetDecalToMaterial(rightDecalMat, GetTextureFromInt(Stats().rightDecal));
 
         if (mGlowMesh)
-            shipGlowMaterial = (Material)Instantiate(mGlowMesh.material);
+            shipGlowMaterial = Instantiate(mGlowMesh.material);
         else
             Debug.Log("mGlowMesh was null!");
 
@@ -680,7 +680,7 @@ public class Player : MonoBehaviour
         SetVisible(true);
 
         // Re-enables collision between layers 10 and 11 that DeathSequence turned off.
-        Physics.IgnoreLayerCollision(10, 11, false);
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, false);
 
         StopCoroutine("DoGameOverCameraSequence");
         StopCoroutine("LerpCameraFOVInternal");
@@ -958,11 +958,11 @@ public class Player : MonoBehaviour
                 // strafe) plus the gyro offset, and the rotation is applied as a delta so other
                 // local rotation stays.
                 float strafeRel = (measuredVelocity.z / playerDef.maxStrafeSpeed);
-                float dir = clamp180(strafeRel * 5.0f);
-                dir += -mGryoWheel;
+                float targetRot = clamp180(strafeRel * 5.0f);
+                targetRot += -mGryoWheel;
 
                 float currentRot = clamp180(mCamera.localRotation.eulerAngles.z);
-                float delta = dir - currentRot;
+                float delta = targetRot - currentRot;
                 mCamera.Rotate(Vector3.forward, delta, Space.Self);
             }
 
@@ -1667,7 +1667,7 @@ public class Player : MonoBehaviour
     {
         // Layers 10 and 11 stop colliding while dead so the wreck doesn't keep triggering hits;
         // StartRound turns them back on.
-        Physics.IgnoreLayerCollision(10, 11, true);
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, true);
         yield return new WaitForEndOfFrame();
 
         // Death drift is capped at 50 units/s so the crash camera can keep up.
@@ -1680,14 +1680,14 @@ public class Player : MonoBehaviour
 
         if(mDeathFXTemplate)
         {
-            spawnedDeathFX = (GameObject)Instantiate(mDeathFXTemplate.gameObject, myT.position, myT.rotation);
+            spawnedDeathFX = Instantiate(mDeathFXTemplate.gameObject, myT.position, myT.rotation);
             GameState.Instance().spawnManager.AddRoundCleanupObj(spawnedDeathFX);
             Destroy(spawnedDeathFX, 10);
         }
 
         if(mDeathEmberFXTemplate)
         {
-            GameObject embers = (GameObject)Instantiate(mDeathEmberFXTemplate.gameObject, myT.position, myT.rotation);
+            GameObject embers = Instantiate(mDeathEmberFXTemplate.gameObject, myT.position, myT.rotation);
             GameState.Instance().spawnManager.AddRoundCleanupObj(embers);
         }
 
@@ -1944,7 +1944,7 @@ public class Player : MonoBehaviour
             // Every contact adds 0.1; two or more quick contacts push it past the 0.2 threshold
             // above, so being wedged against a wall turns scraping into a crash.
             stuckFactor += 0.1f;
-            const float timeToResetMultiplier = 0.8f;
+            const float sunGlanceSpeedRatio = 0.8f;
             // Contacts within 0.1 s of the last counted glance are one collision, so one scrape
             // doesn't fire stats, sounds and shakes every physics step.
             if(!isRecentlyGlancing && !inShieldCoroutine)
@@ -1969,14 +1969,14 @@ public class Player : MonoBehaviour
 
                 // The sun only reacts when the hit cut forward speed below 80% of what it was
                 // before the hit.
-                if(mDesiredVelocity.x < (velBefore.x * timeToResetMultiplier))
+                if(mDesiredVelocity.x < (velBefore.x * sunGlanceSpeedRatio))
                 {
                     GameState.Instance().sunPivot.GlancedBuilding();
                 }
                 
                 if(mParticlePrefab)
                 {
-                    GameObject pfx = (GameObject)Instantiate(mParticlePrefab.gameObject, hit.point, Quaternion.LookRotation(-toPoint));
+                    GameObject pfx = Instantiate(mParticlePrefab.gameObject, hit.point, Quaternion.LookRotation(-toPoint));
                     pfx.transform.parent = myT;
                     Destroy(pfx, 4);
                 }
@@ -2040,7 +2040,7 @@ public class Player : MonoBehaviour
         // Play PS
         if(mWarpPortalPrefab != null)
         {
-            GameObject portal = (GameObject)Instantiate(mWarpPortalPrefab, transform.position, Quaternion.identity);
+            GameObject portal = Instantiate(mWarpPortalPrefab, transform.position, Quaternion.identity);
             portal.GetComponent<Collider>().enabled = false;
             Destroy(portal, 5f);
         }
@@ -2445,7 +2445,7 @@ public class Player : MonoBehaviour
 
     public void TriggerMagnetEffect()
     {
-        GameObject prefab = (GameObject)Instantiate(mMagnetFXPrefab, mShipPivot.transform.position, transform.rotation);
+        GameObject prefab = Instantiate(mMagnetFXPrefab, mShipPivot.transform.position, transform.rotation);
         prefab.transform.parent = transform;
         Destroy(prefab, 0.75f);
     }

@@ -442,8 +442,8 @@ public class PlayerStats : MonoBehaviour
             // The default is computed for each slot in turn. Slots loaded earlier in this loop
             // already count against repeating the same stat type.
             int defaultVal = FindValidObjectiveIndex(stats, i);
-            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], "objective_slot_" + i, save, defaultVal);
-            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], "objective_progress_" + i, save, 0);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], STATNAME_OBJECTIVE_SLOT + i, save, defaultVal);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], STATNAME_OBJECTIVE_PROGRESS + i, save, 0);
             
             // A saved objective that is already complete or locked is replaced, and its progress
             // is reset. Assignment is ignored here, because the slot holds that objective itself.
@@ -755,7 +755,7 @@ public class PlayerStats : MonoBehaviour
     public void SetStat(PlayerStatType type, bool unlockAchievements)
     {
         string key = string.Empty;
-        bool useMaxInt = false;
+        bool useLifetimeTotal = false;
         switch(type)
         {
         case PlayerStatType.CoinsCollected_InAir:
@@ -765,7 +765,7 @@ public class PlayerStats : MonoBehaviour
             key = REGIONS_NO_COLLISIONS;
             break;
         case PlayerStatType.UserPortalsUsed:
-            useMaxInt = true;
+            useLifetimeTotal = true;
             key = WORLD_PORTALS;
             break;
         case PlayerStatType.CloudsTouched:
@@ -779,7 +779,7 @@ public class PlayerStats : MonoBehaviour
         }
         
         PlayerCurrentStats stats = GameState.Instance().mStats;
-        long longVal = GetStat(stats, type, useMaxInt);
+        long longVal = GetStat(stats, type, useLifetimeTotal);
         int val = (int)Math.Min((long)System.Int32.MaxValue, longVal);
         Platform.SetStat(key, val, unlockAchievements);
     }
@@ -882,8 +882,7 @@ public class PlayerStats : MonoBehaviour
     
     public float GetScoreMultiplier(PlayerCurrentStats stats)
     {
-        float score = 1.0f;
-        return score;
+        return 1.0f;
     }
     
     /// <summary>
@@ -1037,9 +1036,9 @@ public class PlayerStats : MonoBehaviour
         stats.Level = level;
     }
     
-    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool mLifetimeTotal)
+    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool lifetimeTotal)
     {
-        if(mLifetimeTotal)
+        if(lifetimeTotal)
             return stats.mStatsTotals[(int)type];
         else
             return stats.mCurrentRoundStats[(int)type];
